@@ -1,0 +1,4 @@
+/// <summary>
+/// Event handler with no arguments.
+/// </summary>
+public delegate void Callback();

@@ -1,0 +1,88 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace DORDANOR.Art.UI
+{
+    /// <summary>
+    /// Accepts digits and a leading minus, then clamps to the optional bounds once editing ends.
+    /// </summary>
+    public class InputFieldValidatorInteger : InputFieldUtility
+    {
+        [Space(10)]
+        [SerializeField] private bool useMinimumValue;
+        [SerializeField] private long minimumValue;
+        [SerializeField] private bool useMaximumValue;
+        [SerializeField] private long maximumValue = 999;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            inputField.characterValidation = InputField.CharacterValidation.Integer;
+            inputField.onValidateInput += delegate (string input, int charIndex, char addedChar) { return OnValidateInput(input, charIndex, addedChar); };
+        }
+
+        char OnValidateInput(string input, int charIndex, char addedChar)
+        {
+            // limit to 16 characters
+            if ((input.Length - (inputField.selectionAnchorPosition - inputField.selectionFocusPosition)) == 16)
+            {
+                return '\0';
+            }
+
+            if (addedChar >= '0' && addedChar <= '9')
+            {
+                return addedChar;
+            }
+
+            if (addedChar == '-')
+            {
+                // A minus is accepted only at the start and only when negatives fit the minimum
+                // setting.
+                if (charIndex == 0 || inputField.caretPosition == 0 || inputField.selectionFocusPosition == 0)
+                {
+                    if (!useMinimumValue || (useMinimumValue && minimumValue < 0))
+                    {
+                        return addedChar;
+                    }
+                }
+            }
+
+            return '\0';
+        }
+
+        protected override void OnEndEdit(string input)
+        {
+            // A lone "-" cannot be parsed, so the previous text is restored.
+            if (input == "-")
+            {
+                inputField.text = previousText;
+                return;
+            }
+
+            if (string.IsNullOrEmpty(input))
+            {
+                if (preventFromEmpty)
+                {
+                    inputField.text = previousText;
+                }
+                return;
+            }
+
+            long value = long.Parse(input);
+
+            // Only one bound applies per edit, in the same way as the decimal version.
+            if (useMinimumValue && value < minimumValue)
+            {
+                value = minimumValue;
+            }
+            else if (useMaximumValue && value > maximumValue)
+            {
+                value = maximumValue;
+            }
+
+            // Writing back normalizes the text, for example "007" becomes "7".
+            inputField.text = value.ToString();
+            previousText = inputField.text;
+        }
+    }
+}

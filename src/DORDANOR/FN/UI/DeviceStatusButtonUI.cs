@@ -1,0 +1,69 @@
+using System;
+using Assets.Source.Managers.DeviceManager;
+using DORDANOR.Utilities.Singletons;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace DORDANOR.FN.UI
+{
+  /// <summary>
+  /// Button showing how many devices the DeviceManager lists; clicking it opens the device status
+  /// popup.
+  /// </summary>
+  [RequireComponent(typeof(Button))]
+  public class DeviceStatusButtonUI : MonoBehaviour
+  {
+    [SerializeField]
+    private Text deviceCountText;
+
+    private Button button;
+
+    private Button Button
+    {
+      get
+      {
+        if ((UnityEngine.Object) this.button == (UnityEngine.Object) null)
+        {
+          this.button = this.GetComponent<Button>();
+        }
+
+        return this.button;
+      }
+    }
+
+    private void Awake()
+    {
+      DeviceManager instance = MonoBehaviourSingleton<DeviceManager>.Instance;
+      // Subscribed once in Awake, and the count is set immediately so it is correct before the
+      // first status event.
+      instance.OnDeviceStatusChanged += new Action(this.OnDeviceStatusChanged);
+      Button button = this.Button;
+      button.onClick.AddListener((UnityEngine.Events.UnityAction) (() => MonoBehaviourSingleton<UIManager>.Instance.OpenDeviceStatusPopup(false)));
+      this.OnDeviceStatusChanged();
+    }
+
+    private void OnDestroy()
+    {
+      // The manager may already be destroyed during shutdown, so unsubscribing is skipped then.
+      if (!((UnityEngine.Object) MonoBehaviourSingleton<DeviceManager>.Instance != (UnityEngine.Object) null))
+      {
+        return;
+      }
+
+      MonoBehaviourSingleton<DeviceManager>.Instance.OnDeviceStatusChanged -= new Action(this.OnDeviceStatusChanged);
+    }
+
+    private void OnDeviceStatusChanged()
+    {
+      // The count includes every listed device whatever its connection state.
+      int count = MonoBehaviourSingleton<DeviceManager>.Instance.Devices.Count;
+
+      if (!((UnityEngine.Object) this.deviceCountText != (UnityEngine.Object) null))
+      {
+        return;
+      }
+
+      this.deviceCountText.text = count.ToString();
+    }
+  }
+}
