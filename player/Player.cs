@@ -1,0 +1,1 @@
+public static class Player { public static void Main() { } }

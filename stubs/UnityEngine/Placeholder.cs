@@ -1,0 +1,2 @@
+namespace UnityEngine { public class Placeholder { } }
+namespace UnityEngine.UI { public class Placeholder { } }
