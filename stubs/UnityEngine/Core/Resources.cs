@@ -1,0 +1,120 @@
+// Stands in for UnityEngine.Resources: loads by path from the Resources folder beside the program (text, images, prefabs, assets).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace UnityEngine
+{
+	public static class Resources
+	{
+		/// <summary>Reads a PNG or JPEG file into a texture; the UI stand-in's Texture2D sets it.</summary>
+		internal static Func<string, Object> imageLoader;
+
+		private static Dictionary<string, List<string>> files;
+		private static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
+
+		private static string Root => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources");
+
+		/// <summary>Every file under the folder, by its path without extension.</summary>
+		private static Dictionary<string, List<string>> Files()
+		{
+			if (files != null)
+				return files;
+			files = new Dictionary<string, List<string>>();
+			if (Directory.Exists(Root))
+				foreach (string file in Directory.GetFiles(Root, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
+				{
+					string relative = file.Substring(Root.Length + 1).Replace('\\', '/');
+					string key = relative.Substring(0, relative.Length - Path.GetExtension(relative).Length);
+					if (!files.TryGetValue(key, out List<string> list))
+						files[key] = list = new List<string>();
+					list.Add(file);
+				}
+			return files;
+		}
+
+		public static Object Load(string path) => Load(path, typeof(Object));
+
+		public static Object Load(string path, Type systemTypeInstance)
+		{
+			Files().TryGetValue(path.Replace('\\', '/').Trim('/'), out List<string> candidates);
+			return candidates?.Select(f => Match(LoadFile(f), systemTypeInstance)).FirstOrDefault(o => o != null);
+		}
+
+		/// <summary>Everything of the type under the folder and its subfolders.</summary>
+		public static T[] LoadAll<T>(string path) where T : Object
+		{
+			string folder = path.Replace('\\', '/').Trim('/');
+			return Files().Where(p => folder.Length == 0 || p.Key.StartsWith(folder + "/", StringComparison.Ordinal))
+				.SelectMany(p => p.Value).Select(f => Match(LoadFile(f), typeof(T))).Where(o => o != null).Cast<T>().ToArray();
+		}
+
+		/// <summary>The object itself if it is of the type; for a prefab, its root's component of the type.</summary>
+		private static Object Match(Object asset, Type type)
+		{
+			if (type.IsInstanceOfType(asset))
+				return asset;
+			return asset is GameObject prefab && typeof(Component).IsAssignableFrom(type) ? prefab.GetComponent(type) : null;
+		}
+
+		private static Object LoadFile(string file)
+		{
+			if (loaded.TryGetValue(file, out Object asset) && asset)
+				return asset;
+			string name = Path.GetFileNameWithoutExtension(file);
+			switch (Path.GetExtension(file).ToLowerInvariant())
+			{
+				case ".txt": case ".json": case ".csv": case ".xml":
+					asset = new TextAsset(File.ReadAllText(file));
+					break;
+				case ".png": case ".jpg":
+					asset = imageLoader?.Invoke(file);
+					break;
+				case ".prefab":
+					GameObject prefab = Prefab(JObject.Parse(File.ReadAllText(file)));
+					Serialization.Wire(prefab);
+					asset = prefab;
+					break;
+				case ".asset":
+					JObject json = JObject.Parse(File.ReadAllText(file));
+					Type type = Reflection.FindType((string)json["type"]) ?? throw new TypeLoadException("No type " + json["type"] + " for " + file);
+					asset = ScriptableObject.Create(type, o => JsonUtility.Read(json, o, Load));
+					break;
+				default:
+					return null;
+			}
+			if (asset != null && !(asset is GameObject))
+				asset.name = name;
+			return loaded[file] = asset;
+		}
+
+		/// <summary>A template object outside the scene: {"name", "components": [type name or {"type", "fields"}], "children": [...]}.</summary>
+		private static GameObject Prefab(JObject json, bool rect = false)
+		{
+			GameObject prefab = new GameObject((string)json["name"] ?? "", false, rect);
+			foreach (JToken entry in json["components"] ?? new JArray())
+			{
+				string typeName = entry.Type == JTokenType.String ? (string)entry : (string)entry["type"];
+				Type type = Reflection.FindType(typeName) ?? throw new TypeLoadException("No component type " + typeName);
+				Component component = prefab.GetComponent(type) is Component existing && type == existing.GetType() ? existing : prefab.AddComponent(type);
+				if (entry["fields"] is JObject fields)
+					JsonUtility.Read(fields, component, Load);
+			}
+			foreach (JObject child in (json["children"] ?? new JArray()).OfType<JObject>())
+			{
+				GameObject childObject = Prefab(child, prefab.transform is RectTransform);
+				childObject.transform.SetParent(prefab.transform, false);
+				childObject.inScene = true;
+			}
+			return prefab;
+		}
+
+		internal static void Clear()
+		{
+			files = null;
+			loaded.Clear();
+		}
+	}
+}

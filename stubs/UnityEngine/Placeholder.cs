@@ -1,2 +1,0 @@
-namespace UnityEngine { public class Placeholder { } }
-namespace UnityEngine.UI { public class Placeholder { } }
