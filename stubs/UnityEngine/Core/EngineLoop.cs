@@ -19,6 +19,7 @@ namespace UnityEngine
 		private static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		private static readonly HashSet<MonoBehaviour> tracked = new HashSet<MonoBehaviour>();
 		private static readonly List<KeyValuePair<Object, float>> destroys = new List<KeyValuePair<Object, float>>();
+		private static readonly List<GameObject> sceneRoots = new List<GameObject>();
 		private static Phase phase = Phase.Idle;
 		private static bool beforeSceneDone;
 		private static bool started;
@@ -35,14 +36,28 @@ namespace UnityEngine
 
 		internal static void ScheduleDestroy(Object target, float delay) => destroys.Add(new KeyValuePair<Object, float>(target, Time.time + delay));
 
-		/// <summary>Calls the [RuntimeInitializeOnLoadMethod] methods of the loaded assemblies, once a run.</summary>
+		/// <summary>
+		/// Once a run: the BeforeSceneLoad methods, the scene roots' Awake and OnEnable, then the other
+		/// [RuntimeInitializeOnLoadMethod] methods of the loaded assemblies.
+		/// </summary>
 		public static void Start()
 		{
 			if (started)
 				return;
 			BeforeScene();
 			started = true;
+			foreach (GameObject root in sceneRoots)
+				root.RefreshTree();
+			sceneRoots.Clear();
 			Initialize(RuntimeInitializeLoadType.AfterSceneLoad);
+		}
+
+		internal static void AddRoot(GameObject root)
+		{
+			if (started)
+				root.RefreshTree();
+			else
+				sceneRoots.Add(root);
 		}
 
 		internal static void BeforeScene()
@@ -65,6 +80,7 @@ namespace UnityEngine
 		{
 			if (ended)
 				return;
+			Start();
 			double wait = FrameSeconds - Time.SinceFrameStart;
 			if (Time.frameCount > 0 && wait > 0)
 				Thread.Sleep(TimeSpan.FromSeconds(wait));
@@ -155,6 +171,7 @@ namespace UnityEngine
 			behaviours.Clear();
 			tracked.Clear();
 			destroys.Clear();
+			sceneRoots.Clear();
 			Coroutine.running.Clear();
 			Resources.Clear();
 			Time.Restart();

@@ -99,7 +99,7 @@ namespace UnityEngine
 				string typeName = entry.Type == JTokenType.String ? (string)entry : (string)entry["type"];
 				Type type = Reflection.FindType(typeName) ?? throw new TypeLoadException("No component type " + typeName);
 				Component component = prefab.GetComponent(type) is Component existing && type == existing.GetType() ? existing : prefab.AddComponent(type);
-				if (entry["fields"] is JObject fields)
+				if ((entry as JObject)?["fields"] is JObject fields)
 					JsonUtility.Read(fields, component, Load);
 			}
 			foreach (JObject child in (json["children"] ?? new JArray()).OfType<JObject>())

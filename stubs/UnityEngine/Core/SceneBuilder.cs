@@ -5,7 +5,10 @@ namespace UnityEngine
 {
 	public static class SceneBuilder
 	{
-		/// <summary>Creates an active scene root with the components; their serialized references are wired before Awake.</summary>
+		/// <summary>
+		/// Creates an active scene root with the components; their serialized references are wired before Awake.
+		/// As in a scene, Awake and OnEnable come when the engine starts, once every root exists (at once if it has started).
+		/// </summary>
 		public static GameObject CreateRoot(string name, params Type[] components)
 		{
 			EngineLoop.BeforeScene();
@@ -14,7 +17,7 @@ namespace UnityEngine
 				root.AddComponent(type);
 			Serialization.Wire(root);
 			root.inScene = true;
-			root.RefreshTree();
+			EngineLoop.AddRoot(root);
 			return root;
 		}
 	}

@@ -201,7 +201,7 @@ namespace DORDANOR.Utilities.Coroutines
         /// final value is exactly endValue. A duration of zero skips the loop and updateAction
         /// never runs.
         /// </summary>
-        public IEnumerator FloatDuration(float duration, float startValue, float endValue, Action startAction, Action<float> updateAction, Action endAction)
+        public IEnumerator FloatDuration(float duration, float startValue, float endValue, Action startAction, Action<float> updateAction, Action endAction = null)
         {
             float elapsedTime = 0f;
             float lerpValue;
@@ -220,7 +220,7 @@ namespace DORDANOR.Utilities.Coroutines
             endAction?.Invoke();
         }
 
-        public IEnumerator FloatDelayDuration(float delay, float duration, float startValue, float endValue, Action startAction, Action<float> updateAction, Action endAction)
+        public IEnumerator FloatDelayDuration(float delay, float duration, float startValue, float endValue, Action startAction, Action<float> updateAction, Action endAction = null)
         {
             float elapsedTime = 0f;
             float lerpValue;
