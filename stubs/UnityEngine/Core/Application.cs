@@ -19,7 +19,11 @@ namespace UnityEngine
 		/// <summary>Ends the frame loop at the end of the current frame.</summary>
 		public static void Quit() => quitRequested = true;
 
-		internal static void RaiseQuitting() => quitting?.Invoke();
+		internal static void RaiseQuitting()
+		{
+			try { quitting?.Invoke(); }
+			catch (Exception e) { Debug.LogException(e); }
+		}
 		internal static void RaiseLog(string text, string stackTrace, LogType type) => logMessageReceived?.Invoke(text, stackTrace, type);
 
 		internal static void Restart()

@@ -7,10 +7,10 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-	public static class Resources
+	public static partial class Resources
 	{
-		/// <summary>Reads a PNG or JPEG file into a texture; the UI stand-in's Texture2D sets it.</summary>
-		internal static Func<string, Object> imageLoader;
+		/// <summary>Reads a PNG or JPEG file into a Texture2D; the UI stand-in, which has the texture, implements it.</summary>
+		static partial void LoadImage(string file, ref Object texture);
 
 		private static Dictionary<string, List<string>> files;
 		private static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
@@ -70,7 +70,7 @@ namespace UnityEngine
 					asset = new TextAsset(File.ReadAllText(file));
 					break;
 				case ".png": case ".jpg":
-					asset = imageLoader?.Invoke(file);
+					LoadImage(file, ref asset);
 					break;
 				case ".prefab":
 					GameObject prefab = Prefab(JObject.Parse(File.ReadAllText(file)));

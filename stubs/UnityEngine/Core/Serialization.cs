@@ -40,8 +40,8 @@ namespace UnityEngine
 			if (element != null)
 				return ElementType(element) == null && IsSerializable(element);
 			return type.IsPrimitive || type.IsEnum || type == typeof(string) || typeof(Object).IsAssignableFrom(type)
-				|| (type.IsSerializable && !type.IsAbstract && !type.IsInterface && !typeof(Delegate).IsAssignableFrom(type) && !type.IsGenericTypeDefinition
-					&& !(type.IsGenericType && !typeof(UnityEventBase).IsAssignableFrom(type)) && type.Namespace != "System.Collections.Generic");
+				|| (type.IsSerializable && !(type.Namespace ?? "").StartsWith("System") && !type.IsAbstract && !type.IsInterface && !typeof(Delegate).IsAssignableFrom(type) && !type.IsGenericTypeDefinition
+					&& !(type.IsGenericType && !typeof(UnityEventBase).IsAssignableFrom(type)));
 		}
 
 		/// <summary>A [Serializable] class or struct whose fields Unity serializes in place.</summary>
