@@ -107,8 +107,10 @@ namespace UnityEngine
 			if (type.IsAbstract || type.IsInterface || type == typeof(Object) || type == typeof(Component))
 				return null;
 			bool child = type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
+			if (!child && typeof(ScriptableObject).IsAssignableFrom(type))
+				return ScriptableObject.CreateInstance(type);
 			if (!child)
-				return typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
+				return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(null) as Object;
 			if (!inList && !typeof(Transform).IsAssignableFrom(type) && type != typeof(GameObject) && owner.GetComponent(type) != null)
 				return owner.GetComponent(type);
 			if (depth >= WiringDepth)
