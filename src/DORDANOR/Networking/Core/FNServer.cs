@@ -1,4 +1,3 @@
-using DORDANOR.Models.Measurements.Shot;
 using DORDANOR.Networking.Core.Interfaces;
 using DORDANOR.Networking.Messages;
 using DORDANOR.Utilities;

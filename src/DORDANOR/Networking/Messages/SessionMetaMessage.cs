@@ -1,4 +1,3 @@
-using DORDANOR.Models.Measurements.Shot;
 using UnityEngine.Networking;
 
 namespace DORDANOR.Networking.Messages
