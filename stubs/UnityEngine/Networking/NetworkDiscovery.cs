@@ -11,8 +11,8 @@ namespace UnityEngine.Networking
 		static readonly IPAddress loopbackBroadcast = IPAddress.Parse("127.255.255.255");
 
 		public int broadcastPort = NetworkTransport.Port("FN_DISCOVERY_PORT", 47777);
-		public int broadcastInterval = 1000;
-		public string broadcastData = "HELLO";
+		const int broadcastInterval = 1000;
+		const string broadcastData = "HELLO";
 
 		Socket socket;
 		byte[] payload;

@@ -9,7 +9,7 @@ namespace UnityEngine.Networking
 		public int networkPort = NetworkTransport.Port("FN_NETWORK_PORT", 7777);
 		public bool dontDestroyOnLoad = true;
 		public LogFilter.FilterLevel logLevel = LogFilter.FilterLevel.Info;
-		public NetworkClient client;
+		NetworkClient client;
 
 		// The hooks run before the connection is made, so handlers registered in OnStartClient are in time.
 		public NetworkClient StartClient()
@@ -21,7 +21,7 @@ namespace UnityEngine.Networking
 			return client;
 		}
 
-		public virtual NetworkClient StartHost()
+		public NetworkClient StartHost()
 		{
 			if (!NetworkServer.Listen(networkPort))
 			{
