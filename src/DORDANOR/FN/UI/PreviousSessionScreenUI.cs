@@ -7,6 +7,7 @@ using DORDANOR.Utilities.ObjectPooling;
 using DORDANOR.Utilities.Singletons;
 using DORDANOR.Utilities.XML;
 using I2.Loc;
+using ScriptLocalization = I2.Loc.ScriptLocalization.ScriptAccess;
 using System;
 using System.Collections;
 using System.Collections.Generic;
