@@ -29,7 +29,7 @@ namespace I2.Loc
             LocalizationManager.OnLocalizeEvent -= OnLocalize;
         }
 
-        public void OnLocalize()
+        private void OnLocalize()
         {
             if (target == null) { target = LocalizationManager.CreateTarget(this); }
             if (target == null) { return; }

@@ -1,7 +1,7 @@
 using I2.Loc;
 using Xunit;
 
-public class LocalizationTests
+public class LocalizationTests : PlayerTest
 {
     [Fact]
     public void LanguageChangeTranslatesTermsAndRaisesOnLocalizeEvent()
