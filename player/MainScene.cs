@@ -1,4 +1,9 @@
 // The main scene, which the repository does not hold: its root objects and the components on them.
+using DORDANOR.Art.UI;
+using DORDANOR.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
 namespace FNPlayer
 {
     public static class MainScene
@@ -9,6 +14,10 @@ namespace FNPlayer
         /// </summary>
         public static void Load()
         {
+            SceneBuilder.CreateRoot("EventSystem", typeof(EventSystem));
+            SceneBuilder.CreateRoot("Popups", typeof(UIPopupManager));
+            SceneBuilder.CreateRoot("Notifications", typeof(UINotificationManager));
+            SceneBuilder.CreateRoot("Tooltips", typeof(UITooltipManager));
         }
     }
 }

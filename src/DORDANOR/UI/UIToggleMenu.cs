@@ -175,7 +175,7 @@ namespace DORDANOR.UI
                     this.menuScrollRect.horizontalNormalizedPosition = 0f;
                     this.menuScrollRect.verticalNormalizedPosition = 1f;
                 }
-            });
+            }, null, null, null);
             this.isOpen = true;
         }
 

@@ -392,7 +392,7 @@ namespace DORDANOR.UI
 		/// Hides the tooltip.
 		/// </summary>
 		/// <param name="stopMoving">Should the tooltip stop moving before fading?</param>
-		public void Hide(bool stopMoving)
+		public void Hide(bool stopMoving = true)
 		{
 			// Alpha 0 means the tooltip is still waiting out its activation delay, or was never
 			// shown. It is closed straight away, since there is nothing to fade.

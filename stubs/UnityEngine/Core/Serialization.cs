@@ -80,6 +80,9 @@ namespace UnityEngine
 
 		private static void Wire(Component component, FieldInfo field, int depth)
 		{
+			// A field hidden from the Inspector is never set in a scene: the scripts fill it at run time.
+			if (field.IsDefined(typeof(HideInInspector)))
+				return;
 			Type type = field.FieldType;
 			Type element = ElementType(type);
 			object value = field.GetValue(component);

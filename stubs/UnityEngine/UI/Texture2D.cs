@@ -5,178 +5,188 @@ using StbImageWriteSharp;
 
 namespace UnityEngine
 {
-    public enum TextureFormat
-    {
-        Alpha8 = 1,
-        RGB24 = 3,
-        RGBA32 = 4
-    }
+	public enum TextureFormat
+	{
+		Alpha8 = 1,
+		RGB24 = 3,
+		RGBA32 = 4
+	}
 
-    public enum FilterMode
-    {
-        Point,
-        Bilinear,
-        Trilinear
-    }
+	public enum FilterMode
+	{
+		Point,
+		Bilinear,
+		Trilinear
+	}
 
-    public enum TextureWrapMode
-    {
-        Repeat,
-        Clamp,
-        Mirror,
-        MirrorOnce
-    }
+	public enum TextureWrapMode
+	{
+		Repeat,
+		Clamp,
+		Mirror,
+		MirrorOnce
+	}
 
-    public class Texture : Object
-    {
-        public virtual int width { get; protected set; }
-        public virtual int height { get; protected set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-    }
+	public class Texture : Object
+	{
+		public virtual int width { get; protected set; }
+		public virtual int height { get; protected set; }
+		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+		public TextureWrapMode wrapMode { get; set; }
+	}
 
-    /// <summary>
-    /// Pixels are stored row by row from the bottom row up, as Unity stores them. An Alpha8
-    /// texture keeps only alpha and reads back white; an RGB24 texture reads back opaque.
-    /// </summary>
-    public sealed class Texture2D : Texture
-    {
-        private Color32[] pixels;
+	/// <summary>
+	/// Pixels are stored row by row from the bottom row up, as Unity stores them. An Alpha8
+	/// texture keeps only alpha and reads back white; an RGB24 texture reads back opaque.
+	/// </summary>
+	public sealed class Texture2D : Texture
+	{
+		private Color32[] pixels;
+		private TextureFormat format;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
-        {
-        }
+		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true)
+		{
+		}
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false)
-        {
-        }
+		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false)
+		{
+		}
 
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
-        {
-            format = textureFormat;
-            Resize(width, height);
-        }
+		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+		{
+			format = textureFormat;
+			Resize(width, height);
+		}
 
-        public TextureFormat format { get; private set; }
+		/// <summary>Lets Resources read PNG and JPEG files as textures.</summary>
+		[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+		private static void ReadImagesAsResources()
+		{
+			Resources.imageLoader = file =>
+			{
+				Texture2D texture = new Texture2D(2, 2);
+				return texture.Load(File.ReadAllBytes(file)) ? texture : null;
+			};
+		}
 
-        public Color GetPixel(int x, int y)
-        {
-            x = Mathf.Clamp(x, 0, width - 1);
-            y = Mathf.Clamp(y, 0, height - 1);
-            return pixels[y * width + x];
-        }
+		public Color GetPixel(int x, int y)
+		{
+			x = Mathf.Clamp(x, 0, width - 1);
+			y = Mathf.Clamp(y, 0, height - 1);
+			return pixels[y * width + x];
+		}
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= width || y >= height)
-                return;
-            pixels[y * width + x] = Stored(color);
-        }
+		public void SetPixel(int x, int y, Color color)
+		{
+			if (x < 0 || y < 0 || x >= width || y >= height)
+				return;
+			pixels[y * width + x] = Stored(color);
+		}
 
-        public Color32[] GetPixels32()
-        {
-            return (Color32[])pixels.Clone();
-        }
+		public Color32[] GetPixels32()
+		{
+			return (Color32[])pixels.Clone();
+		}
 
-        public void SetPixels32(Color32[] colors)
-        {
-            for (int i = 0; i < pixels.Length && i < colors.Length; i++)
-                pixels[i] = Stored(colors[i]);
-        }
+		public void SetPixels32(Color32[] colors)
+		{
+			for (int i = 0; i < pixels.Length && i < colors.Length; i++)
+				pixels[i] = Stored(colors[i]);
+		}
 
-        /// <summary>Uploads to the graphics card in Unity; the pixels here are already where they are read.</summary>
-        public void Apply()
-        {
-        }
+		/// <summary>Uploads to the graphics card in Unity; the pixels here are already where they are read.</summary>
+		public void Apply()
+		{
+		}
 
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
-        {
-        }
+		public void Apply(bool updateMipmaps, bool makeNoLongerReadable)
+		{
+		}
 
-        internal void Resize(int width, int height)
-        {
-            this.width = width;
-            this.height = height;
-            pixels = new Color32[width * height];
-        }
+		internal void Resize(int width, int height)
+		{
+			this.width = width;
+			this.height = height;
+			pixels = new Color32[width * height];
+		}
 
-        private Color32 Stored(Color32 color)
-        {
-            if (format == TextureFormat.Alpha8)
-                return new Color32(255, 255, 255, color.a);
-            if (format == TextureFormat.RGB24)
-                return new Color32(color.r, color.g, color.b, 255);
-            return color;
-        }
+		private Color32 Stored(Color32 color)
+		{
+			if (format == TextureFormat.Alpha8)
+				return new Color32(255, 255, 255, color.a);
+			if (format == TextureFormat.RGB24)
+				return new Color32(color.r, color.g, color.b, 255);
+			return color;
+		}
 
-        /// <summary>Decodes a PNG or JPEG into this texture, which takes the image's size; false when the data is no image.</summary>
-        internal bool Load(byte[] data)
-        {
-            ImageResult image;
-            try
-            {
-                image = ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
-            }
-            catch (System.Exception)
-            {
-                return false;
-            }
-            format = TextureFormat.RGBA32;
-            Resize(image.Width, image.Height);
-            for (int y = 0; y < height; y++)
-            {
-                for (int x = 0; x < width; x++)
-                {
-                    int i = ((height - 1 - y) * width + x) * 4;
-                    pixels[y * width + x] = new Color32(image.Data[i], image.Data[i + 1], image.Data[i + 2], image.Data[i + 3]);
-                }
-            }
-            return true;
-        }
+		/// <summary>Decodes a PNG or JPEG into this texture, which takes the image's size; false when the data is no image.</summary>
+		internal bool Load(byte[] data)
+		{
+			ImageResult image;
+			try
+			{
+				image = ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+			}
+			catch (System.Exception)
+			{
+				return false;
+			}
+			format = TextureFormat.RGBA32;
+			Resize(image.Width, image.Height);
+			for (int y = 0; y < height; y++)
+			{
+				for (int x = 0; x < width; x++)
+				{
+					int i = ((height - 1 - y) * width + x) * 4;
+					pixels[y * width + x] = new Color32(image.Data[i], image.Data[i + 1], image.Data[i + 2], image.Data[i + 3]);
+				}
+			}
+			return true;
+		}
 
-        /// <summary>The pixels as RGBA bytes, top row first.</summary>
-        internal byte[] TopDownRgba()
-        {
-            byte[] data = new byte[width * height * 4];
-            for (int y = 0; y < height; y++)
-            {
-                for (int x = 0; x < width; x++)
-                {
-                    Color32 c = pixels[y * width + x];
-                    int i = ((height - 1 - y) * width + x) * 4;
-                    data[i] = c.r;
-                    data[i + 1] = c.g;
-                    data[i + 2] = c.b;
-                    data[i + 3] = c.a;
-                }
-            }
-            return data;
-        }
-    }
+		/// <summary>The pixels as RGBA bytes, top row first.</summary>
+		internal byte[] TopDownRgba()
+		{
+			byte[] data = new byte[width * height * 4];
+			for (int y = 0; y < height; y++)
+			{
+				for (int x = 0; x < width; x++)
+				{
+					Color32 c = pixels[y * width + x];
+					int i = ((height - 1 - y) * width + x) * 4;
+					data[i] = c.r;
+					data[i + 1] = c.g;
+					data[i + 2] = c.b;
+					data[i + 3] = c.a;
+				}
+			}
+			return data;
+		}
+	}
 
-    public static class ImageConversion
-    {
-        public static bool LoadImage(this Texture2D tex, byte[] data)
-        {
-            return tex.Load(data);
-        }
+	public static class ImageConversion
+	{
+		public static bool LoadImage(this Texture2D tex, byte[] data)
+		{
+			return tex.Load(data);
+		}
 
-        public static byte[] EncodeToPNG(this Texture2D tex)
-        {
-            using (MemoryStream stream = new MemoryStream())
-            {
-                new ImageWriter().WritePng(tex.TopDownRgba(), tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
-                return stream.ToArray();
-            }
-        }
+		public static byte[] EncodeToPNG(this Texture2D tex)
+		{
+			using (MemoryStream stream = new MemoryStream())
+			{
+				new ImageWriter().WritePng(tex.TopDownRgba(), tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream);
+				return stream.ToArray();
+			}
+		}
 
-        public static byte[] EncodeToJPG(this Texture2D tex)
-        {
-            using (MemoryStream stream = new MemoryStream())
-            {
-                new ImageWriter().WriteJpg(tex.TopDownRgba(), tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream, 75);
-                return stream.ToArray();
-            }
-        }
-    }
+		public static byte[] EncodeToJPG(this Texture2D tex)
+		{
+			using (MemoryStream stream = new MemoryStream())
+			{
+				new ImageWriter().WriteJpg(tex.TopDownRgba(), tex.width, tex.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, stream, 75);
+				return stream.ToArray();
+			}
+		}
+	}
 }
