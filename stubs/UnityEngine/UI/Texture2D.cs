@@ -1,4 +1,4 @@
-// Stands in for UnityEngine Texture, Texture2D, TextureFormat, FilterMode, TextureWrapMode and ImageConversion: a texture holds its pixels; PNG/JPEG go through StbImageSharp and StbImageWriteSharp.
+// Stands in for UnityEngine Texture, Texture2D, TextureFormat, FilterMode, TextureWrapMode and ImageConversion, and reads PNG/JPEG resources for Resources: a texture holds its pixels; PNG/JPEG go through StbImageSharp and StbImageWriteSharp.
 using System.IO;
 using StbImageSharp;
 using StbImageWriteSharp;
@@ -56,17 +56,6 @@ namespace UnityEngine
 		{
 			format = textureFormat;
 			Resize(width, height);
-		}
-
-		/// <summary>Lets Resources read PNG and JPEG files as textures.</summary>
-		[RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
-		private static void ReadImagesAsResources()
-		{
-			Resources.imageLoader = file =>
-			{
-				Texture2D texture = new Texture2D(2, 2);
-				return texture.Load(File.ReadAllBytes(file)) ? texture : null;
-			};
 		}
 
 		public Color GetPixel(int x, int y)
@@ -161,6 +150,17 @@ namespace UnityEngine
 				}
 			}
 			return data;
+		}
+	}
+
+	public static partial class Resources
+	{
+		/// <summary>Reads a PNG or JPEG file as a texture of the image's size.</summary>
+		static partial void LoadImage(string file, ref Object texture)
+		{
+			Texture2D image = new Texture2D(2, 2);
+			if (image.Load(File.ReadAllBytes(file)))
+				texture = image;
 		}
 	}
 
