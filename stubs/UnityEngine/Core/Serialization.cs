@@ -104,14 +104,14 @@ namespace UnityEngine
 				field.SetValue(component, Reference(component, field.Name, type, depth, false));
 		}
 
-		/// <summary>The same object's component, else a new child named after the field; for an asset a blank one.</summary>
+		/// <summary>The same object's component, else a new child named after the field; for an asset the resource "&lt;component type&gt;/&lt;field&gt;" if there is one, else a blank one.</summary>
 		private static Object Reference(Component owner, string fieldName, Type type, int depth, bool inList)
 		{
 			if (type.IsAbstract || type.IsInterface || type == typeof(Object) || type == typeof(Component))
 				return null;
 			bool child = type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
 			if (!child && typeof(ScriptableObject).IsAssignableFrom(type))
-				return ScriptableObject.CreateInstance(type);
+				return Resources.Load(owner.GetType().Name + "/" + fieldName, type) ?? ScriptableObject.CreateInstance(type);
 			if (!child)
 				return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(null) as Object;
 			if (!inList && !typeof(Transform).IsAssignableFrom(type) && type != typeof(GameObject) && owner.GetComponent(type) != null)

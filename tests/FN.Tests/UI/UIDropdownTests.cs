@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using DORDANOR.UI;
+using DORDANOR.Utilities.ObjectPooling;
 using UnityEngine;
 using Xunit;
 
@@ -18,13 +19,22 @@ public class UIDropdownTests : PlayerTest
 		dropdown.AddItem("Prone", false);
 		dropdown.AddItem("Kneeling", false);
 		dropdown.AddItem("Standing", true);
-		dropdown.SelectItem("Prone");
+		dropdown.Open();
+		List<UIDropdownEntry> entries = dropdown.DropdownEntrySelector.DropdownEntries;
+
+		Assert.True(dropdown.DropdownEntrySelector.IsOpen);
+		Assert.NotNull(ObjectPoolManager.Instance.GetObjectPoolFromGameObject(entries[0].gameObject));
+		Assert.Equal(new[] { "Prone", "Kneeling", "Standing" }, entries.Select(entry => entry.Text));
+		Assert.Equal(new[] { false, false, true }, entries.Select(entry => entry.Toggle.isOn));
+
+		entries[0].Toggle.isOn = true;
+		Assert.False(dropdown.DropdownEntrySelector.IsOpen);
+
 		dropdown.SelectItem(1);
 		dropdown.UnselectItem("Prone");
 
 		Assert.Equal(new[] { "2", "2,0", "0,1", "1" }, indexes);
 		Assert.Equal(new[] { "Standing", "Standing,Prone", "Prone,Kneeling", "Kneeling" }, items);
-		Assert.Equal(new[] { "Kneeling" }, dropdown.SelectedItems.Select(item => item.Text));
-		Assert.False(dropdown.Items[2].IsSelected);
+		Assert.Equal(new[] { false, true, false }, entries.Select(entry => entry.Toggle.isOn));
 	}
 }
