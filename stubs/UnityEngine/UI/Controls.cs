@@ -30,20 +30,21 @@ namespace UnityEngine.UI
 		[SerializeField] private CharacterValidation m_CharacterValidation = CharacterValidation.None;
 		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-		[SerializeField] private Graphic m_Placeholder;
+		/// <summary>A Text, as on the input field Unity creates, so that the scene wiring gives it one.</summary>
+		[SerializeField] private Text m_Placeholder;
 		private OnValidateInput m_OnValidateInput;
 		private int m_CaretPosition;
 		private int m_CaretSelectPosition;
 		private bool m_AllowInput;
 
-		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
-		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } }
+		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } }
 		public OnValidateInput onValidateInput { get { return m_OnValidateInput; } set { m_OnValidateInput = value; } }
 		public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; } }
-		public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; } }
-		public int caretPosition { get { return m_CaretSelectPosition; } set { m_CaretPosition = m_CaretSelectPosition = Mathf.Clamp(value, 0, m_Text.Length); } }
-		public int selectionAnchorPosition { get { return m_CaretPosition; } set { m_CaretPosition = Mathf.Clamp(value, 0, m_Text.Length); } }
-		public int selectionFocusPosition { get { return m_CaretSelectPosition; } set { m_CaretSelectPosition = Mathf.Clamp(value, 0, m_Text.Length); } }
+		public Graphic placeholder { get { return m_Placeholder; } }
+		public int caretPosition { get { return m_CaretSelectPosition; } }
+		public int selectionAnchorPosition { get { return m_CaretPosition; } }
+		public int selectionFocusPosition { get { return m_CaretSelectPosition; } }
 
 		public string text
 		{
@@ -114,8 +115,8 @@ namespace UnityEngine.UI
 		[SerializeField] private RectTransform m_HandleRect;
 		[SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
-		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; } }
+		public SliderEvent onValueChanged { get { return m_OnValueChanged; } }
+		public RectTransform handleRect { get { return m_HandleRect; } }
 
 		/// <summary>Clamped to the range; onValueChanged is raised when it changes.</summary>
 		public float value
@@ -159,18 +160,18 @@ namespace UnityEngine.UI
 		[SerializeField] private List<OptionData> m_Options = new List<OptionData>();
 		[SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-		public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public List<OptionData> options { get { return m_Options; } set { m_Options = value; } }
+		public DropdownEvent onValueChanged { get { return m_OnValueChanged; } }
+		public List<OptionData> options { get { return m_Options; } }
 
-		/// <summary>Clamped to the options; onValueChanged is raised when it changes.</summary>
+		/// <summary>Clamped to the options (without options it stays); onValueChanged is raised when it changes.</summary>
 		public int value
 		{
 			get { return m_Value; }
 			set
 			{
-				int newValue = Mathf.Clamp(value, 0, m_Options.Count - 1);
-				if (m_Value == newValue)
+				if (m_Value == value || m_Options.Count == 0)
 					return;
+				int newValue = Mathf.Clamp(value, 0, m_Options.Count - 1);
 				m_Value = newValue;
 				m_OnValueChanged.Invoke(m_Value);
 			}
@@ -198,7 +199,7 @@ namespace UnityEngine.UI
 		private Scrollbar m_VerticalScrollbar;
 		private Vector2 m_PrevPosition = new Vector2(0f, 1f);
 
-		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } }
 		public Scrollbar horizontalScrollbar { get { return m_HorizontalScrollbar; } set { m_HorizontalScrollbar = value; } }
 		public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { m_VerticalScrollbar = value; } }
 

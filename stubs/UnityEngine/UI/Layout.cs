@@ -25,9 +25,9 @@ namespace UnityEngine
 		}
 
 		public int left { get { return m_Left; } set { m_Left = value; } }
-		public int right { get { return m_Right; } set { m_Right = value; } }
-		public int top { get { return m_Top; } set { m_Top = value; } }
-		public int bottom { get { return m_Bottom; } set { m_Bottom = value; } }
+		public int right { get { return m_Right; } }
+		public int top { get { return m_Top; } }
+		public int bottom { get { return m_Bottom; } }
 	}
 }
 

@@ -66,7 +66,7 @@ namespace UnityEngine.UI
 
 		[SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
-		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+		public ButtonClickedEvent onClick { get { return m_OnClick; } }
 	}
 
 	public class Toggle : Selectable
@@ -77,7 +77,7 @@ namespace UnityEngine.UI
 		[SerializeField] private ToggleEvent m_OnValueChanged = new ToggleEvent();
 		private ToggleGroup m_Group;
 
-		public ToggleEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
+		public ToggleEvent onValueChanged { get { return m_OnValueChanged; } }
 
 		public bool isOn
 		{
