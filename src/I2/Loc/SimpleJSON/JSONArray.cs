@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 
-namespace I2.Loc.SimpleJSON
+namespace SimpleJSON
 {	
 	public class JSONArray : JSONNode, IEnumerable
 	{	
