@@ -619,7 +619,7 @@ namespace Assets.Source.Data
 
             XmlElement element = (XmlElement)sesstionInfoElement.GetElementsByTagName("Date").Item(0);
             if (element != null)
-                session.Date = element.Value;
+                session.Date = element.InnerText;
         }
 
         /// <summary>

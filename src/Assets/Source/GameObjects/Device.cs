@@ -3,10 +3,8 @@ using UnityEngine;
 using DORDANOR.Utilities.Headers;
 using System.Collections.Generic;
 using System.Linq;
-using Boomlagoon.JSON;
 using DORDANOR.Utilities.Coroutines;
 using System.Collections;
-using DORDANOR.Utilities.Events;
 using DORDANOR.Utilities.Singletons;
 using Assets.Source.Managers;
 using Assets.Source.Managers.DeviceManager;
@@ -155,7 +153,7 @@ namespace Assets.Source.GameObjects
         private ArrayList mTrainingFrames = new ArrayList();
         private ZALDATODataTypeJSON mJSONTrainingFrames = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
 
-        public enum Connection { USB, Bluetooth, NoConnection };
+        public enum Connection { USB, Bluetooth, NoConnection, UsbCDC = USB };
         private Connection connectionStatus = Connection.NoConnection;
 
         public event System.Action<Device, Connection> OnConnectionStatusChanged;

@@ -1,4 +1,3 @@
-using Boomlagoon.JSON;
 using DORDANOR.Utilities;
 using DORDANOR.Utilities.Singletons;
 using UnityEngine;

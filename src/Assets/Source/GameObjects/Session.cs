@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Assets.DataType;
-using Assets.Source.Controllers.TrainingScene;
 using Assets.Source.GameObjects.Hardware;
 using Newtonsoft.Json;
-using DORDANOR.FN.Global;
-using DORDANOR.FN.ScopedSimulation;
 using DORDANOR.FN.UI;
-using DORDANOR.FN.Global.Json.KeyValuesArrays;
 using UnityEngine;
 using DORDANOR.Utilities.Singletons;
 using Assets.Source.Managers.DeviceManager;
@@ -50,7 +46,8 @@ namespace Assets.Source.GameObjects {
 
         public enum SessionType {
             PreviousSession,
-            NewSession
+            NewSession,
+            NoSession
         };
         public SessionType Type {
             get {

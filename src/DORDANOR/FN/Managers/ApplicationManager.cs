@@ -1,12 +1,7 @@
-using DG.Tweening;
 using DORDANOR.Art.UI;
-using DORDANOR.Install;
 using DORDANOR.UI;
-using DORDANOR.Updater;
-using DORDANOR.Utilities.Helpers;
 using DORDANOR.Utilities.Singletons;
 using I2.Loc;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -1,7 +1,7 @@
 using Assets.Source.GameObjects;
 using DORDANOR.Utilities.Coroutines;
 using DORDANOR.Utilities.Singletons;
-using Shooter;
+using static Assets.Source.GameObjects.Shooter;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using System;
 using Assets.Source.GameObjects;
 
 using DORDANOR.UI;
-using DORDANOR.UI.Collections;
 
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using Assets.Source.GameObjects;
-using Game.UI;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
@@ -371,7 +370,7 @@ namespace DORDANOR.FN.UI
             float points = shot.points.Count;
 
             // position the starting edge
-            float adjustedX = 1.0f - (((shot.GetShotDuration(reverse: false) + 1) / 4.0f));
+            float adjustedX = 1.0f - (((shot.GetShotDuration(includeFollowThrough: false) + 1) / 4.0f));
             xShotTraceContainer.anchorMin = new Vector2(adjustedX, xShotTraceContainer.anchorMin.y);
             xShotTraceContainer.anchorMax = new Vector2(adjustedX, xShotTraceContainer.anchorMax.y);
 
@@ -379,7 +378,7 @@ namespace DORDANOR.FN.UI
             yShotTraceContainer.anchorMax = new Vector2(adjustedX, yShotTraceContainer.anchorMax.y);
 
             // determine shot duration in px
-            float step = (shot.GetShotDuration (reverse: true) / 4.0f) * graphContainer.rect.width / shot.points.Count;
+            float step = (shot.GetShotDuration (includeFollowThrough: true) / 4.0f) * graphContainer.rect.width / shot.points.Count;
 
 
             // calculate the aim panels starting at the hit and ending at the follow through

@@ -5,7 +5,6 @@ using DORDANOR.Utilities.ObjectPooling;
 using DORDANOR.Utilities.Singletons;
 using System.Collections;
 using System.Collections.Generic;
-using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -460,8 +459,8 @@ namespace DORDANOR.FN.UI
 
             // Frame positions are divided by 25.4, the millimetres in an inch, and every position
             // drawn here goes through the same division, so all markers and traces share units.
-            float x = frame.PositionX / 25.4f;
-            float y = frame.PositionY / 25.4f;
+            float x = (float)frame.PositionX / 25.4f;
+            float y = (float)frame.PositionY / 25.4f;
 
             // Signal and angle errors hide both the aim point and the off-screen arrow. A measure
             // error alone hides the aim point but keeps the arrow pointing toward the raw

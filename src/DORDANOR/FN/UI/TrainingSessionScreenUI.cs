@@ -10,7 +10,7 @@ using UnityEngine.Networking;
 using Assets.Source.GameObjects;
 using DORDANOR.Utilities;
 using UnityEngine.UI;
-using Shooter;
+using static Assets.Source.GameObjects.Shooter;
 using DORDANOR.FN.Managers;
 using DORDANOR.Networking.Core;
 

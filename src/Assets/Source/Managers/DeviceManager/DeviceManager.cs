@@ -22,6 +22,7 @@ using Debug = UnityEngine.Debug;
 
 namespace Assets.Source.Managers.DeviceManager
 {
+    using Target = Assets.Source.GameObjects.Target;
     internal class DeviceManager : MonoBehaviourSingleton<Managers.DeviceManager.DeviceManager>
     {
         #region DELEGATES
