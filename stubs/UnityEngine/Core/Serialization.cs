@@ -30,7 +30,7 @@ namespace UnityEngine
 		internal static Type ElementType(Type type)
 		{
 			if (type.IsArray)
-				return type.GetElementType();
+				return type.GetArrayRank() == 1 ? type.GetElementType() : null;
 			return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
 		}
 
