@@ -1,2 +1,2 @@
-namespace UnityEngine { public class Placeholder { } }
-namespace UnityEngine.UI { public class Placeholder { } }
+// Keeps the namespace UnityEngine.UI until the UI stand-in fills it (delete then).
+namespace UnityEngine.UI { internal class Placeholder { } }
