@@ -7,10 +7,10 @@ using Newtonsoft.Json.Linq;
 
 namespace UnityEngine
 {
-	public static class Resources
+	public static partial class Resources
 	{
-		/// <summary>Reads a PNG or JPEG file into a texture; the UI stand-in's Texture2D sets it.</summary>
-		internal static Func<string, Object> imageLoader;
+		/// <summary>Reads a PNG or JPEG file into a Texture2D; the UI stand-in, which has the texture, implements it.</summary>
+		static partial void LoadImage(string file, ref Object texture);
 
 		private static Dictionary<string, List<string>> files;
 		private static readonly Dictionary<string, Object> loaded = new Dictionary<string, Object>();
@@ -70,7 +70,7 @@ namespace UnityEngine
 					asset = new TextAsset(File.ReadAllText(file));
 					break;
 				case ".png": case ".jpg":
-					asset = imageLoader?.Invoke(file);
+					LoadImage(file, ref asset);
 					break;
 				case ".prefab":
 					GameObject prefab = Prefab(JObject.Parse(File.ReadAllText(file)));
@@ -99,7 +99,7 @@ namespace UnityEngine
 				string typeName = entry.Type == JTokenType.String ? (string)entry : (string)entry["type"];
 				Type type = Reflection.FindType(typeName) ?? throw new TypeLoadException("No component type " + typeName);
 				Component component = prefab.GetComponent(type) is Component existing && type == existing.GetType() ? existing : prefab.AddComponent(type);
-				if (entry["fields"] is JObject fields)
+				if ((entry as JObject)?["fields"] is JObject fields)
 					JsonUtility.Read(fields, component, Load);
 			}
 			foreach (JObject child in (json["children"] ?? new JArray()).OfType<JObject>())
