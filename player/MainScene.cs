@@ -1,8 +1,12 @@
 // The main scene, which the repository does not hold: its root objects and the components on them.
+using System.Linq;
+using Assets.Source.Managers.DeviceManager;
 using DORDANOR.Art.UI;
+using DORDANOR.FN.UI;
 using DORDANOR.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 
 namespace FNPlayer
 {
@@ -18,6 +22,50 @@ namespace FNPlayer
             SceneBuilder.CreateRoot("Popups", typeof(UIPopupManager));
             SceneBuilder.CreateRoot("Notifications", typeof(UINotificationManager));
             SceneBuilder.CreateRoot("Tooltips", typeof(UITooltipManager));
+            SceneBuilder.CreateRoot("Devices", typeof(DeviceManager));
+
+            // The screens are the UIManager's children; the device status and quit buttons sit on
+            // the main menu.
+            GameObject ui = SceneBuilder.CreateRoot("UI", typeof(UIManager));
+            Transform mainMenu = ui.GetComponentInChildren<MainMenuScreenUI>(true).transform;
+            SceneBuilder.CreateRoot("DeviceStatusButton", typeof(Button), typeof(DeviceStatusButtonUI)).transform.SetParent(mainMenu, false);
+            SceneBuilder.CreateRoot("QuitButton", typeof(Button), typeof(QuitApplicationButtonUI)).transform.SetParent(mainMenu, false);
+            SetUpSettingsScreen(ui.GetComponentInChildren<ApplicationSettingsScreenUI>(true).transform);
+        }
+
+        /// <summary>
+        /// What the scene's settings screen holds: its inputs, toggles and sliders at the values
+        /// its getters fall back to, and its dropdowns' items (the languages of the language data).
+        /// </summary>
+        private static void SetUpSettingsScreen(Transform screen)
+        {
+            string[][] inputs =
+            {
+                new[] { "autoPauseValueInput", "10" }, new[] { "sleepTimeoutInput", "5" }, new[] { "sleepAngleInput", "25" },
+                new[] { "roundAmountInput", "25" }, new[] { "shotRejectionAngleInput", "20" }, new[] { "cockingDelayInput", "0.5" }
+            };
+            foreach (string[] input in inputs)
+                Widget<InputField>(screen, input[0]).text = input[1];
+            foreach (string toggle in new[] { "startDeviceAutomaticallyToggle", "clearDeviceAfterDownloadToggle", "displayHitMissToggle", "playSoundToggle", "hitIndicationBeamToggle", "autoSleepAwakeToggle" })
+                Widget<Toggle>(screen, toggle).isOn = true;
+            foreach (string slider in new[] { "triggerSensitivitySlider", "volumeSlider" })
+                Widget<Slider>(screen, slider).value = 0.5f;
+            AddItems(screen, "skillLevelDropdown", "Unqualified", "Marksman", "Expert");
+            AddItems(screen, "bodyPositionDropdown", "Standing", "Kneeling", "Sitting", "Prone");
+            AddItems(screen, "languageDropdown", "English", "Spanish", "French");
+            AddItems(screen, "shotSummaryUnitOfMeasureDropdown", "mm", "inch");
+        }
+
+        private static void AddItems(Transform screen, string dropdown, params string[] items)
+        {
+            foreach (string item in items)
+                Widget<UIDropdown>(screen, dropdown).AddItem(item, item, false);
+        }
+
+        /// <summary>The screen's widget the scene wiring named after its field.</summary>
+        private static T Widget<T>(Transform screen, string field) where T : Component
+        {
+            return screen.GetComponentsInChildren<T>(true).First(widget => widget.name == field);
         }
     }
 }

@@ -1,8 +1,6 @@
 using DORDANOR.Art.UI;
-using DORDANOR.Input;
 using DORDANOR.UI;
 using DORDANOR.Utilities.Coroutines;
-using DORDANOR.Utilities.Helpers;
 using DORDANOR.Utilities.Singletons;
 using I2.Loc;
 using System.IO;

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using DORDANOR.Utilities.Extensions;
 using Assets.Source.GameObjects;
 using Assets.Source.Managers.DeviceManager;
 

@@ -61,7 +61,7 @@ namespace DORDANOR.FN.UI
 
         protected override void OnInitialized()
         {
-            Close(calledFromOnSceneUnloaded: false);
+            Close(false);
         }
 
         protected override void OnOpened(bool calledFromOnEnable)

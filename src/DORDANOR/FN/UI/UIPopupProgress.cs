@@ -1,6 +1,5 @@
 using System;
 using DORDANOR.Art.UI;
-using DORDANOR.Utilities.Helpers;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
