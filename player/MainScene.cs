@@ -23,6 +23,9 @@ namespace FNPlayer
             SceneBuilder.CreateRoot("Notifications", typeof(UINotificationManager));
             SceneBuilder.CreateRoot("Tooltips", typeof(UITooltipManager));
             SceneBuilder.CreateRoot("Devices", typeof(DeviceManager));
+            // The network manager is an instance of a prefab whose fields name the client and
+            // server prefabs it instantiates.
+            Object.Instantiate(Resources.Load("Networking/NetworkManager"));
 
             // The screens are the UIManager's children; the device status and quit buttons sit on
             // the main menu.

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Assets.Source.BLE;
 using Assets.Source.GameObjects;
-using Assets.Source.Logger;
 using DORDANOR.Networking.Messages;
 using DORDANOR.Networking.Objects;
 using DORDANOR.Utilities.Singletons;

@@ -1,7 +1,5 @@
-using DORDANOR.Models.Measurements.Shot;
 using System.Collections.Generic;
 using Assets.Source.GameObjects;
-using Assets.Source.Mobile.UIKit;
 
 namespace DORDANOR.Networking.Messages
 {
