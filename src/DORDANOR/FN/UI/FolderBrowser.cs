@@ -273,7 +273,7 @@ namespace DORDANOR.FN.UI
 
           // Drives keep their full root path as the name, since Path.GetFileName of a drive root
           // has no file name part.
-          component.Initialize(this, (bool) (num != 0) ? str : Path.GetFileName(str), str, hierarchyLevel + 1);
+          component.Initialize(this, (bool) (num != 0) ? str : Path.GetFileName(str), str, hierarchyLevel + 1, true);
           this.folderEntries.Add(component);
         }
       }

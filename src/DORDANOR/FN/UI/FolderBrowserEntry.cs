@@ -7,7 +7,6 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 namespace DORDANOR.FN.UI {

@@ -1,7 +1,6 @@
 using DORDANOR.Utilities.ObjectPooling;
 using UnityEngine;
 using UnityEngine.UI;
-using DORDANOR.Utilities.Extensions;
 
 namespace DORDANOR.FN.UI {
     /// <summary>

@@ -3,10 +3,8 @@ using DORDANOR.Utilities.Singletons;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using DORDANOR.Utilities.Extensions;
 using DORDANOR.UI;
 using Assets.Source.GameObjects;
-using Assets.Source.Managers.Network;
 using System.IO;
 
 namespace DORDANOR.FN.UI {
