@@ -1,0 +1,161 @@
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
+using Assets.Source.Data;
+using Assets.Source.GameObjects;
+using DORDANOR.Art.UI;
+using DORDANOR.FN.UI;
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class DeviceManagerTests : StartedPlayerTest
+{
+	/// <summary>The simulated sensor's test-only call: the link on the port drops and the failure callback fires.</summary>
+	[DllImport("FN_DEVICE_INTERFACE_LAYER")]
+	private static extern int SIM_DropPort(string comPort);
+
+	private int statusChanges;
+
+	public DeviceManagerTests()
+	{
+		Devices.OnDeviceStatusChanged += () => statusChanges++;
+	}
+
+	private static int FrameCount(string framesJson)
+	{
+		return Regex.Matches(framesJson, "\"ShotNumber\"").Count;
+	}
+
+	/// <summary>The sensor set up for a session as the new-session screen does it: a session on the device, one target.</summary>
+	private static void PrepareSession()
+	{
+		Sensor.DeviceSession.Device = Sensor;
+		Sensor.Target = ModelData.RingTarget();
+		Sensor.AllTargets.Add(Sensor.Target);
+	}
+
+	[Fact]
+	public void TheScanAfterTheSplashConnectsTheSensorAndEnablesANewSession()
+	{
+		RunUntil(() => MainMenu.IsOpen);
+		Assert.NotNull(OpenPopup<UIPopupProgress>());
+
+		StartWithSensor();
+
+		Assert.Equal(new[] { SensorPort }, Devices.Devices.Keys);
+		Assert.Equal("SIM-0001", Sensor.DeviceInfo.SerialNumber);
+		Assert.Equal(Device.Connection.Bluetooth, Sensor.ConnectionStatus);
+		Assert.Equal(1, statusChanges);
+		Assert.True(Widget<Button>(MainMenu, "newSessionButton").interactable);
+	}
+
+	[Fact]
+	public void TheDeviceStatusButtonCountsTheSensorAndItsPopupListsIt()
+	{
+		StartWithSensor();
+		Assert.Equal("1", Widget<Text>(MainMenu, "deviceCountText").text);
+
+		Widget<Button>(MainMenu, "DeviceStatusButton").onClick.Invoke();
+		PopupDeviceStatus popup = OpenPopup<PopupDeviceStatus>();
+		RunUntil(() => popup.GetComponentsInChildren<ConnectionStatusDeviceEntry>().Any(), 2f);
+
+		ConnectionStatusDeviceEntry entry = popup.GetComponentsInChildren<ConnectionStatusDeviceEntry>().Single();
+		Assert.Equal("SIM-0001", Widget<Text>(entry, "deviceIDText").text);
+		Assert.Equal(ScriptLocalization.ScriptAccess.BLUETOOTH, Widget<Text>(entry, "deviceStatusText").text);
+		Assert.False(Widget<Transform>(popup, "noDevicesFound").gameObject.activeSelf);
+	}
+
+	[Fact]
+	public void AnUploadIsAnsweredAtEachStageAndLeavesTheTargetOnTheSensor()
+	{
+		StartWithSensor();
+		PrepareSession();
+
+		Run(Devices.UploadTargets(null));
+
+		Assert.True(Sensor.ReadyForSession);
+		Target uploaded = Sensor.Target;
+		Sensor.downloadTargetFromDevice();
+		RunUntil(() => Sensor.Target != uploaded, 2f);
+		Assert.Equal(uploaded.TargetName, Sensor.Target.TargetName);
+	}
+
+	[Fact]
+	public void AnErrorReplyAbortsTheUpload()
+	{
+		StartWithSensor();
+		PrepareSession();
+		Sensor.disconnectDevice();
+
+		Run(Devices.UploadTargets(null));
+
+		Assert.True(Sensor.DeviceFailed);
+		Assert.False(Sensor.ReadyForSession);
+		Assert.False(Devices.ConnectionTimedOut);
+	}
+
+	[Fact]
+	public void StreamingStartsAndPausesWithTheSessionsCommunication()
+	{
+		StartWithSensor();
+		PrepareSession();
+		Sensor.getLiveTrainingData();
+
+		Sensor.DeviceSession.SetDeviceCommunicationMode(true);
+		EngineLoop.RunUntil(() => false, 1f);
+		int streamed = FrameCount(Sensor.getLiveTrainingData());
+		Sensor.DeviceSession.SetDeviceCommunicationMode(false);
+		EngineLoop.RunUntil(() => false, 0.3f);
+		Sensor.getLiveTrainingData();
+		EngineLoop.RunUntil(() => false, 0.5f);
+
+		Assert.InRange(streamed, 50, 90);
+		Assert.Equal(0, FrameCount(Sensor.getLiveTrainingData()));
+	}
+
+	[Fact]
+	public void ADownloadOfTheSensorsMemoryIsWrittenAsAShotFile()
+	{
+		StartWithSensor();
+		PrepareSession();
+		Run(Devices.UploadTargets(null));
+		Sensor.DeviceSession.SetDeviceCommunicationMode(true);
+		EngineLoop.RunUntil(() => false, 7f);
+		Sensor.DeviceSession.SetDeviceCommunicationMode(false);
+		string path = Path.Combine(Path.GetTempPath(), "Download.Shooter.shotfile.json");
+
+		Run(Devices.downloadPreviousSessionDLL(SensorPort));
+		Run(Devices.downloadTrainingFramesDLL(SensorPort));
+		Sensor.handleDownloadTrainingFrames(Devices.threadStrReturn);
+		ShotFile.WriteShotFileFromDownload(path, "Shooter", Sensor);
+
+		Session downloaded = ShotFile.ReadShotFile(path);
+		File.Delete(path);
+		Assert.InRange(Sensor.TrainingFrames.Count, 6 * 66, 8 * 66);
+		Assert.Equal("Downloaded Session", downloaded.Name);
+		Assert.Equal("Ring", downloaded.Shooters[0].Targets[0].TargetName);
+		Assert.NotEmpty(downloaded.Shooters[0].Shots);
+		Assert.NotEmpty(downloaded.Shooters[0].Shots[0].points);
+	}
+
+	[Fact]
+	public void ALostSensorIsRemovedAndBackedUpAndFoundAgainOnTheNextScan()
+	{
+		StartWithSensor();
+
+		Assert.Equal(1, SIM_DropPort(SensorPort));
+		RunUntil(() => Devices.Devices.Count == 0, 2f);
+
+		Assert.Equal(Device.Connection.NoConnection, Devices.LimboDevices["SIM-0001"].ConnectionStatus);
+		Assert.Equal(2, statusChanges);
+		Assert.Equal("0", Widget<Text>(MainMenu, "deviceCountText").text);
+
+		Run(UI.DeviceConnectionPopup());
+
+		Assert.Equal(new[] { SensorPort }, Devices.Devices.Keys);
+		Assert.Empty(Devices.LimboDevices);
+	}
+}
