@@ -1,0 +1,101 @@
+using System.IO;
+using System.Linq;
+using DORDANOR.Art.UI;
+using DORDANOR.Audio.AudioPlayer;
+using DORDANOR.UI;
+using I2.Loc;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ApplicationSettingsTests : StartedPlayerTest
+{
+	private static InputField SleepTimeout => Widget<InputField>(Settings, "sleepTimeoutInput");
+
+	private static void OpenSettings()
+	{
+		RunUntil(() => MainMenu.IsOpen);
+		Widget<Button>(MainMenu, "applicationSettingsButton").onClick.Invoke();
+		Assert.True(Settings.IsOpen);
+		Assert.False(MainMenu.IsOpen);
+	}
+
+	private static void Click(string button)
+	{
+		Widget<Button>(Settings, button).onClick.Invoke();
+	}
+
+	[Fact]
+	public void ApplyWritesTheSettingsPushesThemToTheSensorAndReturnsAndTheVolumeFollowsTheSlider()
+	{
+		StartWithSensor();
+		OpenSettings();
+		SleepTimeout.text = "7";
+		Widget<Toggle>(Settings, "playSoundToggle").isOn = false;
+		Widget<Slider>(Settings, "volumeSlider").value = 0.8f;
+		Assert.Equal(0.8f, AudioPlayer.Instance.volume);
+
+		Click("applyChangesButton");
+
+		Assert.Contains("sleepTimeout=\"7\"", File.ReadAllText(Settings.CurrentSettings));
+		Assert.Contains("volumeValue=\"0.8\"", File.ReadAllText(Settings.CurrentSettings));
+		Assert.Equal(7, Sensor.DeviceSession.SleepTimeout);
+		Assert.Equal(0, Sensor.DeviceSession.SoundEnabled);
+		Assert.False(Sensor.DeviceInfo.HitSoundBuzzer);
+		Assert.True(MainMenu.IsOpen);
+	}
+
+	[Fact]
+	public void CancelAsksToSaveOnlyAfterAChangeAndNoPutsTheSavedSettingsBack()
+	{
+		OpenSettings();
+		Click("cancelButton");
+		EngineLoop.RunFrames(2);
+		Assert.Empty(UIPopupManager.Instance.activePopups.OfType<UIPopupAlert>());
+		Assert.True(MainMenu.IsOpen);
+
+		OpenSettings();
+		SleepTimeout.text = "9";
+		Click("cancelButton");
+		UIPopupAlert alert = OpenPopup<UIPopupAlert>();
+		Assert.Equal(ScriptLocalization.ScriptAccess.SAVE_CHANGES.ToUpper(), alert.window.headerLabel);
+		alert.window.leftButton.onClick.Invoke();
+
+		Assert.Equal("5", SleepTimeout.text);
+		Assert.False(File.Exists(Settings.CurrentSettings));
+		Assert.True(MainMenu.IsOpen);
+	}
+
+	[Fact]
+	public void ResetPutsTheDefaultsIntoTheScreenOnly()
+	{
+		OpenSettings();
+		SleepTimeout.text = "7";
+		Click("applyChangesButton");
+		OpenSettings();
+
+		Click("resetToDefaultsButton");
+		OpenPopup<UIPopupAlert>().window.rightButton.onClick.Invoke();
+
+		Assert.Equal("5", SleepTimeout.text);
+		Assert.Contains("sleepTimeout=\"7\"", File.ReadAllText(Settings.CurrentSettings));
+		Assert.True(Settings.IsOpen);
+	}
+
+	[Fact]
+	public void TheLanguageDropdownSwitchesTheLanguage()
+	{
+		OpenSettings();
+		try
+		{
+			Widget<UIDropdown>(Settings, "languageDropdown").SelectItem("French");
+
+			Assert.Equal("French", LocalizationManager.CurrentLanguage);
+			Assert.Equal("Oui", ScriptLocalization.ScriptAccess.YES);
+		}
+		finally
+		{
+			LocalizationManager.CurrentLanguage = "English";
+		}
+	}
+}
