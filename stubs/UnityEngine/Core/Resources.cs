@@ -94,13 +94,14 @@ namespace UnityEngine
 		private static GameObject Prefab(JObject json, bool rect = false)
 		{
 			GameObject prefab = new GameObject((string)json["name"] ?? "", false, rect);
+			var fieldValues = new List<KeyValuePair<Component, JObject>>();
 			foreach (JToken entry in json["components"] ?? new JArray())
 			{
 				string typeName = entry.Type == JTokenType.String ? (string)entry : (string)entry["type"];
 				Type type = Reflection.FindType(typeName) ?? throw new TypeLoadException("No component type " + typeName);
 				Component component = prefab.GetComponent(type) is Component existing && type == existing.GetType() ? existing : prefab.AddComponent(type);
 				if ((entry as JObject)?["fields"] is JObject fields)
-					JsonUtility.Read(fields, component, Load);
+					fieldValues.Add(new KeyValuePair<Component, JObject>(component, fields));
 			}
 			foreach (JObject child in (json["children"] ?? new JArray()).OfType<JObject>())
 			{
@@ -108,6 +109,9 @@ namespace UnityEngine
 				childObject.transform.SetParent(prefab.transform, false);
 				childObject.inScene = true;
 			}
+			// Fields are read once the children exist, so that they can name them.
+			foreach (KeyValuePair<Component, JObject> pair in fieldValues)
+				JsonUtility.Read(pair.Value, pair.Key, (path, type) => PrefabReference(prefab.transform, path, type));
 			return prefab;
 		}
 

@@ -104,7 +104,7 @@ namespace UnityEngine
 				field.SetValue(component, Reference(component, field.Name, type, depth, false));
 		}
 
-		/// <summary>The same object's component, else a new child named after the field; for an asset the resource "&lt;component type&gt;/&lt;field&gt;" if there is one, else a blank one.</summary>
+		/// <summary>The same object's component, else a new child named after the field (an instance of the prefab "&lt;component type&gt;/&lt;field&gt;" if there is one); for an asset the resource "&lt;component type&gt;/&lt;field&gt;" if there is one, else a blank one.</summary>
 		private static Object Reference(Component owner, string fieldName, Type type, int depth, bool inList)
 		{
 			if (type.IsAbstract || type.IsInterface || type == typeof(Object) || type == typeof(Component))
@@ -118,6 +118,8 @@ namespace UnityEngine
 				return owner.GetComponent(type);
 			if (depth >= WiringDepth)
 				return null;
+			if (type != typeof(GameObject) && Resources.PrefabInstance(owner, fieldName, type) is Component instance)
+				return instance;
 			GameObject created = new GameObject(fieldName, false, owner.transform is RectTransform);
 			created.transform.SetParent(owner.transform, false);
 			created.inScene = true;

@@ -136,7 +136,7 @@ namespace UnityEngine.UI
 	}
 
 	[RequireComponent(typeof(RectTransform))]
-	public abstract class Graphic : UIBehaviour
+	public abstract partial class Graphic : UIBehaviour
 	{
 		private static Material defaultGraphicMaterial;
 

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using DORDANOR.Utilities.Extensions;
 using Assets.Source.GameObjects;
-using Assets.Source.Managers.Network;
 using System.IO;
 using Assets.DataType;
 

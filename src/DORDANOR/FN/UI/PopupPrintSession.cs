@@ -3,7 +3,6 @@ using DORDANOR.Utilities.Singletons;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using DORDANOR.Utilities.Extensions;
 using DORDANOR.UI;
 using Assets.Source.GameObjects;
 

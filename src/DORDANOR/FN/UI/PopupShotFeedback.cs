@@ -4,7 +4,6 @@ using DORDANOR.Utilities.Singletons;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using DORDANOR.Utilities.Extensions;
 using Assets.Source.GameObjects;
 
 namespace DORDANOR.FN.UI {

@@ -1,5 +1,4 @@
 using UnityEditor;
-using UnityEditor.UI;
 using UnityEngine;
 
 namespace DORDANOR.FN.UI
