@@ -76,7 +76,7 @@ namespace UnityEngine
 		public static float GetAxis(string axisName) { return 0f; }
 	}
 
-	public class Camera : Behaviour
+	public partial class Camera : Behaviour
 	{
 	}
 }

@@ -39,7 +39,7 @@ namespace UnityEngine
 	/// Pixels are stored row by row from the bottom row up, as Unity stores them. An Alpha8
 	/// texture keeps only alpha and reads back white; an RGB24 texture reads back opaque.
 	/// </summary>
-	public sealed class Texture2D : Texture
+	public sealed partial class Texture2D : Texture
 	{
 		private Color32[] pixels;
 		private TextureFormat format;
