@@ -33,11 +33,12 @@ namespace UnityEngine
 		/// </summary>
 		public void ReadPixels(Rect source, int destX, int destY)
 		{
-			for (int y = 0; y < (int)source.height; y++)
+			Color32 cleared = Stored(new Color32(0, 0, 0, 0));
+			for (int y = System.Math.Max(destY, 0); y < System.Math.Min(destY + (int)source.height, height); y++)
 			{
-				for (int x = 0; x < (int)source.width; x++)
+				for (int x = System.Math.Max(destX, 0); x < System.Math.Min(destX + (int)source.width, width); x++)
 				{
-					SetPixel(destX + x, destY + y, new Color32(0, 0, 0, 0));
+					pixels[y * width + x] = cleared;
 				}
 			}
 		}
