@@ -22,4 +22,14 @@ static class ModelData
                 target.SilhouetteTarget[row, column] = 1;
         return target;
     }
+
+    /// <summary>count samples at 66 a second, the last one the shot sample; xAt gives each sample's x in mm.</summary>
+    public static Shot Shot(int number, int count, System.Func<int, float> xAt)
+    {
+        Shot shot = new Shot { id = number.ToString(), number = number, targetId = "0", shooterId = "0", timeStamp = (uint)(660 * (number + 1)) };
+        for (int i = 0; i < count; i++)
+            shot.points.Add(new CurvePoint(new Vector2(xAt(i), 0f)) { sampleType = i == count - 1 ? 3 : -1, timeStamp = i / 66f });
+        shot.sampleCount = count;
+        return shot;
+    }
 }

@@ -1,7 +1,6 @@
 using DORDANOR.Utilities;
 using DORDANOR.Utilities.Singletons;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 namespace Assets.Source.GameObjects
 {
