@@ -23,6 +23,7 @@ namespace FNPlayer
             SceneBuilder.CreateRoot("Notifications", typeof(UINotificationManager));
             SceneBuilder.CreateRoot("Tooltips", typeof(UITooltipManager));
             SceneBuilder.CreateRoot("Devices", typeof(DeviceManager));
+            SceneBuilder.CreateRoot("TrainingSessions", typeof(TrainingSessionManager));
             // The network manager is an instance of a prefab whose fields name the client and
             // server prefabs it instantiates.
             Object.Instantiate(Resources.Load("Networking/NetworkManager"));

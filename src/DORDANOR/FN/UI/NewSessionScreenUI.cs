@@ -11,12 +11,12 @@ using DORDANOR.Utilities.Coroutines;
 using DORDANOR.Utilities.ObjectPooling;
 using DORDANOR.Utilities.Singletons;
 using UnityEngine;
-using Managers = Assets.Source.Managers;
 using SessionTrainingMode = Assets.Source.GameObjects.Session.SessionTrainingMode;
 using ConnectionMode = Assets.Source.GameObjects.Session.ConnectionMode;
 
 namespace DORDANOR.FN.UI
 {
+	using Managers = Assets.Source.Managers;
 	public class NewSessionScreenUI : UIComponent
 	{
 		// Components
@@ -254,7 +254,7 @@ namespace DORDANOR.FN.UI
 			if (!Directory.Exists(SessionSettingsPath)) Directory.CreateDirectory(SessionSettingsPath);
 			if (!Directory.Exists(TargetsPath)) Directory.CreateDirectory(TargetsPath);
 
-			Close(immediate: false);
+			Close(false);
 		}
 
 		protected override void OnOpened(bool calledFromOnEnable)
@@ -747,7 +747,7 @@ namespace DORDANOR.FN.UI
 			startSessionPopup.window.onClose.AddListener(() => { startSessionPopup = null; });
 
 			// Open
-			MonoBehaviourSingleton<UIPopupManager>.Instance.Open(startSessionPopup, fromBackup: false);
+			MonoBehaviourSingleton<UIPopupManager>.Instance.Open(startSessionPopup, false);
 
 			// StartCoroutine runs the coroutine only up to its first yield inside this try, so
 			// this catch sees only exceptions from before the first one-second wait.
@@ -786,8 +786,8 @@ namespace DORDANOR.FN.UI
 			deviceUploadFailurePopup.window.onClose.AddListener(() => { deviceUploadFailurePopup = null; });
 
 			// Open
-			if (startSessionPopup != null) MonoBehaviourSingleton<UIPopupManager>.Instance.Open(startSessionPopup, fromBackup: false);
-			MonoBehaviourSingleton<UIPopupManager>.Instance.Open(deviceUploadFailurePopup, fromBackup: false);
+			if (startSessionPopup != null) MonoBehaviourSingleton<UIPopupManager>.Instance.Open(startSessionPopup, false);
+			MonoBehaviourSingleton<UIPopupManager>.Instance.Open(deviceUploadFailurePopup, false);
 		}
 
 		private void OpenStandAloneSessionPopup()
@@ -809,7 +809,7 @@ namespace DORDANOR.FN.UI
 			fieldSessionPopup.window.onClose.AddListener(() => { fieldSessionPopup = null; });
 
 			// Open
-			MonoBehaviourSingleton<UIPopupManager>.Instance.Open(fieldSessionPopup, fromBackup: false);
+			MonoBehaviourSingleton<UIPopupManager>.Instance.Open(fieldSessionPopup, false);
 		}
 
 		// Callback methods

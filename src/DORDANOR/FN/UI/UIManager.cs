@@ -34,6 +34,8 @@ namespace DORDANOR.FN.UI
 		[SerializeField]private SplashScreenUI splashScreen;
 		[SerializeField]private MainMenuScreenUI mainMenuScreen;
 		[SerializeField]private ApplicationSettingsScreenUI applicationSettingsScreen;
+		[SerializeField]private NewSessionScreenUI newSessionScreen;
+		[SerializeField]private TrainingSessionScreenUI trainingSessionScreen;
 		#endregion
 
 		private UIScreen currentScreen = UIScreen.Splash;
@@ -98,6 +100,10 @@ namespace DORDANOR.FN.UI
 					return mainMenuScreen;
 				case UIScreen.ApplicationSettings:
 					return applicationSettingsScreen;
+				case UIScreen.NewSession:
+					return newSessionScreen;
+				case UIScreen.TrainingSession:
+					return trainingSessionScreen;
 				default:
 					return null;
 			}
