@@ -1,11 +1,10 @@
 using Assets.Source.Data;
-using Assets.Source.Managers.DataManager;
 using Assets.Source.Managers.DeviceManager;
 using DORDANOR.Art.UI;
+using DORDANOR.UI;
 using DORDANOR.Utilities.Coroutines;
 using DORDANOR.Utilities.ObjectPooling;
 using DORDANOR.Utilities.Singletons;
-using DORDANOR.Utilities.XML;
 using I2.Loc;
 using ScriptLocalization = I2.Loc.ScriptLocalization.ScriptAccess;
 using System;
