@@ -1,4 +1,4 @@
-// Stands in for the rendering members the session viewer and PrintManager call (Graphic.SetVerticesDirty): nothing is drawn.
+// Stands in for Graphic.SetVerticesDirty, which the shot traces call: nothing is drawn, so no mesh is built.
 namespace UnityEngine.UI
 {
 	public abstract partial class Graphic
