@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Linq;
 using Assets.Source.GameObjects;
+using Assets.Source.GameObjects.Hardware;
 using DORDANOR.Art.UI;
 using DORDANOR.FN.UI;
 using DORDANOR.UI;
@@ -49,27 +51,45 @@ public class TrainingSessionTests : StartedPlayerTest
 		Assert.False(Manager.InSession);
 	}
 
-	/// <summary>Starts a connected session and the sensor's stream from the training screen.</summary>
-	private static Session StartStreaming()
+	private static Session StartConnected()
 	{
 		StartTraining("Connected");
 		RunUntil(() => Training.IsOpen && Manager.Sessions.Count > 0, 60f);
-		Widget<Button>(Training, "startAllCommunicationButtons").onClick.Invoke();
 		return Manager.Sessions[0];
+	}
+
+	/// <summary>Starts a connected session and the sensor's stream from the training screen.</summary>
+	private static Session StartStreaming()
+	{
+		Session session = StartConnected();
+		Click("startAllCommunicationButtons");
+		return session;
+	}
+
+	private static void Click(string trainingScreenButton)
+	{
+		Widget<Button>(Training, trainingScreenButton).onClick.Invoke();
+	}
+
+	/// <summary>Runs the player for a while whatever happens.</summary>
+	private static void RunFor(float seconds)
+	{
+		UnityEngine.EngineLoop.RunUntil(() => false, seconds);
 	}
 
 	[Fact]
 	public void AConnectedSessionStreamsTheAimPointAndFilesScoredShotsWithTheirFollowThrough()
 	{
 		Session session = StartStreaming();
-		var frames = new System.Collections.Generic.List<Assets.Source.GameObjects.Hardware.TrainingFrame>();
-		var shots = new System.Collections.Generic.List<Shot>();
+		var frames = new List<TrainingFrame>();
+		var shots = new List<Shot>();
 		session.OnTrainingFrameUpdated += frames.Add;
 		session.OnShotAdded += shots.Add;
 
 		RunUntil(() => shots.Count > 0, 20f);
 
 		Assert.Equal(TrainingSessionManager.TrainingSessionMode.Connected, Manager.SessionMode);
+		Assert.Equal(Devices.Devices.Count, Manager.Sessions.Count);
 		Assert.Same(Sensor, session.Device);
 		Assert.True(frames.Select(frame => frame.PositionX).Distinct().Count() > 10);
 		Shot shot = shots[0];
@@ -78,5 +98,119 @@ public class TrainingSessionTests : StartedPlayerTest
 		Assert.Equal(3, shot.GetHitPoint().sampleType);
 		Assert.True(shot.hasFollowThroughSamples);
 		Assert.Contains(shot.points, point => point.sampleType == 4);
+	}
+
+	[Fact]
+	public void PausingStopsTheStreamAndStartingAgainResumesIt()
+	{
+		Session session = StartStreaming();
+		int frames = 0;
+		session.OnTrainingFrameUpdated += frame => frames++;
+		RunUntil(() => frames > 0);
+
+		Click("pauseAllCommunicationButtons");
+		RunFor(0.5f);
+		int framesWhilePaused = frames;
+		RunFor(1f);
+
+		Assert.False(session.DeviceCommunicationMode);
+		Assert.Equal(framesWhilePaused, frames);
+		RunUntil(() => Widget<Button>(Training, "startAllCommunicationButtons").interactable, 10f);
+		Click("startAllCommunicationButtons");
+		RunUntil(() => frames > framesWhilePaused);
+		Assert.True(session.DeviceCommunicationMode);
+	}
+
+	[Fact]
+	public void RestartingAllSessionsClearsTheirShots()
+	{
+		Session session = StartStreaming();
+		RunUntil(() => session.Shooters[0].Shots.Count > 0, 20f);
+
+		Click("restartAllButtons");
+		UIPopupAlert restart = Alert();
+		Assert.StartsWith(ScriptLocalization.ScriptAccess.SURE_RESTART_ALL_SESSIONS, restart.message);
+		restart.window.rightButton.onClick.Invoke();
+
+		Assert.Empty(session.Shooters[0].Shots);
+		Assert.Empty(session.pendingShots);
+	}
+
+	[Fact]
+	public void SoftwareZeroStartsTheStreamAndRecordsZeroingShotsApartFromTheSession()
+	{
+		Session session = StartConnected();
+		Shooter shooter = session.Shooters[0];
+
+		Click("startSoftwareZeroAllButtons");
+		Assert.True(shooter.IsInSoftwareZero);
+		Assert.True(session.DeviceCommunicationMode);
+		RunUntil(() => shooter.GetShotCount() > 0, 20f);
+		Assert.Empty(shooter.Shots);
+
+		Click("stopSoftwareZeroAllButtons");
+		Assert.False(shooter.IsInSoftwareZero);
+		Assert.Equal(0, shooter.GetShotCount());
+	}
+
+	[Fact]
+	public void SkillLevelAndBodyPositionAreSetForAllSessions()
+	{
+		Session session = StartConnected();
+
+		Widget<UIDropdown>(Training, "allSkillLevelsDropdown").SelectItemByUUID("Expert");
+		Widget<UIDropdown>(Training, "allBodyPositionsDropdown").SelectItemByUUID("Prone");
+
+		Assert.Equal(Shooter.SkillLevels.Expert, session.Shooters[0].SkillLevel);
+		Assert.Equal(Shooter.BodyPositions.Prone, session.Shooters[0].BodyPosition);
+	}
+
+	[Fact]
+	public void ExitWarnsOfUnsavedShotsAndReturnsToTheMainMenu()
+	{
+		Session session = StartStreaming();
+		RunUntil(() => session.IsDirty, 20f);
+
+		Click("exitSessionButtons");
+		UIPopupAlert exit = Alert();
+		Assert.EndsWith(ScriptLocalization.ScriptAccess.UNSAVED_DATA_WILL_BE_LOST, exit.message);
+		exit.window.rightButton.onClick.Invoke();
+
+		RunUntil(() => MainMenu.IsOpen);
+		Assert.False(Manager.InSession);
+		Assert.Empty(Manager.Sessions);
+		Assert.Empty(session.Shooters);
+	}
+
+	[Fact]
+	public void AShotKeepsOnlyTheSamplesOfTheSecondAfterIt()
+	{
+		Session session = StartStreaming();
+		var shots = new List<Shot>();
+		session.OnShotAdded += shots.Add;
+		RunUntil(() => shots.Count > 0, 20f);
+
+		Shot shot = shots[0];
+		List<CurvePoint> followThrough = shot.points.Where(point => point.sampleType == 4).ToList();
+		Assert.InRange(followThrough.Count, 60, 66);
+		Assert.All(followThrough, point => Assert.InRange(point.timeStamp, shot.connectedTimeStamp + 0.001f, shot.connectedTimeStamp + 1f));
+		Assert.Equal(shot.points.Count, shot.sampleCount);
+	}
+
+	[Fact]
+	public void AShotWaitingForItsFollowThroughIsFiledWhenTheStreamPauses()
+	{
+		Session session = StartStreaming();
+		var shots = new List<Shot>();
+		session.OnShotAdded += shots.Add;
+		RunUntil(() => session.pendingShots.Count > 0, 20f);
+		Shot pending = session.pendingShots[0];
+		Assert.Empty(shots);
+
+		Click("pauseAllCommunicationButtons");
+
+		Assert.Equal(new[] { pending }, shots);
+		Assert.True(pending.hasFollowThroughSamples);
+		Assert.Empty(session.pendingShots);
 	}
 }
