@@ -24,9 +24,9 @@ namespace FNPlayer
             SceneBuilder.CreateRoot("Tooltips", typeof(UITooltipManager));
             SceneBuilder.CreateRoot("Devices", typeof(DeviceManager));
 
-            // The screens are the UIManager's children; the device status and quit buttons sit on
-            // the main menu.
-            GameObject ui = SceneBuilder.CreateRoot("UI", typeof(UIManager));
+            // The screens are the UIManager's children on the root canvas; the device status and
+            // quit buttons sit on the main menu.
+            GameObject ui = SceneBuilder.CreateRoot("UI", typeof(Canvas), typeof(UIManager));
             Transform mainMenu = ui.GetComponentInChildren<MainMenuScreenUI>(true).transform;
             SceneBuilder.CreateRoot("DeviceStatusButton", typeof(Button), typeof(DeviceStatusButtonUI)).transform.SetParent(mainMenu, false);
             SceneBuilder.CreateRoot("QuitButton", typeof(Button), typeof(QuitApplicationButtonUI)).transform.SetParent(mainMenu, false);

@@ -894,9 +894,8 @@ namespace DORDANOR.FN.UI
             sessionList.Sort(delegate (Transform t1, Transform t2) {
                 PreviousSessionEntry prevSession1 = t1.GetComponent<PreviousSessionEntry>();
                 PreviousSessionEntry prevSession2 = t2.GetComponent<PreviousSessionEntry>();
-                // Dates are compared as the formatted "MM/dd/yyyy  HH:mm" text, not as date
-                // values.
-                return prevSession1.Date.CompareTo(prevSession2.Date);
+                // Dates are compared as date values read back from their "MM/dd/yyyy  HH:mm" text.
+                return DateTime.ParseExact(prevSession1.Date, "MM/dd/yyyy  HH:mm", null).CompareTo(DateTime.ParseExact(prevSession2.Date, "MM/dd/yyyy  HH:mm", null));
             });
 
             foreach (Transform child in sessionList)
@@ -961,7 +960,7 @@ namespace DORDANOR.FN.UI
             sessionList.Sort(delegate (Transform t1, Transform t2) {
                 PreviousSessionEntry prevSession1 = t1.GetComponent<PreviousSessionEntry>();
                 PreviousSessionEntry prevSession2 = t2.GetComponent<PreviousSessionEntry>();
-                return prevSession1.Date.CompareTo(prevSession2.Date);
+                return DateTime.ParseExact(prevSession1.Date, "MM/dd/yyyy  HH:mm", null).CompareTo(DateTime.ParseExact(prevSession2.Date, "MM/dd/yyyy  HH:mm", null));
             });
             sessionList.Reverse();
 
