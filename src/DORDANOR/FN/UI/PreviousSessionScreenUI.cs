@@ -1,11 +1,10 @@
 using Assets.Source.Data;
-using Assets.Source.Managers.DataManager;
 using Assets.Source.Managers.DeviceManager;
 using DORDANOR.Art.UI;
+using DORDANOR.UI;
 using DORDANOR.Utilities.Coroutines;
 using DORDANOR.Utilities.ObjectPooling;
 using DORDANOR.Utilities.Singletons;
-using DORDANOR.Utilities.XML;
 using I2.Loc;
 using ScriptLocalization = I2.Loc.ScriptLocalization.ScriptAccess;
 using System;
@@ -895,9 +894,8 @@ namespace DORDANOR.FN.UI
             sessionList.Sort(delegate (Transform t1, Transform t2) {
                 PreviousSessionEntry prevSession1 = t1.GetComponent<PreviousSessionEntry>();
                 PreviousSessionEntry prevSession2 = t2.GetComponent<PreviousSessionEntry>();
-                // Dates are compared as the formatted "MM/dd/yyyy  HH:mm" text, not as date
-                // values.
-                return prevSession1.Date.CompareTo(prevSession2.Date);
+                // Dates are compared as date values read back from their "MM/dd/yyyy  HH:mm" text.
+                return DateTime.ParseExact(prevSession1.Date, "MM/dd/yyyy  HH:mm", null).CompareTo(DateTime.ParseExact(prevSession2.Date, "MM/dd/yyyy  HH:mm", null));
             });
 
             foreach (Transform child in sessionList)
@@ -962,7 +960,7 @@ namespace DORDANOR.FN.UI
             sessionList.Sort(delegate (Transform t1, Transform t2) {
                 PreviousSessionEntry prevSession1 = t1.GetComponent<PreviousSessionEntry>();
                 PreviousSessionEntry prevSession2 = t2.GetComponent<PreviousSessionEntry>();
-                return prevSession1.Date.CompareTo(prevSession2.Date);
+                return DateTime.ParseExact(prevSession1.Date, "MM/dd/yyyy  HH:mm", null).CompareTo(DateTime.ParseExact(prevSession2.Date, "MM/dd/yyyy  HH:mm", null));
             });
             sessionList.Reverse();
 
