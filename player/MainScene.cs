@@ -26,6 +26,9 @@ namespace FNPlayer
             // The network manager is an instance of a prefab whose fields name the client and
             // server prefabs it instantiates.
             Object.Instantiate(Resources.Load("Networking/NetworkManager"));
+            // The print manager's print canvas, which its camera renders page by page, is the
+            // prefab PrintManager/printSession.
+            SceneBuilder.CreateRoot("Print", typeof(PrintManager));
 
             // The screens are the UIManager's children; the device status and quit buttons sit on
             // the main menu.
