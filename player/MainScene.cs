@@ -27,10 +27,13 @@ namespace FNPlayer
             // The network manager is an instance of a prefab whose fields name the client and
             // server prefabs it instantiates.
             Object.Instantiate(Resources.Load("Networking/NetworkManager"));
+            // The print manager's print canvas, which its camera renders page by page, is the
+            // prefab PrintManager/printSession.
+            SceneBuilder.CreateRoot("Print", typeof(PrintManager));
 
-            // The screens are the UIManager's children; the device status and quit buttons sit on
-            // the main menu.
-            GameObject ui = SceneBuilder.CreateRoot("UI", typeof(UIManager));
+            // The screens are the UIManager's children on the root canvas; the device status and
+            // quit buttons sit on the main menu.
+            GameObject ui = SceneBuilder.CreateRoot("UI", typeof(Canvas), typeof(UIManager));
             Transform mainMenu = ui.GetComponentInChildren<MainMenuScreenUI>(true).transform;
             SceneBuilder.CreateRoot("DeviceStatusButton", typeof(Button), typeof(DeviceStatusButtonUI)).transform.SetParent(mainMenu, false);
             SceneBuilder.CreateRoot("QuitButton", typeof(Button), typeof(QuitApplicationButtonUI)).transform.SetParent(mainMenu, false);
