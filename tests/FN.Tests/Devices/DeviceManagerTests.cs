@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -29,12 +30,15 @@ public class DeviceManagerTests : StartedPlayerTest
 		return Regex.Matches(framesJson, "\"ShotNumber\"").Count;
 	}
 
-	/// <summary>The sensor set up for a session as the new-session screen does it: a session on the device, one target.</summary>
+	/// <summary>The sensor set up for a session as the new-session screen does it: a session on the device, a shooter, one target.</summary>
 	private static void PrepareSession()
 	{
+		Shooter shooter = new Shooter { Id = "0", Name = "Shooter" };
 		Sensor.DeviceSession.Device = Sensor;
+		Sensor.DeviceSession.Shooters.Add(shooter);
 		Sensor.Target = ModelData.RingTarget();
 		Sensor.AllTargets.Add(Sensor.Target);
+		shooter.AddTarget(Sensor.Target);
 	}
 
 	[Fact]
@@ -156,6 +160,30 @@ public class DeviceManagerTests : StartedPlayerTest
 		Run(UI.DeviceConnectionPopup());
 
 		Assert.Equal(new[] { SensorPort }, Devices.Devices.Keys);
+		Assert.Empty(Devices.LimboDevices);
+	}
+
+	[Fact]
+	public void InAConnectedSessionTheNextScanGivesTheSessionBackToTheReconnectedSensor()
+	{
+		StartWithSensor();
+		PrepareSession();
+		Run(Devices.UploadTargets(null));
+		Devices.SaveLiveSessionSettings();
+		Session session = Sensor.DeviceSession;
+		TrainingSessionManager.Instance.StartTraining(TrainingSessionManager.TrainingSessionMode.Connected, new List<Session> { session });
+		Device lost = Sensor;
+
+		SIM_DropPort(SensorPort);
+		RunUntil(() => Devices.Devices.Count == 0, 2f);
+		Assert.Equal(Device.Connection.NoConnection, lost.ConnectionStatus);
+		Run(UI.DeviceConnectionPopup(), 60f);
+
+		Assert.NotSame(lost, Sensor);
+		Assert.Same(session, Sensor.DeviceSession);
+		Assert.Same(Sensor, session.Device);
+		Assert.True(Sensor.ReadyForSession);
+		Assert.Equal("Ring", Sensor.Target.TargetName);
 		Assert.Empty(Devices.LimboDevices);
 	}
 }
