@@ -213,4 +213,20 @@ public class TrainingSessionTests : StartedPlayerTest
 		Assert.True(pending.hasFollowThroughSamples);
 		Assert.Empty(session.pendingShots);
 	}
+
+	[Fact]
+	public void AViewersCommentEchoedBackIsHeldOnceAndRemovedByItsId()
+	{
+		Session session = StartStreaming();
+		RunUntil(() => session.Shooters[0].Shots.Count > 0 && session.pendingShots.Count == 0, 20f);
+		Shot shot = session.Shooters[0].Shots[0];
+		Comment comment = new Comment("Viewer", "0", "Steady", Comment.DefaultColor);
+
+		Manager.NetworkedAddShotComment(session.GUID, shot.id, comment);
+		Manager.NetworkedAddShotComment(session.GUID, shot.id, Comment.FromJSON(comment.toJSON().toString()));
+		Assert.Single(shot.Comments);
+
+		Manager.NetworkedRemoveShotComment(session.GUID, shot.id, Comment.FromJSON(comment.toJSON().toString()));
+		Assert.Empty(shot.Comments);
+	}
 }
