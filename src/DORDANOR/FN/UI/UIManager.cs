@@ -36,6 +36,7 @@ namespace DORDANOR.FN.UI
 		[SerializeField]private ApplicationSettingsScreenUI applicationSettingsScreen;
 		[SerializeField]private NewSessionScreenUI newSessionScreen;
 		[SerializeField]private TrainingSessionScreenUI trainingSessionScreen;
+		[SerializeField]private PreviousSessionScreenUI previousSessionScreen;
 		#endregion
 
 		private UIScreen currentScreen = UIScreen.Splash;
@@ -104,6 +105,8 @@ namespace DORDANOR.FN.UI
 					return newSessionScreen;
 				case UIScreen.TrainingSession:
 					return trainingSessionScreen;
+				case UIScreen.PreviousSession:
+					return previousSessionScreen;
 				default:
 					return null;
 			}
