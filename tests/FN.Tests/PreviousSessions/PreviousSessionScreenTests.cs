@@ -6,6 +6,7 @@ using Assets.Source.Data;
 using Assets.Source.GameObjects;
 using DORDANOR.Art.UI;
 using DORDANOR.FN.UI;
+using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -81,6 +82,18 @@ public class PreviousSessionScreenTests : StartedPlayerTest
 		ShotFile.WriteShotFile(session);
 		File.SetLastWriteTime(session.Path, written);
 		return session.Path;
+	}
+
+	/// <summary>Downloads from the sensor into the one folder under the sessions folder.</summary>
+	private static void Download(string shooter, string file)
+	{
+		Click("downloadFromExpertButton");
+		PopupSaveSession popup = OpenPopup<PopupSaveSession>();
+		popup.shooterName = shooter;
+		popup.fileName = file;
+		Widget<Toggle>(popup.GetComponent<FolderBrowser>().FolderEntries.Single(), "selectionToggle").isOn = true;
+		EngineLoop.RunFrames(1);
+		popup.window.rightButton.onClick.Invoke();
 	}
 
 	private static void Click(string button) => Widget<Button>(Screen, button).onClick.Invoke();
@@ -268,19 +281,44 @@ public class PreviousSessionScreenTests : StartedPlayerTest
 		OpenScreen();
 		RecordOnSensor(7f);
 
-		Click("downloadFromExpertButton");
-		PopupSaveSession popup = OpenPopup<PopupSaveSession>();
-		popup.shooterName = "Eve";
-		popup.fileName = "Range";
-		Widget<Toggle>(popup.GetComponent<FolderBrowser>().FolderEntries.Single(), "selectionToggle").isOn = true;
-		EngineLoop.RunFrames(1);
-		popup.window.rightButton.onClick.Invoke();
+		Download("Eve", "Range");
 
 		RunUntil(() => Names("localSessionsContainer").Contains("Range") && UIPopupManager.Instance.activePopups.Count == 0);
 		PreviousSessionEntry row = Rows("localSessionsContainer").Single();
 		Assert.Equal("Range|Eve", row.FileName + "|" + row.ShooterName);
 		Assert.EndsWith("/FN/Expert/Sessions/Team/Range.Eve.shotfile.json", row.path);
 		Assert.NotEmpty(ShotFile.ReadShotFile(row.path).Shooters[0].Shots);
+	}
+
+	[Fact]
+	public void ADownloadOverAnExistingFileAsksAndReplacesIt()
+	{
+		string old = SaveShotFile(SessionsFolder + "\\Team", "Range", "Eve", new DateTime(2023, 12, 1, 9, 0, 0));
+		OpenScreen();
+		RecordOnSensor(7f);
+
+		Download("Eve", "Range");
+		UIPopupAlert alert = OpenPopup<UIPopupAlert>();
+		Assert.Equal(ScriptLocalization.ScriptAccess.FILE_WITH_NAME_ALREADY_EXISTS, Widget<Text>(alert, "messageText").text);
+		alert.window.rightButton.onClick.Invoke();
+
+		RunUntil(() => Names("localSessionsContainer").Contains("Range") && UIPopupManager.Instance.activePopups.Count == 0);
+		Assert.NotEqual("12/01/2023  09:00", Rows("localSessionsContainer").Single().Date);
+		Assert.NotEmpty(ShotFile.ReadShotFile(old).Shooters[0].Shots);
+	}
+
+	[Fact]
+	public void ASensorWithNothingRecordedGivesTheNoSessionsAlertAndNoFile()
+	{
+		Directory.CreateDirectory(SessionsFolder + "\\Team");
+		OpenScreen();
+
+		Download("Eve", "Range");
+
+		UIPopupAlert alert = OpenPopup<UIPopupAlert>();
+		Assert.Equal(ScriptLocalization.ScriptAccess.NO_SESSIONS_FOUND, Widget<Text>(alert, "messageText").text);
+		Assert.Empty(Directory.GetFiles(SessionsFolder + "\\Team"));
+		RunUntil(() => !UIPopupManager.Instance.activePopups.OfType<UIPopupProgress>().Any(), 2f);
 	}
 
 	[Fact]

@@ -377,15 +377,15 @@ namespace DORDANOR.FN.UI
         }
 
         /// <summary>
-        /// Deactivates only the first local entry whose path matches exactly. Selected-list copies
-        /// of that file are not touched.
+        /// Deactivates only the first local entry whose path is the file's full path, the form the
+        /// entries keep. Selected-list copies of that file are not touched.
         /// </summary>
         void RemovePreviousSessionEntry(string filePath)
         {
             for (int i = 0; i < localSessionsContainer.childCount; i++)
             {
                 PreviousSessionEntry child = localSessionsContainer.GetChild(i).GetComponent<PreviousSessionEntry>();
-                if (child.path == filePath)
+                if (child.path == new FileInfo(filePath).FullName)
                 {
                     previousSessionEntryPool.Deactivate(child.gameObject);
                     break;
