@@ -122,8 +122,8 @@ namespace DORDANOR.FN.UI
             for (int i = 0; i < pageTextures.Count; ++i)
             {
                 PdfPage page = document.AddPage();
-                page.Width = 2550;
-                page.Height = 3300;
+                page.Width = XUnit.FromInch(8.5);
+                page.Height = XUnit.FromInch(11);
                 page.TrimMargins.Top = 5;
                 page.TrimMargins.Bottom = 5;
                 page.TrimMargins.Left = 5;
@@ -132,7 +132,7 @@ namespace DORDANOR.FN.UI
                 XGraphics graphics = XGraphics.FromPdfPage(page);
                 
                 MemoryStream stream = new MemoryStream(ImageConversion.EncodeToJPG(pageTextures[i]));
-                graphics.DrawImage(XImage.FromStream(stream), 0, 0, 2550, 3300);
+                graphics.DrawImage(XImage.FromStream(stream), 0, 0, page.Width.Point, page.Height.Point);
             }
 
             document.Save(path);
