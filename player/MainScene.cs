@@ -60,7 +60,7 @@ namespace FNPlayer
             AddItems(screen, "skillLevelDropdown", "Unqualified", "Marksman", "Expert");
             AddItems(screen, "bodyPositionDropdown", "Standing", "Kneeling", "Sitting", "Prone");
             AddItems(screen, "languageDropdown", "English", "Spanish", "French");
-            AddItems(screen, "shotSummaryUnitOfMeasureDropdown", "mm", "inch");
+            AddItems(screen, "shotSummaryUnitOfMeasureDropdown", "mm", "in");
         }
 
         private static void AddItems(Transform screen, string dropdown, params string[] items)
