@@ -1,7 +1,5 @@
-using System;
 using System.IO;
 using System.Linq;
-using Assets.Source.Data;
 using Assets.Source.GameObjects;
 using DORDANOR.Art.UI;
 using DORDANOR.FN.UI;
@@ -14,53 +12,24 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// Printing from the player's start: a saved session of five shots, one with a comment, opened
-/// from the previous sessions screen and printed from the viewer's print button into
-/// &lt;Documents&gt;/FN/Expert/PDF, one page for the overview, one for the shot table, one for the
+/// Printing from the player's start: a saved session of three shots opened from the previous
+/// sessions screen, a comment added to its second shot, printed from the viewer's print button into
+/// &lt;Documents&gt;/FN/Expert/PDF: one page for the overview, one for the shot table, one for the
 /// comments and one for every two shot details.
 /// </summary>
-public class PrintSessionTests : StartedPlayerTest
+public class PrintSessionTests : ViewerTest
 {
-	private readonly SessionViewerUI viewer;
-
 	public PrintSessionTests()
 	{
 		foreach (string pdf in Directory.GetFiles(PrintManager.Instance.PrintDirectory))
 			File.Delete(pdf);
-		string saved = SaveSession();
-		StartWithSensor();
-		Widget<Button>(MainMenu, "previousSessionButton").onClick.Invoke();
-		PreviousSessionScreenUI previous = UI.GetComponentInChildren<PreviousSessionScreenUI>(true);
-		PreviousSessionEntry Listed() => Widget<RectTransform>(previous, "localSessionsContainer")
-			.GetComponentsInChildren<PreviousSessionEntry>().FirstOrDefault(entry => entry.FileName == "Drill");
-		RunUntil(() => previous.IsOpen && Listed() != null);
-		Listed().button.onClick.Invoke();
-		Widget<Button>(previous, "openSelectedButton").onClick.Invoke();
-		viewer = UI.GetComponentInChildren<TrainingSessionScreenUI>(true).GetComponentsInChildren<SessionViewerUI>(true).First();
-		RunUntil(() => viewer.CurrentSession != null);
-		// The session is in the viewer now; its file is not needed any more.
-		File.Delete(saved);
-	}
-
-	/// <summary>Writes the session with the program's shot file writer where the previous sessions screen looks.</summary>
-	private static string SaveSession()
-	{
-		string folder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments) + "\\FN\\Expert\\Sessions\\";
-		Directory.CreateDirectory(folder);
-		Session session = new Session { Name = "Drill", Path = folder + "Drill.Ann.shotfile.json" };
-		Shooter shooter = new Shooter { Name = "Ann", Id = "0", SerialNumber = "SN-1" };
-		shooter.AddTarget(ModelData.RingTarget());
-		for (int number = 0; number < 5; number++)
-			shooter.AddShot(ModelData.Shot(number, 100, i => number - i * 0.01f), false);
-		shooter.Shots[1].AddComment(new Comment("Coach", "133000000000000000", "Steady", Color.red));
-		session.Shooters.Add(shooter);
-		ShotFile.WriteShotFile(session);
-		return session.Path;
+		OpenSaved("Drill");
+		Viewer.CurrentSession.AddShotComment(Viewer.CurrentShooter.Shots[1], new Comment("Coach", "133000000000000000", "Steady", Color.red));
 	}
 
 	private PopupPrintSession OpenPrintPopup()
 	{
-		Widget<Button>(viewer, "printSessionButtons").onClick.Invoke();
+		Widget<Button>(Viewer, "printSessionButtons").onClick.Invoke();
 		return OpenPopup<PopupPrintSession>();
 	}
 
@@ -114,16 +83,15 @@ public class PrintSessionTests : StartedPlayerTest
 		Print("Details", false, true, false, 0);
 		Print("Comments", false, false, true, 0);
 		Print("AllShots", false, false, false, 1);
-		Widget<Toggle>(viewer, "multiSelectToggles").isOn = true;
-		foreach (SessionTimelineEntryUI entry in viewer.GetComponentsInChildren<SessionTimelineEntryUI>().Take(3))
-			entry.GetComponent<Button>().onClick.Invoke();
+		Widget<Toggle>(Viewer, "multiSelectToggles").isOn = true;
+		Viewer.GetComponentsInChildren<SessionTimelineEntryUI>().First().GetComponent<Button>().onClick.Invoke();
 		Print("SelectedShots", false, false, false, 2);
 		Print("Everything", true, true, true, 1);
 
 		Assert.Equal(ScriptLocalization.ScriptAccess.FILE_SAVED_TO + " : " + Pdf("Overview"), message);
 		PdfPage page = PdfReader.Open(Pdf("Everything"), PdfDocumentOpenMode.Import).Pages[0];
 		Assert.Equal(new[] { 612.0, 792.0 }, new[] { page.TrimBox.Width, page.TrimBox.Height });
-		Assert.Equal(new[] { 1, 1, 1, 3, 2, 6 },
+		Assert.Equal(new[] { 1, 1, 1, 2, 1, 5 },
 			new[] { "Overview", "Details", "Comments", "AllShots", "SelectedShots", "Everything" }.Select(Pages));
 	}
 
