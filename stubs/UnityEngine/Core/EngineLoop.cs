@@ -100,8 +100,6 @@ namespace UnityEngine
 			Coroutine.Resume(phase);
 			phase = Phase.LateUpdate;
 			Send("LateUpdate");
-			phase = Phase.EndOfFrame;
-			Coroutine.Resume(phase);
 			foreach (KeyValuePair<Object, float> due in destroys.Where(d => d.Value <= Time.time).ToArray())
 			{
 				destroys.Remove(due);
@@ -109,6 +107,8 @@ namespace UnityEngine
 					due.Key.DestroyNow();
 			}
 			behaviours.RemoveAll(b => b.destroyed && tracked.Remove(b));
+			phase = Phase.EndOfFrame;
+			Coroutine.Resume(phase);
 			phase = Phase.Idle;
 			if (Application.quitRequested)
 				Teardown();
