@@ -22,8 +22,10 @@ public class LiveSessionViewerTests : ViewerTest
 
 		Assert.Equal("SIM-0001", Widget<Text>(readout, "idText").text);
 		Assert.Equal(ScriptLocalization.ScriptAccess.BLUETOOTH, Widget<Text>(readout, "connectionText").text);
-		Assert.Equal(Sensor.IsOnTarget ? 1f : 0f, Widget<CanvasGroup>(readout, "tiltCanvasGroup").alpha);
-		Assert.Equal(Sensor.IsOnTarget ? Sensor.TiltDeg.ToString() : "", Widget<Text>(readout, "tiltText").text);
+		Assert.True(Sensor.IsOnTarget);
+		Assert.Equal(1f, Widget<CanvasGroup>(readout, "tiltCanvasGroup").alpha);
+		// The readout takes the newest frame's tilt on its next update.
+		RunUntil(() => Widget<Text>(readout, "tiltText").text == Sensor.TiltDeg.ToString(), 5f);
 	}
 
 	[Fact]

@@ -278,6 +278,11 @@ public class TrainingSessionManager : MonoBehaviourSingleton<TrainingSessionMana
         {
             TrainingFrame frame = JsonUtility.FromJson<TrainingFrame>(frames[i].ToString());
             session.TrainingFrameUpdated(frame);
+            // The device readout follows the newest frame; a low signal means the sensor does not
+            // see the target.
+            session.Device.IsOnTarget = frame.LowSignal == 0;
+            session.Device.TiltDeg = frame.TiltInDegrees;
+            session.Device.RotDeg = frame.RotationInDegrees;
 
             float timeStamp = frame.Time / TicksPerSecond;
             CurvePoint point = new CurvePoint(new Vector2((float)frame.PositionX, (float)frame.PositionY));
