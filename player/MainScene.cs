@@ -43,6 +43,8 @@ namespace FNPlayer
         /// <summary>
         /// What the scene's settings screen holds: its inputs, toggles and sliders at the values
         /// its getters fall back to, and its dropdowns' items (the languages of the language data).
+        /// The body position dropdown, whose items are terms, is the prefab
+        /// ApplicationSettingsScreenUI/bodyPositionDropdown with a LocalizeDropdown per item.
         /// </summary>
         private static void SetUpSettingsScreen(Transform screen)
         {
@@ -58,7 +60,6 @@ namespace FNPlayer
             foreach (string slider in new[] { "triggerSensitivitySlider", "volumeSlider" })
                 Widget<Slider>(screen, slider).value = 0.5f;
             AddItems(screen, "skillLevelDropdown", "Unqualified", "Marksman", "Expert");
-            AddItems(screen, "bodyPositionDropdown", "Standing", "Kneeling", "Sitting", "Prone");
             AddItems(screen, "languageDropdown", "English", "Spanish", "French");
             AddItems(screen, "shotSummaryUnitOfMeasureDropdown", "mm", "in");
         }

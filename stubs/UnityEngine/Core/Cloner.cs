@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
-using UnityEngine.Events;
 
 namespace UnityEngine
 {
@@ -89,8 +88,7 @@ namespace UnityEngine
 						list.Add(Copy(source[i], element, map));
 				return list;
 			}
-			if (value is UnityEventBase)
-				return Activator.CreateInstance(type);
+			// An event's runtime listeners are not serialized: the copy has its persistent calls only.
 			object nested = Activator.CreateInstance(value.GetType(), true);
 			CopyFields(value, nested, map);
 			return nested;

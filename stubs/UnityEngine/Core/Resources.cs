@@ -95,11 +95,14 @@ namespace UnityEngine
 		{
 			GameObject prefab = new GameObject((string)json["name"] ?? "", false, rect);
 			var fieldValues = new List<KeyValuePair<Component, JObject>>();
+			var listed = new HashSet<Component>();
 			foreach (JToken entry in json["components"] ?? new JArray())
 			{
 				string typeName = entry.Type == JTokenType.String ? (string)entry : (string)entry["type"];
 				Type type = Reflection.FindType(typeName) ?? throw new TypeLoadException("No component type " + typeName);
-				Component component = prefab.GetComponent(type) is Component existing && type == existing.GetType() ? existing : prefab.AddComponent(type);
+				// One a RequireComponent added is taken; a type listed again is another component.
+				Component component = prefab.GetComponent(type) is Component existing && type == existing.GetType() && listed.Add(existing) ? existing : prefab.AddComponent(type);
+				listed.Add(component);
 				if ((entry as JObject)?["fields"] is JObject fields)
 					fieldValues.Add(new KeyValuePair<Component, JObject>(component, fields));
 			}

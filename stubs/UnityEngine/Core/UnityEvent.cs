@@ -1,4 +1,4 @@
-// Stands in for UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners.
+// Stands in for UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners; a UnityEvent's persistent calls (set in a prefab) call a component's method without arguments.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,9 +25,25 @@ namespace UnityEngine.Events
 	[Serializable]
 	public class UnityEvent : UnityEventBase
 	{
+		[Serializable]
+		private class PersistentCall
+		{
+			[SerializeField] internal MonoBehaviour m_Target = null;
+			[SerializeField] internal string m_MethodName = null;
+		}
+
+		[SerializeField] private List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
 		public void AddListener(UnityAction call) => Add(call);
 		public void RemoveListener(UnityAction call) => Remove(call);
-		public void Invoke() { foreach (UnityAction call in Listeners<UnityAction>()) call(); }
+
+		/// <summary>The persistent calls, then the listeners, as Unity orders them.</summary>
+		public void Invoke()
+		{
+			foreach (PersistentCall call in m_PersistentCalls.ToArray())
+				call.m_Target.GetType().GetMethod(call.m_MethodName, Type.EmptyTypes).Invoke(call.m_Target, null);
+			foreach (UnityAction call in Listeners<UnityAction>()) call();
+		}
 	}
 
 	[Serializable]

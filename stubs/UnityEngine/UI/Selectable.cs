@@ -62,6 +62,7 @@ namespace UnityEngine.UI
 
 	public class Button : Selectable
 	{
+		[System.Serializable]
 		public class ButtonClickedEvent : UnityEvent { }
 
 		[SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();

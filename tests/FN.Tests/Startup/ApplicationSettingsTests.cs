@@ -92,6 +92,7 @@ public class ApplicationSettingsTests : StartedPlayerTest
 
 			Assert.Equal("French", LocalizationManager.CurrentLanguage);
 			Assert.Equal("Oui", ScriptLocalization.ScriptAccess.YES);
+			Assert.Equal("À genoux", Widget<UIDropdown>(Settings, "bodyPositionDropdown").Items[1].Text);
 		}
 		finally
 		{

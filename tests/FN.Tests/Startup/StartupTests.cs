@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using DORDANOR.Art.UI;
 using DORDANOR.FN.UI;
+using DORDANOR.UI;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
@@ -41,12 +42,16 @@ public class StartupTests : StartedPlayerTest
 			EngineLoop.RunUntil(() => false, 0.5f);
 			Assert.False(Devices.ScanningDevices);
 
-			LocalizationManager.CurrentLanguage = "French";
+			Widget<Button>(selector, "Spanish").onClick.Invoke();
+			Assert.Equal("SELECCIÓN DE IDIOMA", selector.window.headerLabel);
 			selector.window.rightButton.onClick.Invoke();
 			RunUntil(() => !Settings.ShowLanguageSelector, 2f);
 
-			Assert.Contains("language=\"French\"", File.ReadAllText(Settings.DefaultSettings));
+			Assert.Contains("language=\"Spanish\"", File.ReadAllText(Settings.DefaultSettings));
+			Assert.Equal("CONECTANDO DISPOSITIVOS", OpenPopup<UIPopupProgress>().window.headerLabel);
 			StartWithSensor();
+			Widget<Button>(MainMenu, "applicationSettingsButton").onClick.Invoke();
+			Assert.Equal(new[] { "De pie", "De rodillas", "Sentado", "Tendido" }, Widget<UIDropdown>(Settings, "bodyPositionDropdown").Items.Select(item => item.Text));
 		}
 		finally
 		{
