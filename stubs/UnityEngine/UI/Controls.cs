@@ -1,4 +1,5 @@
 // Stands in for UnityEngine.UI InputField, Slider, Dropdown, ScrollRect and Scrollbar: they hold their values and raise their events as Unity's do.
+// InputField.Type is this stand-in's own: the tests type keys through it, as the keyboard would.
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -6,8 +7,9 @@ using UnityEngine.EventSystems;
 namespace UnityEngine.UI
 {
 	/// <summary>
-	/// Setting text runs each character through onValidateInput and raises onValueChanged;
-	/// OnSubmit focuses the field and losing the selection ends the edit with onEndEdit.
+	/// Holds its text; a new text raises onValueChanged, and text set from code is taken as it is.
+	/// Selecting or submitting the field begins an edit with the whole text selected; keys typed
+	/// then go through onValidateInput; losing the selection ends the edit with onEndEdit.
 	/// </summary>
 	public class InputField : Selectable
 	{
@@ -27,80 +29,101 @@ namespace UnityEngine.UI
 		public class OnChangeEvent : UnityEvent<string> { }
 
 		[SerializeField] private string m_Text = string.Empty;
-		[SerializeField] private CharacterValidation m_CharacterValidation = CharacterValidation.None;
 		[SerializeField] private SubmitEvent m_OnEndEdit = new SubmitEvent();
 		[SerializeField] private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 		/// <summary>A Text, as on the input field Unity creates, so that the scene wiring gives it one.</summary>
 		[SerializeField] private Text m_Placeholder;
-		private OnValidateInput m_OnValidateInput;
-		private int m_CaretPosition;
-		private int m_CaretSelectPosition;
-		private bool m_AllowInput;
+		private bool editing;
+		// The selection runs from anchor to focus, the caret being at focus; they are equal when
+		// nothing is selected.
+		private int anchor;
+		private int focus;
 
 		public SubmitEvent onEndEdit { get { return m_OnEndEdit; } }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } }
-		public OnValidateInput onValidateInput { get { return m_OnValidateInput; } set { m_OnValidateInput = value; } }
-		public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; } }
+		/// <summary>Given the text, where a typed key goes and the key: what to insert, or '\0' to refuse it.</summary>
+		public OnValidateInput onValidateInput { get; set; }
+		/// <summary>Held only: the validators set it together with onValidateInput, which does the checking.</summary>
+		public CharacterValidation characterValidation { get; set; }
 		public Graphic placeholder { get { return m_Placeholder; } }
-		public int caretPosition { get { return m_CaretSelectPosition; } }
-		public int selectionAnchorPosition { get { return m_CaretPosition; } }
-		public int selectionFocusPosition { get { return m_CaretSelectPosition; } }
+		public int caretPosition { get { return focus; } }
+		public int selectionAnchorPosition { get { return anchor; } }
+		public int selectionFocusPosition { get { return focus; } }
 
+		/// <summary>Setting it puts the caret at the end.</summary>
 		public string text
 		{
 			get { return m_Text; }
 			set
 			{
+				value = value ?? string.Empty;
 				if (m_Text == value)
 					return;
-				if (value == null)
-					value = string.Empty;
-				value = value.Replace("\0", string.Empty);
+				m_Text = value;
+				anchor = focus = value.Length;
+				m_OnValueChanged.Invoke(value);
+			}
+		}
 
-				if (m_OnValidateInput != null)
+		/// <summary>
+		/// Types keys into the field being edited, as the keyboard does (the tests' way of typing):
+		/// a character that onValidateInput lets through replaces the selection; '\b' deletes the
+		/// selection, or else the character before the caret.
+		/// </summary>
+		public void Type(string keys)
+		{
+			if (!editing)
+				return;
+			foreach (char key in keys)
+			{
+				int start = System.Math.Min(anchor, focus);
+				int length = System.Math.Abs(anchor - focus);
+				string typed = string.Empty;
+				if (key == '\b')
 				{
-					m_Text = string.Empty;
-					m_CaretPosition = m_CaretSelectPosition = value.Length;
-					for (int i = 0; i < value.Length; ++i)
+					if (length == 0 && start == 0)
+						continue;
+					if (length == 0)
 					{
-						char c = m_OnValidateInput(m_Text, m_Text.Length, value[i]);
-						if (c != 0)
-							m_Text += c;
+						start--;
+						length = 1;
 					}
 				}
 				else
 				{
-					m_Text = value;
+					char added = onValidateInput != null ? onValidateInput(m_Text, start, key) : key;
+					if (added == '\0')
+						continue;
+					typed = added.ToString();
 				}
-
-				if (m_CaretPosition > m_Text.Length)
-					m_CaretPosition = m_CaretSelectPosition = m_Text.Length;
-				else if (m_CaretSelectPosition > m_Text.Length)
-					m_CaretSelectPosition = m_Text.Length;
-
+				m_Text = m_Text.Remove(start, length).Insert(start, typed);
+				anchor = focus = start + typed.Length;
 				m_OnValueChanged.Invoke(m_Text);
 			}
 		}
 
-		/// <summary>Focuses the field with its whole text selected.</summary>
+		public override void OnSelect(BaseEventData eventData)
+		{
+			if (editing || !IsActive() || !IsInteractable())
+				return;
+			editing = true;
+			anchor = m_Text.Length;
+			focus = 0;
+		}
+
 		public virtual void OnSubmit(BaseEventData eventData)
 		{
-			if (!IsActive() || !IsInteractable() || m_AllowInput)
+			if (!IsActive() || !IsInteractable())
 				return;
-
-			if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != gameObject)
-				EventSystem.current.SetSelectedGameObject(gameObject);
-			m_AllowInput = true;
-			m_CaretPosition = m_Text.Length;
-			m_CaretSelectPosition = 0;
+			Select();
+			OnSelect(eventData);
 		}
 
 		public override void OnDeselect(BaseEventData eventData)
 		{
-			if (!m_AllowInput)
+			if (!editing)
 				return;
-
-			m_AllowInput = false;
+			editing = false;
 			m_OnEndEdit.Invoke(m_Text);
 		}
 	}

@@ -75,103 +75,83 @@ namespace UnityEngine.UI
 
 		[SerializeField] private bool m_IsOn;
 		[SerializeField] private ToggleEvent m_OnValueChanged = new ToggleEvent();
-		private ToggleGroup m_Group;
+		private ToggleGroup toggleGroup;
 
 		public ToggleEvent onValueChanged { get { return m_OnValueChanged; } }
 
+		/// <summary>
+		/// A new value raises onValueChanged, also when set from code. While the toggle and its group
+		/// are active, turning it on turns the group's others off, and the group's last toggle on
+		/// stays on unless the group lets it go off (onValueChanged then reports it on).
+		/// </summary>
 		public bool isOn
 		{
 			get { return m_IsOn; }
-			set { Set(value, true); }
-		}
-
-		/// <summary>Joining a group while on turns the group's other toggles off.</summary>
-		public ToggleGroup group
-		{
-			get { return m_Group; }
 			set
 			{
-				if (m_Group != null)
-					m_Group.UnregisterToggle(this);
-				m_Group = value;
-				if (m_Group != null)
-				{
-					m_Group.RegisterToggle(this);
-					if (m_IsOn && IsActive())
-						m_Group.NotifyToggleOn(this);
-				}
+				if (m_IsOn == value)
+					return;
+				bool grouped = toggleGroup != null && toggleGroup.IsActive() && IsActive();
+				m_IsOn = value || (grouped && !toggleGroup.LetsGoOff(this));
+				if (grouped && m_IsOn)
+					toggleGroup.TurnOffAllBut(this);
+				m_OnValueChanged.Invoke(m_IsOn);
 			}
 		}
 
-		/// <summary>
-		/// Raises onValueChanged when the value changes, also when set from code. In an active
-		/// group that allows no switch-off, the last toggle on stays on.
-		/// </summary>
-		private void Set(bool value, bool sendCallback)
+		/// <summary>A toggle that joins a group while on turns the group's others off.</summary>
+		public ToggleGroup group
 		{
-			if (m_IsOn == value)
-				return;
-
-			m_IsOn = value;
-			if (m_Group != null && m_Group.IsActive() && IsActive())
+			get { return toggleGroup; }
+			set
 			{
-				if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
-				{
-					m_IsOn = true;
-					m_Group.NotifyToggleOn(this);
-				}
+				if (toggleGroup != null)
+					toggleGroup.toggles.Remove(this);
+				toggleGroup = value;
+				if (toggleGroup == null)
+					return;
+				if (!toggleGroup.toggles.Contains(this))
+					toggleGroup.toggles.Add(this);
+				if (m_IsOn && IsActive())
+					toggleGroup.TurnOffAllBut(this);
 			}
-
-			if (sendCallback)
-				m_OnValueChanged.Invoke(m_IsOn);
 		}
 
 		protected override void OnDestroy()
 		{
-			if (m_Group != null)
-				m_Group.UnregisterToggle(this);
+			if (toggleGroup != null)
+				toggleGroup.toggles.Remove(this);
 		}
 	}
 
+	/// <summary>The toggles whose group it is: at most one of them on.</summary>
 	public class ToggleGroup : UIBehaviour
 	{
 		[SerializeField] private bool m_AllowSwitchOff;
-		private readonly List<Toggle> m_Toggles = new List<Toggle>();
+		internal readonly List<Toggle> toggles = new List<Toggle>();
+		private bool turningAllOff;
 
 		public bool allowSwitchOff { get { return m_AllowSwitchOff; } set { m_AllowSwitchOff = value; } }
 
-		internal void RegisterToggle(Toggle toggle)
+		internal bool LetsGoOff(Toggle toggle)
 		{
-			if (!m_Toggles.Contains(toggle))
-				m_Toggles.Add(toggle);
+			return m_AllowSwitchOff || turningAllOff || toggles.Exists(other => other != toggle && other.isOn);
 		}
 
-		internal void UnregisterToggle(Toggle toggle)
+		internal void TurnOffAllBut(Toggle toggle)
 		{
-			m_Toggles.Remove(toggle);
+			foreach (Toggle other in toggles.ToArray())
+				if (other != toggle)
+					other.isOn = false;
 		}
 
-		internal bool AnyTogglesOn()
-		{
-			return m_Toggles.Exists(t => t.isOn);
-		}
-
-		internal void NotifyToggleOn(Toggle toggle)
-		{
-			for (int i = 0; i < m_Toggles.Count; i++)
-			{
-				if (m_Toggles[i] != toggle)
-					m_Toggles[i].isOn = false;
-			}
-		}
-
+		/// <summary>Turns every toggle of the group off, the last one on too.</summary>
 		public void SetAllTogglesOff()
 		{
-			bool oldAllowSwitchOff = m_AllowSwitchOff;
-			m_AllowSwitchOff = true;
-			for (int i = 0; i < m_Toggles.Count; i++)
-				m_Toggles[i].isOn = false;
-			m_AllowSwitchOff = oldAllowSwitchOff;
+			turningAllOff = true;
+			foreach (Toggle toggle in toggles.ToArray())
+				toggle.isOn = false;
+			turningAllOff = false;
 		}
 	}
 }
