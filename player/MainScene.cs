@@ -53,6 +53,12 @@ namespace FNPlayer
             };
             foreach (string[] input in inputs)
                 Widget<InputField>(screen, input[0]).text = input[1];
+            // The numeric inputs take what the screen parses them as: an int, so within an int's
+            // range, or a float (the cocking delay); none may be left empty.
+            foreach (string input in new[] { "sleepTimeoutInput", "sleepAngleInput", "roundAmountInput", "shotRejectionAngleInput" })
+                JsonUtility.FromJsonOverwrite("{\"preventFromEmpty\": true, \"useMinimumValue\": true, \"minimumValue\": " + int.MinValue + ", \"useMaximumValue\": true, \"maximumValue\": " + int.MaxValue + "}",
+                    Widget<InputField>(screen, input).gameObject.AddComponent<InputFieldValidatorInteger>());
+            Widget<InputField>(screen, "cockingDelayInput").gameObject.AddComponent<InputFieldValidatorDecimal>().preventFromEmpty = true;
             foreach (string toggle in new[] { "startDeviceAutomaticallyToggle", "clearDeviceAfterDownloadToggle", "displayHitMissToggle", "playSoundToggle", "hitIndicationBeamToggle", "autoSleepAwakeToggle" })
                 Widget<Toggle>(screen, toggle).isOn = true;
             foreach (string slider in new[] { "triggerSensitivitySlider", "volumeSlider" })

@@ -20,9 +20,18 @@ public class ApplicationSettingsTests : StartedPlayerTest
 		Assert.False(MainMenu.IsOpen);
 	}
 
+	/// <summary>Clicks a button, which first takes the selection from an input being edited.</summary>
 	private static void Click(string button)
 	{
+		Widget<Button>(Settings, button).Select();
 		Widget<Button>(Settings, button).onClick.Invoke();
+	}
+
+	/// <summary>Clicks into the sleep timeout, which selects its text, and types the keys.</summary>
+	private static void TypeSleepTimeout(string keys)
+	{
+		SleepTimeout.Select();
+		SleepTimeout.Type(keys);
 	}
 
 	[Fact]
@@ -30,7 +39,8 @@ public class ApplicationSettingsTests : StartedPlayerTest
 	{
 		StartWithSensor();
 		OpenSettings();
-		SleepTimeout.text = "7";
+		TypeSleepTimeout("a7");
+		Assert.Equal("7", SleepTimeout.text);
 		Widget<Toggle>(Settings, "playSoundToggle").isOn = false;
 		Widget<Slider>(Settings, "volumeSlider").value = 0.8f;
 		Assert.Equal(0.8f, AudioPlayer.Instance.volume);
@@ -43,6 +53,15 @@ public class ApplicationSettingsTests : StartedPlayerTest
 		Assert.Equal(0, Sensor.DeviceSession.SoundEnabled);
 		Assert.False(Sensor.DeviceInfo.HitSoundBuzzer);
 		Assert.True(MainMenu.IsOpen);
+
+		// An emptied input keeps its value, so the next start's scan can apply the settings.
+		OpenSettings();
+		TypeSleepTimeout("\b");
+		Click("applyChangesButton");
+		Assert.Contains("sleepTimeout=\"7\"", File.ReadAllText(Settings.CurrentSettings));
+		Restart();
+		StartWithSensor();
+		Assert.Equal(7, Sensor.DeviceSession.SleepTimeout);
 	}
 
 	[Fact]

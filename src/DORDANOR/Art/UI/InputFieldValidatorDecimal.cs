@@ -91,8 +91,14 @@ namespace DORDANOR.Art.UI
             }
 
             // Invariant culture matches the '.' separator that the validator allows, whatever the
-            // system locale.
-            float value = float.Parse(input, CultureInfo.InvariantCulture);
+            // system locale. Other text that cannot be parsed, such as "-." or a number beyond a
+            // float, restores the previous text too.
+            float value;
+            if (!float.TryParse(input, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+            {
+                inputField.text = previousText;
+                return;
+            }
 
             // Because of the else, only one bound is applied; when the minimum exceeds the
             // maximum, low values clamp to the minimum.

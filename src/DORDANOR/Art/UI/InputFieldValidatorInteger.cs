@@ -68,7 +68,14 @@ namespace DORDANOR.Art.UI
                 return;
             }
 
-            long value = long.Parse(input);
+            // Other text that cannot be parsed, such as a minus typed before another, restores it
+            // too.
+            long value;
+            if (!long.TryParse(input, out value))
+            {
+                inputField.text = previousText;
+                return;
+            }
 
             // Only one bound applies per edit, in the same way as the decimal version.
             if (useMinimumValue && value < minimumValue)

@@ -633,8 +633,7 @@ namespace DORDANOR.FN.UI
                 kp.Value.DeviceInfo.RegisterAllTriggers = false;
                 kp.Value.DeviceSession.DisplayEnabled = DisplayHitMiss ? 1 : 0;
                 // CockingDelay, ShotRejectionAngle, SleepTimeout and SleepAngle come straight from
-                // input field text. Empty or non-numeric text makes Parse throw, leaving earlier
-                // devices updated and later ones not.
+                // input field text, which the inputs' validators keep to numbers that Parse takes.
                 kp.Value.DeviceSession.CockingDelay = double.Parse(CockingDelay);
                 kp.Value.DeviceSession.HIBEnabled = HitIndicationBeam ? 1 : 0;
                 kp.Value.DeviceSession.ShotRejectionAngle = int.Parse(ShotRejectionAngle);
