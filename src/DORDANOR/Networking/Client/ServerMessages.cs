@@ -1,3 +1,5 @@
+using DORDANOR.Networking.Core;
+
 namespace DORDANOR.Networking.Client
 {
     /// <summary>
@@ -6,7 +8,7 @@ namespace DORDANOR.Networking.Client
     /// </summary>
     public class ServerMessages
     {
-        public const short AddShotComment = 1015;
-        public const short RemoveShotComment = 1016;
+        public const short AddShotComment = FNMsgType.TO_SERVER_FROM_VIEWER_ShotCommentAdded;
+        public const short RemoveShotComment = FNMsgType.TO_SERVER_FROM_VIEWER_ShotCommentRemoved;
     }
 }

@@ -1,3 +1,5 @@
+using DORDANOR.Networking.Core;
+
 namespace DORDANOR.Networking.Server
 {
     /// <summary>
@@ -5,16 +7,16 @@ namespace DORDANOR.Networking.Server
     /// </summary>
     public class ServerMessages
     {
-        public const short DeviceCommunicationModeChanged = 1003;
-        public const short DeviceStatusChanged = 1004;
-        public const short MetadataChanged = 1005;
-        public const short Restart = 1006;
-        public const short ShooterBodyPositionChanged = 1007;
-        public const short ShooterSkillLevelsChanged = 1008;
-        public const short AddShot = 1009;
-        public const short RemoveShot = 1010;
-        public const short AddShotComment = 1011;
-        public const short RemoveShotComment = 1012;
-        public const short SoftwareZeroModeChanged = 1013;
+        public const short DeviceCommunicationModeChanged = FNMsgType.TO_SERVER_DeviceCommunicationModeChanged;
+        public const short DeviceStatusChanged = FNMsgType.TO_SERVER_DeviceStatusChanged;
+        public const short MetadataChanged = FNMsgType.TO_SERVER_MetadataChanged;
+        public const short Restart = FNMsgType.TO_SERVER_Restart;
+        public const short ShooterBodyPositionChanged = FNMsgType.TO_SERVER_ShooterBodyPositionChanged;
+        public const short ShooterSkillLevelsChanged = FNMsgType.TO_SERVER_ShooterSkillLevelChanged;
+        public const short AddShot = FNMsgType.TO_SERVER_ShotAdded;
+        public const short RemoveShot = FNMsgType.TO_SERVER_ShotRemoved;
+        public const short AddShotComment = FNMsgType.TO_SERVER_ShotCommentAdded;
+        public const short RemoveShotComment = FNMsgType.TO_SERVER_ShotCommentRemoved;
+        public const short SoftwareZeroModeChanged = FNMsgType.TO_SERVER_SoftwareZeroModeChanged;
     }
 }
