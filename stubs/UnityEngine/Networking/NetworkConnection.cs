@@ -1,4 +1,4 @@
-// Stands in for UNet's NetworkConnection: one end of a link, a TCP socket on the loopback or, for the host's own client, a queue in memory.
+// Stands in for UNet's NetworkConnection: one end of a link, a TCP socket on the loopback or, for the host's own client, a link in memory that delivers at once.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -53,7 +53,15 @@ namespace UnityEngine.Networking
 			byte[] frame = Frame(msgType, payload);
 			if (localPeer != null)
 			{
-				localPeer.localFrames.Enqueue(frame);
+				// At once to the other end's handler; only behind frames it has not yet had (its connect) does it wait.
+				if (localPeer.localFrames.Count > 0)
+				{
+					localPeer.localFrames.Enqueue(frame);
+				}
+				else if (!localPeer.closed)
+				{
+					localPeer.Deliver(frame, 0);
+				}
 				return true;
 			}
 			outgoing.Write(frame, 0, frame.Length);

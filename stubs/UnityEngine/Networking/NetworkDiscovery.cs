@@ -50,7 +50,7 @@ namespace UnityEngine.Networking
 			if (asServer)
 			{
 				socket.EnableBroadcast = true;
-				nextBroadcast = Environment.TickCount;
+				nextBroadcast = Environment.TickCount + broadcastInterval;
 			}
 			else
 			{
@@ -72,7 +72,7 @@ namespace UnityEngine.Networking
 
 		public virtual void OnReceivedBroadcast(string fromAddress, string data) { }
 
-		// The broadcaster sends once per broadcastInterval; a listener reports each broadcast heard.
+		// The broadcaster sends once per broadcastInterval, the first an interval after its start; a listener reports each broadcast heard.
 		void Update()
 		{
 			if (running && isServer && Environment.TickCount - nextBroadcast >= 0)

@@ -13,9 +13,9 @@ using Xunit;
 namespace FN.Tests.Networking
 {
     /// <summary>
-    /// A viewer in this process and a shooter in another (FN.Tests.exe shooter), both from the
-    /// player's start, on ports of their own: the viewer hosts after its five seconds of listening,
-    /// the shooter finds it by its broadcast and shares its connected session.
+    /// A viewer in this process, a shooter (FN.Tests.exe shooter) and at times another viewer in
+    /// others, all from the player's start, on ports of their own: the first viewer hosts after its
+    /// five seconds of listening, the shooter finds it by its broadcast and shares its connected session.
     /// </summary>
     public class NetworkedSessionTests : StartedPlayerTest
     {
@@ -45,19 +45,26 @@ namespace FN.Tests.Networking
         }
 
         [Fact]
-        public void TheShootersSessionReachesTheViewerWithItsLiveShotsAndIsMarkedDisconnectedWhenTheShooterLeaves()
+        public void TheShootersSessionReachesTheViewerWithItsLiveShotsStaysWatchedWhenTheHostLeavesAndIsMarkedDisconnectedWhenTheShooterLeaves()
         {
             Session session;
             using (Station shooter = new Station("shooter"))
             {
-                session = WatchUntilAShotArrives();
-                List<Shot> shots = session.Shooters[0].Shots;
-                int received = shots.Count;
+                // Another viewer hosts; this one joins second, so it takes the host's place when it leaves.
+                using (Station host = new Station("viewer"))
+                {
+                    RunUntil(() => shooter.Said("viewers 1"), 90f);
+                    session = WatchUntilAShotArrives();
+                    List<Shot> shots = session.Shooters[0].Shots;
+                    int received = shots.Count;
 
-                RunUntil(() => shots.Count > received, 30f);
+                    RunUntil(() => shots.Count > received, 30f);
 
-                Assert.True(session.IsNetworkConnected);
-                RunUntil(() => shots.All(shot => shooter.Said("shot " + shot.id)) && shooter.Said("viewers 1"), 5f);
+                    Assert.True(session.IsNetworkConnected);
+                    RunUntil(() => shots.All(shot => shooter.Said("shot " + shot.id)) && shooter.Said("viewers 2"), 5f);
+                }
+                RunUntil(() => Manager.Sessions.Any(held => held.IsNetworkConnected) && shooter.LastSaid("viewers ") == "viewers 1", 30f);
+                session = Manager.Sessions.Single();
             }
             RunUntil(() => !session.IsNetworkConnected, 10f);
         }
@@ -107,6 +114,11 @@ namespace FN.Tests.Networking
             public bool Said(string line)
             {
                 lock (lines) return lines.Contains(line);
+            }
+
+            public string LastSaid(string start)
+            {
+                lock (lines) return lines.LastOrDefault(line => line != null && line.StartsWith(start));
             }
 
             public void Dispose()
