@@ -190,10 +190,19 @@ public class SavedSessionViewerTests : ViewerTest
 
 		Widget<Button>(details, "editButton").onClick.Invoke();
 		PopupSessionDetails popup = OpenPopup<PopupSessionDetails>();
+		Widget<InputField>(popup, "sessionNameInput").text = "Morning";
+		Assert.Equal("CANCEL", popup.window.leftButtonLabel);
+		popup.window.leftButton.onClick.Invoke();
+		RunUntil(() => UIPopupManager.Instance.activePopups.Count == 0);
+		Assert.Equal("Range", session.Name);
+
+		Widget<Button>(details, "editButton").onClick.Invoke();
+		popup = OpenPopup<PopupSessionDetails>();
 		Assert.Equal("Range", Widget<InputField>(popup, "sessionNameInput").text);
 		Widget<InputField>(popup, "sessionNameInput").text = "Morning";
 		Widget<InputField>(popup, "shooterNameInput").text = "Bob";
 		Widget<InputField>(popup, "weaponNameInput").text = "M16";
+		Assert.True(popup.window.rightButton.gameObject.activeInHierarchy && popup.window.rightButton.interactable);
 		popup.window.rightButton.onClick.Invoke();
 
 		Assert.Equal(new[] { "Morning", "Bob", "M16" }, new[] { session.Name, session.Shooters[0].Name, session.Shooters[0].Weapon });
