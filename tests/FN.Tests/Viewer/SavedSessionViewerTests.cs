@@ -236,6 +236,7 @@ public class SavedSessionViewerTests : ViewerTest
 		OpenSaved();
 
 		Assert.Equal(new[] { "0.4in", "-0.8in", "1.6in" }, HitColumn());
+		Assert.Equal("2.4in", Widget<Text>(Part<SessionShotOverviewUI>(), "groupDIAText").text);
 	}
 
 	/// <summary>The x column of the shot data table, shown from the all-shots tab's details.</summary>

@@ -149,7 +149,7 @@ namespace Assets.Source.GameObjects
 
         /// <summary>
         /// Group height plus group length: the extent of the hit points in y added to their extent
-        /// in x.
+        /// in x, in the shot summary unit.
         /// </summary>
         public float GetHL()
         {
@@ -161,11 +161,11 @@ namespace Assets.Source.GameObjects
                 minY = Mathf.Min(minY, hit.Y);
                 maxY = Mathf.Max(maxY, hit.Y);
             }
-            return maxX < minX ? 0 : (maxX - minX) + (maxY - minY);
+            return maxX < minX ? 0 : InSummaryUnit((maxX - minX) + (maxY - minY));
         }
 
         /// <summary>
-        /// Group diameter: the largest distance between two hit points.
+        /// Group diameter: the largest distance between two hit points, in the shot summary unit.
         /// </summary>
         public float GetDia()
         {
@@ -174,7 +174,16 @@ namespace Assets.Source.GameObjects
             for (int i = 0; i < hits.Count; i++)
                 for (int j = i + 1; j < hits.Count; j++)
                     diameter = Mathf.Max(diameter, Vector2.Distance(hits[i].point, hits[j].point));
-            return diameter;
+            return InSummaryUnit(diameter);
+        }
+
+        /// <summary>
+        /// Millimetres as the shot data table shows them: unchanged, or in inches when the shot
+        /// summary unit is "in".
+        /// </summary>
+        private static float InSummaryUnit(float millimetres)
+        {
+            return UIManager.Instance.ApplicationSettingsScreen.ShotSummaryUnitOfMeasure == "in" ? millimetres / 25.4f : millimetres;
         }
 
         private List<CurvePoint> GetHitPoints()
