@@ -259,6 +259,7 @@ public class PreviousSessionScreenTests : StartedPlayerTest
 
 		popup.GetComponentsInChildren<Button>().Single(button => button.name == "newFolderButton" && button.transform.parent == popup.transform).onClick.Invoke();
 		UIPopupPrompt prompt = OpenPopup<UIPopupPrompt>();
+		Assert.False(prompt.window.rightButton.interactable);
 		prompt.inputField.text = "Club";
 		prompt.window.rightButton.onClick.Invoke();
 
