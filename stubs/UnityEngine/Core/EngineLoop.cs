@@ -9,8 +9,11 @@ using System.Threading;
 namespace UnityEngine
 {
 	/// <summary>The entry points of the player and of the tests.</summary>
-	public static class EngineLoop
+	public static partial class EngineLoop
 	{
+		/// <summary>Lays out the UI before the frame's end; the UI stand-in, which has the layout groups, implements it.</summary>
+		static partial void RebuildLayout();
+
 		/// <summary>The phases of a frame in their order; Idle is the time between frames.</summary>
 		internal enum Phase { FixedUpdate, Start, Update, Coroutines, LateUpdate, EndOfFrame, Idle }
 
@@ -107,6 +110,7 @@ namespace UnityEngine
 					due.Key.DestroyNow();
 			}
 			behaviours.RemoveAll(b => b.destroyed && tracked.Remove(b));
+			RebuildLayout();
 			phase = Phase.EndOfFrame;
 			Coroutine.Resume(phase);
 			phase = Phase.Idle;

@@ -1,20 +1,20 @@
-// Stands in for UnityEngine.RectTransform: anchors, pivot, size and the rect they give inside the parent's rect.
+// Stands in for UnityEngine.RectTransform: anchors, pivot, size and the rect they give inside the parent's rect; a prefab sets them as the serialized fields m_AnchorMin, m_AnchorMax, m_AnchoredPosition, m_SizeDelta, m_Pivot.
 namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
-		private Vector2 anchoredPositionValue;
+		[SerializeField] private Vector2 m_AnchoredPosition;
 		private float z;
-		private Vector2 sizeDeltaValue = new Vector2(100f, 100f);
-		private Vector2 anchorMinValue = new Vector2(0.5f, 0.5f);
-		private Vector2 anchorMaxValue = new Vector2(0.5f, 0.5f);
-		private Vector2 pivotValue = new Vector2(0.5f, 0.5f);
+		[SerializeField] private Vector2 m_SizeDelta = new Vector2(100f, 100f);
+		[SerializeField] private Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
+		[SerializeField] private Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
+		[SerializeField] private Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
-		public Vector2 anchoredPosition { get => anchoredPositionValue; set => anchoredPositionValue = value; }
-		public Vector2 sizeDelta { get => sizeDeltaValue; set => Change(ref sizeDeltaValue, value); }
-		public Vector2 anchorMin { get => anchorMinValue; set => Change(ref anchorMinValue, value); }
-		public Vector2 anchorMax { get => anchorMaxValue; set => Change(ref anchorMaxValue, value); }
-		public Vector2 pivot { get => pivotValue; set => Change(ref pivotValue, value); }
+		public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
+		public Vector2 sizeDelta { get => m_SizeDelta; set => Change(ref m_SizeDelta, value); }
+		public Vector2 anchorMin { get => m_AnchorMin; set => Change(ref m_AnchorMin, value); }
+		public Vector2 anchorMax { get => m_AnchorMax; set => Change(ref m_AnchorMax, value); }
+		public Vector2 pivot { get => m_Pivot; set => Change(ref m_Pivot, value); }
 
 		public Vector2 offsetMin
 		{

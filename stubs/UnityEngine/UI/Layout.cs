@@ -1,5 +1,7 @@
-// Stands in for UnityEngine.UI LayoutElement, LayoutGroup, HorizontalLayoutGroup, VerticalLayoutGroup, ContentSizeFitter and LayoutRebuilder, and UnityEngine RectOffset: they hold their settings; nothing is laid out.
+// Stands in for UnityEngine.UI LayoutElement, LayoutGroup, HorizontalLayoutGroup, VerticalLayoutGroup, ContentSizeFitter and LayoutRebuilder, and UnityEngine RectOffset: they hold their settings. The only layout done is the VerticalLayoutGroup's: when the layout is rebuilt (before each frame's end, or by LayoutRebuilder.ForceRebuildLayoutImmediate), it places its active children top to bottom by their heights, inside its padding and with its spacing, and a ContentSizeFitter beside it that fits the preferred height sizes it to them.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
@@ -84,6 +86,44 @@ namespace UnityEngine.UI
 
 	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
 	{
+		internal static readonly List<VerticalLayoutGroup> enabledGroups = new List<VerticalLayoutGroup>();
+
+		protected override void OnEnable() => enabledGroups.Add(this);
+		protected override void OnDisable() => enabledGroups.Remove(this);
+
+		/// <summary>Lays out the active groups, deepest first, so that a group fitted to its children has its size before the group above places it.</summary>
+		internal static void Rebuild(IEnumerable<VerticalLayoutGroup> groups)
+		{
+			foreach (VerticalLayoutGroup group in groups.Where(g => g.IsActive()).OrderByDescending(g => g.GetComponentsInParent<Transform>(true).Length).ToArray())
+				group.SetLayout();
+		}
+
+		/// <summary>
+		/// Anchors each active child to the top-left corner and places it below the one before, as Unity does: a
+		/// child with a top pivot at y = -(padding.top + the heights and spacings above it).
+		/// </summary>
+		private void SetLayout()
+		{
+			float height = padding.top;
+			bool first = true;
+			for (int i = 0; i < transform.childCount; i++)
+			{
+				if (!(transform.GetChild(i) is RectTransform child) || !child.gameObject.activeSelf)
+					continue;
+				height += first ? 0f : spacing;
+				first = false;
+				child.anchorMin = child.anchorMax = new Vector2(0f, 1f);
+				Rect rect = child.rect;
+				child.anchoredPosition = new Vector2(padding.left + rect.width * child.pivot.x, -height - rect.height * (1f - child.pivot.y));
+				height += rect.height;
+			}
+			ContentSizeFitter fitter = GetComponent<ContentSizeFitter>();
+			if (fitter != null && fitter.enabled && fitter.verticalFit == ContentSizeFitter.FitMode.PreferredSize)
+			{
+				RectTransform rectTransform = (RectTransform)transform;
+				rectTransform.sizeDelta += new Vector2(0f, height + padding.bottom - rectTransform.rect.height);
+			}
+		}
 	}
 
 	[RequireComponent(typeof(RectTransform))]
@@ -105,9 +145,19 @@ namespace UnityEngine.UI
 
 	public class LayoutRebuilder
 	{
-		/// <summary>Nothing is laid out here, so there is nothing to rebuild.</summary>
+		/// <summary>Lays out the vertical layout groups at and below the root at once.</summary>
 		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
 		{
+			VerticalLayoutGroup.Rebuild(layoutRoot.GetComponentsInChildren<VerticalLayoutGroup>());
 		}
+	}
+}
+
+namespace UnityEngine
+{
+	public static partial class EngineLoop
+	{
+		/// <summary>The layout rebuild that Unity does before the canvases render, ahead of the frame's end.</summary>
+		static partial void RebuildLayout() => UI.VerticalLayoutGroup.Rebuild(UI.VerticalLayoutGroup.enabledGroups);
 	}
 }
