@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Assets.Source.GameObjects;
@@ -15,7 +17,8 @@ using Xunit;
 /// Printing from the player's start: a saved session of three shots opened from the previous
 /// sessions screen, a comment added to its second shot, printed from the viewer's print button into
 /// &lt;Documents&gt;/FN/Expert/PDF: one page for the overview, one for the shot table, one for the
-/// comments and one for every two shot details.
+/// comments and one for every two shot details; grown to 200 commented shots, the shot table and the
+/// comments each over the pages their rows need.
 /// </summary>
 public class PrintSessionTests : ViewerTest
 {
@@ -52,18 +55,31 @@ public class PrintSessionTests : ViewerTest
 			.FirstOrDefault(alert => alert.message.StartsWith(ScriptLocalization.ScriptAccess.FILE_SAVED_TO));
 	}
 
-	/// <summary>Prints with the choices and runs until the PDF is written; answers the file-saved alert's text.</summary>
-	private string Print(string name, bool overview, bool details, bool comments, int shotDetails)
+	/// <summary>Prints with the choices and runs until the PDF is written, calling between frames what is given; answers the file-saved alert's text.</summary>
+	private string Print(string name, bool overview, bool details, bool comments, int shotDetails, Action betweenFrames = null)
 	{
 		PopupPrintSession popup = OpenPrintPopup();
 		Choose(popup, name, overview, details, comments, shotDetails);
 		popup.window.rightButton.onClick.Invoke();
-		RunUntil(() => SavedAlert() != null && !Printer.IsOpen, 60f);
+		RunUntil(() => { betweenFrames?.Invoke(); return SavedAlert() != null && !Printer.IsOpen; }, 60f);
 		UIPopupAlert saved = SavedAlert();
 		string message = saved.message;
 		saved.window.rightButton.onClick.Invoke();
 		RunUntil(() => !UIPopupManager.Instance.activePopups.Any());
 		return message;
+	}
+
+	/// <summary>Prints the shot table or the comments and answers, for each capture, the shot numbers of the table's rows then shown.</summary>
+	private List<int[]> PrintedRows<T>(string name, bool details, bool comments) where T : Component
+	{
+		var shown = new SortedDictionary<int, int[]>();
+		Print(name, false, details, comments, 0, () =>
+		{
+			int[] rows = Printer.GetComponentsInChildren<T>().Select(row => int.Parse(Widget<Text>(row, "shotNumberText").text)).ToArray();
+			if (rows.Length > 0)
+				shown[Printer.PageTextures.Count] = rows;
+		});
+		return shown.Values.ToList();
 	}
 
 	private static string Pdf(string name)
@@ -93,6 +109,20 @@ public class PrintSessionTests : ViewerTest
 		Assert.Equal(new[] { 612.0, 792.0 }, new[] { page.TrimBox.Width, page.TrimBox.Height });
 		Assert.Equal(new[] { 1, 1, 1, 2, 1, 5 },
 			new[] { "Overview", "Details", "Comments", "AllShots", "SelectedShots", "Everything" }.Select(Pages));
+
+		// Filed as the live loop files shots, each with a comment: rows 42 high start on a body 3300 high 79 at a time.
+		for (int number = 3; number < 200; number++)
+		{
+			Shot shot = ModelData.Shot(number, 2, i => 0f);
+			Viewer.CurrentShooter.AddShot(shot, false);
+			Viewer.CurrentSession.AddShot(shot);
+		}
+		foreach (Shot shot in Viewer.CurrentShooter.Shots.Where(shot => shot.Comments.Count == 0))
+			Viewer.CurrentSession.AddShotComment(shot, new Comment("Coach", "133000000000000000", "Steady", Color.red));
+		int[][] pages = { Enumerable.Range(1, 79).ToArray(), Enumerable.Range(80, 79).ToArray(), Enumerable.Range(159, 42).ToArray() };
+		Assert.Equal(pages, PrintedRows<ShotDataUI>("LongDetails", true, false));
+		Assert.Equal(pages, PrintedRows<ShotCommentsUI>("LongComments", false, true));
+		Assert.Equal(new[] { 3, 3 }, new[] { "LongDetails", "LongComments" }.Select(Pages));
 	}
 
 	[Fact]
