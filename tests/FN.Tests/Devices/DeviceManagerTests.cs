@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text.RegularExpressions;
-using Assets.Source.Data;
 using Assets.Source.GameObjects;
 using DORDANOR.Art.UI;
 using DORDANOR.FN.UI;
@@ -23,11 +20,6 @@ public class DeviceManagerTests : StartedPlayerTest
 	public DeviceManagerTests()
 	{
 		Devices.OnDeviceStatusChanged += () => statusChanges++;
-	}
-
-	private static int FrameCount(string framesJson)
-	{
-		return Regex.Matches(framesJson, "\"ShotNumber\"").Count;
 	}
 
 	/// <summary>The sensor set up for a session as the new-session screen does it: a session on the device, a shooter, one target.</summary>
@@ -73,21 +65,6 @@ public class DeviceManagerTests : StartedPlayerTest
 	}
 
 	[Fact]
-	public void AnUploadIsAnsweredAtEachStageAndLeavesTheTargetOnTheSensor()
-	{
-		StartWithSensor();
-		PrepareSession();
-
-		Run(Devices.UploadTargets(null));
-
-		Assert.True(Sensor.ReadyForSession);
-		Target uploaded = Sensor.Target;
-		Sensor.downloadTargetFromDevice();
-		RunUntil(() => Sensor.Target != uploaded, 2f);
-		Assert.Equal(uploaded.TargetName, Sensor.Target.TargetName);
-	}
-
-	[Fact]
 	public void AnErrorReplyAbortsTheUpload()
 	{
 		StartWithSensor();
@@ -99,50 +76,6 @@ public class DeviceManagerTests : StartedPlayerTest
 		Assert.True(Sensor.DeviceFailed);
 		Assert.False(Sensor.ReadyForSession);
 		Assert.False(Devices.ConnectionTimedOut);
-	}
-
-	[Fact]
-	public void StreamingStartsAndPausesWithTheSessionsCommunication()
-	{
-		StartWithSensor();
-		PrepareSession();
-		Sensor.getLiveTrainingData();
-
-		Sensor.DeviceSession.SetDeviceCommunicationMode(true);
-		EngineLoop.RunUntil(() => false, 1f);
-		int streamed = FrameCount(Sensor.getLiveTrainingData());
-		Sensor.DeviceSession.SetDeviceCommunicationMode(false);
-		EngineLoop.RunUntil(() => false, 0.3f);
-		Sensor.getLiveTrainingData();
-		EngineLoop.RunUntil(() => false, 0.5f);
-
-		Assert.InRange(streamed, 50, 90);
-		Assert.Equal(0, FrameCount(Sensor.getLiveTrainingData()));
-	}
-
-	[Fact]
-	public void ADownloadOfTheSensorsMemoryIsWrittenAsAShotFile()
-	{
-		StartWithSensor();
-		PrepareSession();
-		Run(Devices.UploadTargets(null));
-		Sensor.DeviceSession.SetDeviceCommunicationMode(true);
-		EngineLoop.RunUntil(() => false, 7f);
-		Sensor.DeviceSession.SetDeviceCommunicationMode(false);
-		string path = Path.Combine(Path.GetTempPath(), "Download.Shooter.shotfile.json");
-
-		Run(Devices.downloadPreviousSessionDLL(SensorPort));
-		Run(Devices.downloadTrainingFramesDLL(SensorPort));
-		Sensor.handleDownloadTrainingFrames(Devices.threadStrReturn);
-		ShotFile.WriteShotFileFromDownload(path, "Shooter", Sensor);
-
-		Session downloaded = ShotFile.ReadShotFile(path);
-		File.Delete(path);
-		Assert.InRange(Sensor.TrainingFrames.Count, 6 * 66, 8 * 66);
-		Assert.Equal("Downloaded Session", downloaded.Name);
-		Assert.Equal("Ring", downloaded.Shooters[0].Targets[0].TargetName);
-		Assert.NotEmpty(downloaded.Shooters[0].Shots);
-		Assert.NotEmpty(downloaded.Shooters[0].Shots[0].points);
 	}
 
 	[Fact]

@@ -287,7 +287,9 @@ public class PreviousSessionScreenTests : StartedPlayerTest
 		PreviousSessionEntry row = Rows("localSessionsContainer").Single();
 		Assert.Equal("Range|Eve", row.FileName + "|" + row.ShooterName);
 		Assert.EndsWith("/FN/Expert/Sessions/Team/Range.Eve.shotfile.json", row.path);
-		Assert.NotEmpty(ShotFile.ReadShotFile(row.path).Shooters[0].Shots);
+		Shooter downloaded = ShotFile.ReadShotFile(row.path).Shooters[0];
+		Assert.NotEmpty(downloaded.Shots);
+		Assert.Equal("Ring", downloaded.Targets[0].TargetName);
 	}
 
 	[Fact]
