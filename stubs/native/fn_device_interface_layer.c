@@ -10,7 +10,6 @@
 #include <time.h>
 
 typedef void (*status_cb)(int isSuccess, const char *str); /* C# bool without MarshalAs: 4-byte BOOL */
-typedef void (*port_cb)(const char *comPort);
 void serial_com_port_lost(const char *comPort); /* libFN_SERIAL_COM */
 
 #define RATE 66          /* aim samples a second */
@@ -32,12 +31,11 @@ typedef struct { char *s; size_t n, cap; } buf;
 static pthread_mutex_t mu = PTHREAD_MUTEX_INITIALIZER;
 static status_cb status;
 static char ports[MAXPORTS][32];
-static int nports = -1, added[MAXPORTS], lost[MAXPORTS];
-static port_cb errorHandler[MAXPORTS];
+static int nports = -1, added[MAXPORTS];
 static int linkPort = -1;                      /* the port the sensor is connected on */
 static char *settings, *session, *targets;     /* device settings, uploaded session settings and targets */
 static char *download;                         /* memory read by downloadTrainingSession */
-static char *devicesOut, *infoOut, *targetOut; /* strings the library keeps (never freed by C#) */
+static char *devicesOut;                       /* a string the library keeps (never freed by C#) */
 static frame *mem;                             /* what the sensor recorded since the last clear */
 static size_t nmem, capmem, live;              /* live: first frame not yet read by getLiveFramesOnDevice */
 static int streaming, shots, aimStart, nextShot;
@@ -177,12 +175,11 @@ static void putSettings(buf *b)
 }
 
 /* a target as the sensor stores it: TargetType "RING" or "SILHOUETTE" from its Type (0 ring, 1 silhouette) */
-static void putTarget(buf *b, const char *o, int olen, const char *type)
+static void putTarget(buf *b, const char *o, int olen)
 {
 	char *t = strndup(o, olen);
 	const char *v = member(t, "Type");
-	if (!type)
-		type = v && (*v == '1' || !strncmp(v, "\"SILHOUETTE", 11)) ? "\"SILHOUETTE\"" : "\"RING\"";
+	const char *type = v && (*v == '1' || !strncmp(v, "\"SILHOUETTE", 11)) ? "\"SILHOUETTE\"" : "\"RING\"";
 	const char *keys[] = { "TargetType" };
 	putObject(b, t, 1, keys, &type);
 	free(t);
@@ -327,12 +324,7 @@ static void report(int ok, const char *str)
 static void *lostThread(void *arg)
 {
 	char *port = arg;
-	pthread_mutex_lock(&mu);
-	port_cb handler = errorHandler[portIndex(port)];
-	pthread_mutex_unlock(&mu);
 	serial_com_port_lost(port);
-	if (handler)
-		handler(port);
 	free(port);
 	return NULL;
 }
@@ -382,7 +374,7 @@ char *connectDevice(const char *comPort, const char *threadID, int8_t isBluetoot
 	else if (linkPort >= 0 && linkPort != i)
 		bput(&b, "ERROR: DEVICE CONNECTED ON %s", ports[linkPort]);
 	else {
-		linkPort = i, lost[i] = 0;
+		linkPort = i;
 		bput(&b, "{\"%s\":", comPort);
 		putSettings(&b);
 		bput(&b, "}");
@@ -400,7 +392,7 @@ char *connectDevices(void)
 	pthread_mutex_lock(&mu);
 	for (int i = 0; linkPort < 0 && i < nports; i++)
 		if (added[i])
-			linkPort = i, lost[i] = 0;
+			linkPort = i;
 	bput(&b, "{");
 	if (linkPort >= 0)
 		bput(&b, "\"%s\":", ports[linkPort]), putSettings(&b);
@@ -441,7 +433,7 @@ char *uploadTargetsOnDevice(const char *comPort, const char *targetsJson, const 
 	buf b = { 0 };
 	bput(&b, "[");
 	while (t && next(&p, NULL, NULL, &v, &vn) && (ok = *v == '{'))
-		bput(&b, "%s", n++ ? "," : ""), putTarget(&b, v, vn, NULL);
+		bput(&b, "%s", n++ ? "," : ""), putTarget(&b, v, vn);
 	bput(&b, "]");
 	free(t);
 	pthread_mutex_lock(&mu);
@@ -520,57 +512,6 @@ int disconnectDevice(const char *comPort)
 	return ok;
 }
 
-int changeDeviceMode(const char *comPort, const char *mode)
-{
-	(void)mode;
-	pthread_mutex_lock(&mu);
-	int ok = linked(comPort);
-	pthread_mutex_unlock(&mu);
-	return ok;
-}
-
-/* the library keeps these two strings; NULL while the sensor is not connected on comPort */
-char *getDeviceInfo(const char *comPort)
-{
-	char *r = NULL;
-	pthread_mutex_lock(&mu);
-	if (linked(comPort)) {
-		buf b = { 0 };
-		putSettings(&b);
-		free(infoOut), r = infoOut = b.s;
-	}
-	pthread_mutex_unlock(&mu);
-	return r;
-}
-
-char *getTargetOnDevice(const char *comPort)
-{
-	char *r = NULL;
-	const char *v;
-	int vn;
-	pthread_mutex_lock(&mu);
-	const char *p = targets;
-	if (linked(comPort) && p && next(&p, NULL, NULL, &v, &vn))
-		free(targetOut), r = targetOut = strndup(v, vn);
-	pthread_mutex_unlock(&mu);
-	return r;
-}
-
-void uploadTargetOnDevice(const char *comPort, const char *target, const char *type)
-{
-	char *t = valid(target, '{');
-	buf b = { 0 }, q = { 0 };
-	if (t) {
-		bput(&q, "\"%s\"", type ? type : "");
-		bput(&b, "["), putTarget(&b, t, (int)strlen(t), q.s), bput(&b, "]");
-	}
-	pthread_mutex_lock(&mu);
-	if (t && linked(comPort))
-		free(targets), targets = b.s, b.s = NULL, configure();
-	pthread_mutex_unlock(&mu);
-	free(t), free(b.s), free(q.s);
-}
-
 /* aim samples and shots at RATE a second from now until stopTraining */
 void startTraining(const char *comPort)
 {
@@ -592,13 +533,6 @@ void stopTraining(const char *comPort)
 	pthread_mutex_unlock(&mu);
 }
 
-void stopAllTraining(void)
-{
-	pthread_mutex_lock(&mu);
-	stop();
-	pthread_mutex_unlock(&mu);
-}
-
 /* the frames recorded since the last call: {"deviceId":"<port>","TrainingFrames":[...]}; freed by C# */
 char *getLiveFramesOnDevice(const char *comPort)
 {
@@ -613,34 +547,16 @@ char *getLiveFramesOnDevice(const char *comPort)
 	return b.s;
 }
 
-void setupConnectionErrorHandler(const char *comPort, port_cb fn)
-{
-	pthread_mutex_lock(&mu);
-	int i = portIndex(comPort);
-	if (i >= 0)
-		errorHandler[i] = fn;
-	pthread_mutex_unlock(&mu);
-}
-
-/* 1 when the linkPort on comPort was lost and not made again */
-int connectionError(const char *comPort)
-{
-	pthread_mutex_lock(&mu);
-	int i = portIndex(comPort), r = i < 0 || lost[i];
-	pthread_mutex_unlock(&mu);
-	return r;
-}
-
 /* ---- for tests only ---- */
 
-/* the linkPort on comPort is lost: training stops and the failure callbacks fire on a thread of the library */
+/* the linkPort on comPort is lost: training stops and the serial layer's failure callback fires on a thread of the library */
 int SIM_DropPort(const char *comPort)
 {
 	pthread_t t;
 	pthread_mutex_lock(&mu);
 	int ok = linked(comPort);
 	if (ok)
-		stop(), lost[linkPort] = 1, linkPort = -1;
+		stop(), linkPort = -1;
 	pthread_mutex_unlock(&mu);
 	if (ok && !pthread_create(&t, NULL, lostThread, strdup(comPort)))
 		pthread_detach(t);

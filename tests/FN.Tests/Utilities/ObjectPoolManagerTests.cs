@@ -47,13 +47,4 @@ public class ObjectPoolManagerTests : PlayerTest
 		Assert.True(EngineLoop.RunUntil(() => !instance.activeSelf, 2f));
 		Assert.Equal(1, instance.GetComponent<PoolProbe>().deactivations);
 	}
-
-	[Fact]
-	public void APoolAtItsLimitHandsOutNothing()
-	{
-		ObjectPool pool = ObjectPoolManager.Instance.GetObjectPoolFromPreset("Pools/LimitedProbePool");
-
-		Assert.NotNull(pool.Activate());
-		Assert.Null(pool.Activate());
-	}
 }

@@ -18,8 +18,6 @@ namespace DORDANOR.Utilities.ObjectPooling
         {
             /// <summary>Instances created when the pool is initialised.</summary>
             public int initialSize = 0;
-            /// <summary>Instances the pool may hold at most; 0 for no limit. Past it Activate answers null.</summary>
-            public int maximumSize = 0;
         }
 
         private List<GameObject> prefabs;
@@ -33,7 +31,7 @@ namespace DORDANOR.Utilities.ObjectPooling
         public ObjectPool(GameObject prefab, Settings settings) : this(new List<GameObject> { prefab }, settings) { }
 
         /// <summary>
-        /// The settings may be null; the pool then starts empty and grows without limit.
+        /// The settings may be null; the pool then starts empty.
         /// </summary>
         public ObjectPool(List<GameObject> prefabs, Settings settings)
         {
@@ -82,8 +80,6 @@ namespace DORDANOR.Utilities.ObjectPooling
                 instance = inactiveInstances[0];
                 inactiveInstances.RemoveAt(0);
             }
-            else if (settings.maximumSize > 0 && activeInstances.Count >= settings.maximumSize)
-                return null;
             else
                 instance = CreateInstance();
 
