@@ -36,6 +36,7 @@ namespace FNPlayer
             GameObject ui = SceneBuilder.CreateRoot("UI", typeof(Canvas), typeof(UIManager));
             Transform mainMenu = ui.GetComponentInChildren<MainMenuScreenUI>(true).transform;
             SceneBuilder.CreateRoot("DeviceStatusButton", typeof(Button), typeof(DeviceStatusButtonUI)).transform.SetParent(mainMenu, false);
+            SceneBuilder.CreateRoot("DeviceStatusButton", typeof(Button), typeof(DeviceStatusButtonUI)).transform.SetParent(ui.GetComponentInChildren<TrainingSessionScreenUI>(true).transform, false);
             SceneBuilder.CreateRoot("QuitButton", typeof(Button), typeof(QuitApplicationButtonUI)).transform.SetParent(mainMenu, false);
             SetUpSettingsScreen(ui.GetComponentInChildren<ApplicationSettingsScreenUI>(true).transform);
         }

@@ -1,9 +1,9 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using Assets.Source.GameObjects;
 using DORDANOR.Art.UI;
 using DORDANOR.FN.UI;
+using DORDANOR.UI;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
@@ -33,6 +33,22 @@ public class DeviceManagerTests : StartedPlayerTest
 		shooter.AddTarget(Sensor.Target);
 	}
 
+	/// <summary>Clicks the screen's device status button.</summary>
+	private static PopupDeviceStatus OpenDeviceStatus(Component screen)
+	{
+		Widget<Button>(screen, "DeviceStatusButton").onClick.Invoke();
+		return OpenPopup<PopupDeviceStatus>();
+	}
+
+	/// <summary>Clicks the popup's RECONNECT and runs until the scan behind its progress popup ends.</summary>
+	private static void Reconnect(PopupDeviceStatus popup)
+	{
+		Assert.Equal(ScriptLocalization.ScriptAccess.RECONNECT.ToUpper(), popup.window.leftButtonLabel);
+		popup.window.leftButton.onClick.Invoke();
+		Assert.NotNull(OpenPopup<UIPopupProgress>());
+		RunUntil(() => !Devices.ScanningDevices && UIPopupManager.Instance.activePopups.Count == 0, 60f);
+	}
+
 	[Fact]
 	public void TheScanAfterTheSplashConnectsTheSensorAndEnablesANewSession()
 	{
@@ -54,8 +70,7 @@ public class DeviceManagerTests : StartedPlayerTest
 		StartWithSensor();
 		Assert.Equal("1", Widget<Text>(MainMenu, "deviceCountText").text);
 
-		Widget<Button>(MainMenu, "DeviceStatusButton").onClick.Invoke();
-		PopupDeviceStatus popup = OpenPopup<PopupDeviceStatus>();
+		PopupDeviceStatus popup = OpenDeviceStatus(MainMenu);
 		RunUntil(() => popup.GetComponentsInChildren<ConnectionStatusDeviceEntry>().Any(), 2f);
 
 		ConnectionStatusDeviceEntry entry = popup.GetComponentsInChildren<ConnectionStatusDeviceEntry>().Single();
@@ -79,44 +94,57 @@ public class DeviceManagerTests : StartedPlayerTest
 	}
 
 	[Fact]
-	public void ALostSensorIsRemovedAndBackedUpAndFoundAgainOnTheNextScan()
+	public void ALostSensorIsListedAsDisconnectedAndReconnectedFromTheMainMenusDeviceStatus()
 	{
 		StartWithSensor();
 
 		Assert.Equal(1, SIM_DropPort(SensorPort));
 		RunUntil(() => Devices.Devices.Count == 0, 2f);
-
-		Assert.Equal(Device.Connection.NoConnection, Devices.LimboDevices["SIM-0001"].ConnectionStatus);
 		Assert.Equal(2, statusChanges);
 		Assert.Equal("0", Widget<Text>(MainMenu, "deviceCountText").text);
+		PopupDeviceStatus popup = OpenDeviceStatus(MainMenu);
+		RunUntil(() => popup.GetComponentsInChildren<ConnectionStatusDeviceEntry>().Any(), 2f);
+		Assert.Equal(ScriptLocalization.ScriptAccess.DISCONNECTED, Widget<Text>(popup.GetComponentsInChildren<ConnectionStatusDeviceEntry>().Single(), "deviceStatusText").text);
 
-		Run(UI.DeviceConnectionPopup());
+		Reconnect(popup);
 
 		Assert.Equal(new[] { SensorPort }, Devices.Devices.Keys);
 		Assert.Empty(Devices.LimboDevices);
+		Assert.Equal("1", Widget<Text>(MainMenu, "deviceCountText").text);
 	}
 
 	[Fact]
-	public void InAConnectedSessionTheNextScanGivesTheSessionBackToTheReconnectedSensor()
+	public void InAConnectedSessionTheTrainingScreensDeviceStatusGivesTheSessionBackToTheReconnectedSensor()
 	{
 		StartWithSensor();
-		PrepareSession();
-		Run(Devices.UploadTargets(null));
-		Devices.SaveLiveSessionSettings();
-		Session session = Sensor.DeviceSession;
-		TrainingSessionManager.Instance.StartTraining(TrainingSessionManager.TrainingSessionMode.Connected, new List<Session> { session });
+		NewSessionScreenUI newSession = UI.GetComponentInChildren<NewSessionScreenUI>(true);
+		TrainingSessionScreenUI training = UI.GetComponentInChildren<TrainingSessionScreenUI>(true);
+		Widget<Button>(MainMenu, "newSessionButton").onClick.Invoke();
+		RunUntil(() => newSession.IsOpen);
+		Widget<UIDropdown>(newSession, "connectionModeDropdown").SelectItemByUUID("Connected");
+		Widget<Button>(newSession, "startTrainingButton").onClick.Invoke();
+		RunUntil(() => training.IsOpen && TrainingSessionManager.Instance.Sessions.Count > 0, 60f);
+		Session session = TrainingSessionManager.Instance.Sessions[0];
+		Button start = Widget<Button>(training, "startAllCommunicationButtons");
+		start.onClick.Invoke();
 		Device lost = Sensor;
+		string target = lost.Target.TargetName;
 
 		SIM_DropPort(SensorPort);
 		RunUntil(() => Devices.Devices.Count == 0, 2f);
-		Assert.Equal(Device.Connection.NoConnection, lost.ConnectionStatus);
-		Run(UI.DeviceConnectionPopup(), 60f);
+		Reconnect(OpenDeviceStatus(training));
 
 		Assert.NotSame(lost, Sensor);
 		Assert.Same(session, Sensor.DeviceSession);
 		Assert.Same(Sensor, session.Device);
 		Assert.True(Sensor.ReadyForSession);
-		Assert.Equal("Ring", Sensor.Target.TargetName);
+		Assert.Equal(target, Sensor.Target.TargetName);
 		Assert.Empty(Devices.LimboDevices);
+		int frames = 0;
+		session.OnTrainingFrameUpdated += frame => frames++;
+		// The drop switched the session's communication off; the user starts it again.
+		RunUntil(() => start.interactable, 10f);
+		start.onClick.Invoke();
+		RunUntil(() => frames > 0, 5f);
 	}
 }

@@ -132,6 +132,9 @@ namespace DORDANOR.FN.UI
 			yield return MonoBehaviourSingleton<DeviceManager>.Instance.StartCoroutine(MonoBehaviourSingleton<DeviceManager>.Instance.ConnectDevices(connectionPopup));
 		}
 
+		/// <summary>
+		/// Lists the connected and lost devices; its left button closes it and scans again.
+		/// </summary>
 		public void OpenDeviceStatusPopup(bool fromDeviceError)
 		{
 			if (deviceStatusPopup != null)
@@ -148,7 +151,8 @@ namespace DORDANOR.FN.UI
 			((PopupDeviceStatus)deviceStatusPopup).fromDeviceError = fromDeviceError;
 			deviceStatusPopup.window.headerLabel = ScriptLocalization.ScriptAccess.DEVICE_STATUS;
 			deviceStatusPopup.window.rightButtonLabel = ScriptLocalization.ScriptAccess.OK;
-			deviceStatusPopup.window.leftButtonLabel = string.Empty;
+			deviceStatusPopup.window.leftButtonLabel = ScriptLocalization.ScriptAccess.RECONNECT;
+			deviceStatusPopup.window.onLeftButtonClick.AddListener(() => { StartCoroutine(DeviceConnectionPopup()); });
 			deviceStatusPopup.window.onClose.AddListener(() => { deviceStatusPopup = null; });
 
 			MonoBehaviourSingleton<UIPopupManager>.Instance.Open(deviceStatusPopup);
