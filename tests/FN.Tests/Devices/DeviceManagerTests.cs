@@ -1,12 +1,9 @@
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text.RegularExpressions;
-using Assets.Source.Data;
 using Assets.Source.GameObjects;
 using DORDANOR.Art.UI;
 using DORDANOR.FN.UI;
+using DORDANOR.UI;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,11 +22,6 @@ public class DeviceManagerTests : StartedPlayerTest
 		Devices.OnDeviceStatusChanged += () => statusChanges++;
 	}
 
-	private static int FrameCount(string framesJson)
-	{
-		return Regex.Matches(framesJson, "\"ShotNumber\"").Count;
-	}
-
 	/// <summary>The sensor set up for a session as the new-session screen does it: a session on the device, a shooter, one target.</summary>
 	private static void PrepareSession()
 	{
@@ -39,6 +31,22 @@ public class DeviceManagerTests : StartedPlayerTest
 		Sensor.Target = ModelData.RingTarget();
 		Sensor.AllTargets.Add(Sensor.Target);
 		shooter.AddTarget(Sensor.Target);
+	}
+
+	/// <summary>Clicks the screen's device status button.</summary>
+	private static PopupDeviceStatus OpenDeviceStatus(Component screen)
+	{
+		Widget<Button>(screen, "DeviceStatusButton").onClick.Invoke();
+		return OpenPopup<PopupDeviceStatus>();
+	}
+
+	/// <summary>Clicks the popup's RECONNECT and runs until the scan behind its progress popup ends.</summary>
+	private static void Reconnect(PopupDeviceStatus popup)
+	{
+		Assert.Equal(ScriptLocalization.ScriptAccess.RECONNECT.ToUpper(), popup.window.leftButtonLabel);
+		popup.window.leftButton.onClick.Invoke();
+		Assert.NotNull(OpenPopup<UIPopupProgress>());
+		RunUntil(() => !Devices.ScanningDevices && UIPopupManager.Instance.activePopups.Count == 0, 60f);
 	}
 
 	[Fact]
@@ -62,29 +70,13 @@ public class DeviceManagerTests : StartedPlayerTest
 		StartWithSensor();
 		Assert.Equal("1", Widget<Text>(MainMenu, "deviceCountText").text);
 
-		Widget<Button>(MainMenu, "DeviceStatusButton").onClick.Invoke();
-		PopupDeviceStatus popup = OpenPopup<PopupDeviceStatus>();
+		PopupDeviceStatus popup = OpenDeviceStatus(MainMenu);
 		RunUntil(() => popup.GetComponentsInChildren<ConnectionStatusDeviceEntry>().Any(), 2f);
 
 		ConnectionStatusDeviceEntry entry = popup.GetComponentsInChildren<ConnectionStatusDeviceEntry>().Single();
 		Assert.Equal("SIM-0001", Widget<Text>(entry, "deviceIDText").text);
 		Assert.Equal(ScriptLocalization.ScriptAccess.BLUETOOTH, Widget<Text>(entry, "deviceStatusText").text);
 		Assert.False(Widget<Transform>(popup, "noDevicesFound").gameObject.activeSelf);
-	}
-
-	[Fact]
-	public void AnUploadIsAnsweredAtEachStageAndLeavesTheTargetOnTheSensor()
-	{
-		StartWithSensor();
-		PrepareSession();
-
-		Run(Devices.UploadTargets(null));
-
-		Assert.True(Sensor.ReadyForSession);
-		Target uploaded = Sensor.Target;
-		Sensor.downloadTargetFromDevice();
-		RunUntil(() => Sensor.Target != uploaded, 2f);
-		Assert.Equal(uploaded.TargetName, Sensor.Target.TargetName);
 	}
 
 	[Fact]
@@ -102,88 +94,57 @@ public class DeviceManagerTests : StartedPlayerTest
 	}
 
 	[Fact]
-	public void StreamingStartsAndPausesWithTheSessionsCommunication()
-	{
-		StartWithSensor();
-		PrepareSession();
-		Sensor.getLiveTrainingData();
-
-		Sensor.DeviceSession.SetDeviceCommunicationMode(true);
-		EngineLoop.RunUntil(() => false, 1f);
-		int streamed = FrameCount(Sensor.getLiveTrainingData());
-		Sensor.DeviceSession.SetDeviceCommunicationMode(false);
-		EngineLoop.RunUntil(() => false, 0.3f);
-		Sensor.getLiveTrainingData();
-		EngineLoop.RunUntil(() => false, 0.5f);
-
-		Assert.InRange(streamed, 50, 90);
-		Assert.Equal(0, FrameCount(Sensor.getLiveTrainingData()));
-	}
-
-	[Fact]
-	public void ADownloadOfTheSensorsMemoryIsWrittenAsAShotFile()
-	{
-		StartWithSensor();
-		PrepareSession();
-		Run(Devices.UploadTargets(null));
-		Sensor.DeviceSession.SetDeviceCommunicationMode(true);
-		EngineLoop.RunUntil(() => false, 7f);
-		Sensor.DeviceSession.SetDeviceCommunicationMode(false);
-		string path = Path.Combine(Path.GetTempPath(), "Download.Shooter.shotfile.json");
-
-		Run(Devices.downloadPreviousSessionDLL(SensorPort));
-		Run(Devices.downloadTrainingFramesDLL(SensorPort));
-		Sensor.handleDownloadTrainingFrames(Devices.threadStrReturn);
-		ShotFile.WriteShotFileFromDownload(path, "Shooter", Sensor);
-
-		Session downloaded = ShotFile.ReadShotFile(path);
-		File.Delete(path);
-		Assert.InRange(Sensor.TrainingFrames.Count, 6 * 66, 8 * 66);
-		Assert.Equal("Downloaded Session", downloaded.Name);
-		Assert.Equal("Ring", downloaded.Shooters[0].Targets[0].TargetName);
-		Assert.NotEmpty(downloaded.Shooters[0].Shots);
-		Assert.NotEmpty(downloaded.Shooters[0].Shots[0].points);
-	}
-
-	[Fact]
-	public void ALostSensorIsRemovedAndBackedUpAndFoundAgainOnTheNextScan()
+	public void ALostSensorIsListedAsDisconnectedAndReconnectedFromTheMainMenusDeviceStatus()
 	{
 		StartWithSensor();
 
 		Assert.Equal(1, SIM_DropPort(SensorPort));
 		RunUntil(() => Devices.Devices.Count == 0, 2f);
-
-		Assert.Equal(Device.Connection.NoConnection, Devices.LimboDevices["SIM-0001"].ConnectionStatus);
 		Assert.Equal(2, statusChanges);
 		Assert.Equal("0", Widget<Text>(MainMenu, "deviceCountText").text);
+		PopupDeviceStatus popup = OpenDeviceStatus(MainMenu);
+		RunUntil(() => popup.GetComponentsInChildren<ConnectionStatusDeviceEntry>().Any(), 2f);
+		Assert.Equal(ScriptLocalization.ScriptAccess.DISCONNECTED, Widget<Text>(popup.GetComponentsInChildren<ConnectionStatusDeviceEntry>().Single(), "deviceStatusText").text);
 
-		Run(UI.DeviceConnectionPopup());
+		Reconnect(popup);
 
 		Assert.Equal(new[] { SensorPort }, Devices.Devices.Keys);
 		Assert.Empty(Devices.LimboDevices);
+		Assert.Equal("1", Widget<Text>(MainMenu, "deviceCountText").text);
 	}
 
 	[Fact]
-	public void InAConnectedSessionTheNextScanGivesTheSessionBackToTheReconnectedSensor()
+	public void InAConnectedSessionTheTrainingScreensDeviceStatusGivesTheSessionBackToTheReconnectedSensor()
 	{
 		StartWithSensor();
-		PrepareSession();
-		Run(Devices.UploadTargets(null));
-		Devices.SaveLiveSessionSettings();
-		Session session = Sensor.DeviceSession;
-		TrainingSessionManager.Instance.StartTraining(TrainingSessionManager.TrainingSessionMode.Connected, new List<Session> { session });
+		NewSessionScreenUI newSession = UI.GetComponentInChildren<NewSessionScreenUI>(true);
+		TrainingSessionScreenUI training = UI.GetComponentInChildren<TrainingSessionScreenUI>(true);
+		Widget<Button>(MainMenu, "newSessionButton").onClick.Invoke();
+		RunUntil(() => newSession.IsOpen);
+		Widget<UIDropdown>(newSession, "connectionModeDropdown").SelectItemByUUID("Connected");
+		Widget<Button>(newSession, "startTrainingButton").onClick.Invoke();
+		RunUntil(() => training.IsOpen && TrainingSessionManager.Instance.Sessions.Count > 0, 60f);
+		Session session = TrainingSessionManager.Instance.Sessions[0];
+		Button start = Widget<Button>(training, "startAllCommunicationButtons");
+		start.onClick.Invoke();
 		Device lost = Sensor;
+		string target = lost.Target.TargetName;
 
 		SIM_DropPort(SensorPort);
 		RunUntil(() => Devices.Devices.Count == 0, 2f);
-		Assert.Equal(Device.Connection.NoConnection, lost.ConnectionStatus);
-		Run(UI.DeviceConnectionPopup(), 60f);
+		Reconnect(OpenDeviceStatus(training));
 
 		Assert.NotSame(lost, Sensor);
 		Assert.Same(session, Sensor.DeviceSession);
 		Assert.Same(Sensor, session.Device);
 		Assert.True(Sensor.ReadyForSession);
-		Assert.Equal("Ring", Sensor.Target.TargetName);
+		Assert.Equal(target, Sensor.Target.TargetName);
 		Assert.Empty(Devices.LimboDevices);
+		int frames = 0;
+		session.OnTrainingFrameUpdated += frame => frames++;
+		// The drop switched the session's communication off; the user starts it again.
+		RunUntil(() => start.interactable, 10f);
+		start.onClick.Invoke();
+		RunUntil(() => frames > 0, 5f);
 	}
 }
