@@ -31,6 +31,8 @@ namespace UnityEngine
 			return target;
 		}
 
+		public static void FromJsonOverwrite(string json, object objectToOverwrite) => Read(JObject.Parse(json), objectToOverwrite, null);
+
 		private static JObject Write(object target)
 		{
 			var json = new JObject();
