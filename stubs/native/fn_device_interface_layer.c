@@ -40,7 +40,7 @@ static char *download;                         /* memory read by downloadTrainin
 static char *devicesOut, *infoOut, *targetOut; /* strings the library keeps (never freed by C#) */
 static frame *mem;                             /* what the sensor recorded since the last clear */
 static size_t nmem, capmem, live;              /* live: first frame not yet read by getLiveFramesOnDevice */
-static int streaming, shots, aimStart, nextShot;
+static int streaming, recording, shots, aimStart, nextShot; /* recording: a session set records by itself */
 static long produced;
 static double t0, x, y, tilt, rot;
 static uint64_t rng = 0x5eed2024f00dULL;
@@ -276,18 +276,27 @@ static void configure(void)
 	cfg.dist = intOf(first, "NominalDistance", 0);
 }
 
-/* the samples due since training started, at RATE a second */
+/* the samples due since training started or a session was set, at RATE a second */
 static void catchUp(void)
 {
-	for (long due = streaming ? (long)((now() - t0) * RATE) : 0; produced < due; produced++)
+	for (long due = streaming || recording ? (long)((now() - t0) * RATE) : 0; produced < due; produced++)
 		sample();
+}
+
+/* the clock starts now, the shooter aiming afresh: a shot after 2 to 6 seconds unless one is due */
+static void begin(void)
+{
+	if (nextShot <= (int)nmem)
+		nextShot = (int)nmem + (int)(RATE * (2 + 4 * uniform()));
+	aimStart = (int)nmem;
+	t0 = now(), produced = 0;
 }
 
 static void stop(void) { catchUp(), streaming = 0; }
 
 static void clearMemory(void)
 {
-	nmem = live = 0, shots = aimStart = nextShot = 0;
+	nmem = live = 0, shots = aimStart = nextShot = recording = 0;
 	t0 = now(), produced = 0;
 	free(targets), targets = NULL;
 	configure();
@@ -465,9 +474,15 @@ static char *store(char **slot, const char *comPort, const char *json, const cha
 	return reply(threadID, err ? err : OK);
 }
 
+/* a session set is recorded by itself (a stand-alone session) until it is cleared, another is set or it is streamed */
 char *setSessionSettings(const char *comPort, const char *json, const char *threadID)
 {
-	return store(&session, comPort, json, threadID);
+	char *r = store(&session, comPort, json, threadID);
+	pthread_mutex_lock(&mu);
+	if (!strstr(r, "ERROR") && !streaming)
+		catchUp(), begin(), recording = 1;
+	pthread_mutex_unlock(&mu);
+	return r;
 }
 
 char *setDeviceSettings(const char *comPort, const char *json, const char *threadID)
@@ -576,10 +591,10 @@ void startTraining(const char *comPort)
 {
 	pthread_mutex_lock(&mu);
 	if (linked(comPort) && !streaming) {
-		if (nextShot <= (int)nmem)
-			nextShot = (int)nmem + (int)(RATE * (2 + 4 * uniform()));
-		aimStart = (int)nmem;
-		streaming = 1, t0 = now(), produced = 0;
+		if (recording) /* a session set and then streamed is recorded from the stream's start */
+			live = nmem;
+		begin();
+		streaming = 1, recording = 0;
 	}
 	pthread_mutex_unlock(&mu);
 }

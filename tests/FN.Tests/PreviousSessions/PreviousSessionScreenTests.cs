@@ -278,12 +278,16 @@ public class PreviousSessionScreenTests : StartedPlayerTest
 	public void TheSensorsMemoryIsDownloadedIntoANamedShotFileThatJoinsTheList()
 	{
 		Directory.CreateDirectory(SessionsFolder + "\\Team");
+		StartNewSession("Stand-Alone");
+		RunUntil(() => UIPopupManager.Instance.activePopups.OfType<UIPopupAlert>().Any(), 60f);
+		OpenPopup<UIPopupAlert>().window.rightButton.onClick.Invoke();
+		EngineLoop.RunUntil(() => false, 7f);
 		OpenScreen();
-		RecordOnSensor(7f);
 
 		Download("Eve", "Range");
 
 		RunUntil(() => Names("localSessionsContainer").Contains("Range") && UIPopupManager.Instance.activePopups.Count == 0);
+		Assert.All(ShotFile.ReadShotFile(SessionsFolder + "\\Team\\Range.Eve.shotfile.json").Shooters[0].Shots, shot => Assert.InRange(shot.score, 1f, 11f));
 		PreviousSessionEntry row = Rows("localSessionsContainer").Single();
 		Assert.Equal("Range|Eve", row.FileName + "|" + row.ShooterName);
 		Assert.EndsWith("/FN/Expert/Sessions/Team/Range.Eve.shotfile.json", row.path);

@@ -6,8 +6,10 @@ using Assets.Source.GameObjects;
 using Assets.Source.Managers.DeviceManager;
 using DORDANOR.Art.UI;
 using DORDANOR.FN.UI;
+using DORDANOR.UI;
 using I2.Loc;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -24,6 +26,7 @@ public abstract class StartedPlayerTest : PlayerTest
 		LocalizationManager.CurrentLanguage = "English";
 		File.Delete(Settings.CurrentSettings);
 		File.Delete(Settings.DefaultSettings);
+		File.Delete(UI.GetComponentInChildren<NewSessionScreenUI>(true).SessionSettings);
 		Restart();
 		Restart();
 	}
@@ -52,6 +55,19 @@ public abstract class StartedPlayerTest : PlayerTest
 	{
 		RunUntil(() => MainMenu.IsOpen);
 		RunUntil(() => Devices.Devices.Count > 0 && !Devices.ScanningDevices && UIPopupManager.Instance.activePopups.Count == 0, 30f);
+	}
+
+	/// <summary>Opens the new session screen from the main menu and starts the upload in the connection (and training) mode.</summary>
+	protected static void StartNewSession(string connectionMode, string trainingMode = null)
+	{
+		StartWithSensor();
+		Widget<Button>(MainMenu, "newSessionButton").onClick.Invoke();
+		NewSessionScreenUI newSession = UI.GetComponentInChildren<NewSessionScreenUI>(true);
+		RunUntil(() => newSession.IsOpen);
+		if (trainingMode != null)
+			Widget<UIDropdown>(newSession, "trainingModeDropdown").SelectItemByUUID(trainingMode);
+		Widget<UIDropdown>(newSession, "connectionModeDropdown").SelectItemByUUID(connectionMode);
+		Widget<Button>(newSession, "startTrainingButton").onClick.Invoke();
 	}
 
 	/// <summary>Runs a coroutine on the device manager, as the screens do, until it ends.</summary>

@@ -16,19 +16,8 @@ using Xunit;
 /// </summary>
 public class TrainingSessionTests : StartedPlayerTest
 {
-	private static NewSessionScreenUI NewSession => UI.GetComponentInChildren<NewSessionScreenUI>(true);
 	private static TrainingSessionScreenUI Training => UI.GetComponentInChildren<TrainingSessionScreenUI>(true);
 	private static TrainingSessionManager Manager => TrainingSessionManager.Instance;
-
-	/// <summary>Opens the new session screen from the main menu and starts the upload in the connection mode.</summary>
-	private static void StartTraining(string connectionMode)
-	{
-		StartWithSensor();
-		Widget<Button>(MainMenu, "newSessionButton").onClick.Invoke();
-		RunUntil(() => NewSession.IsOpen);
-		Widget<UIDropdown>(NewSession, "connectionModeDropdown").SelectItemByUUID(connectionMode);
-		Widget<Button>(NewSession, "startTrainingButton").onClick.Invoke();
-	}
 
 	private static UIPopupAlert Alert(float timeoutSeconds = 5f)
 	{
@@ -39,7 +28,7 @@ public class TrainingSessionTests : StartedPlayerTest
 	[Fact]
 	public void AStandAloneSessionIsUploadedToTheSensorAndTheProgramReturnsToTheMainMenu()
 	{
-		StartTraining("Stand-Alone");
+		StartNewSession("Stand-Alone");
 
 		UIPopupAlert sent = Alert(60f);
 		Assert.Equal(ScriptLocalization.ScriptAccess.SETTINGS_SENT_TO_DEVICE, sent.message);
@@ -51,9 +40,9 @@ public class TrainingSessionTests : StartedPlayerTest
 		Assert.False(Manager.InSession);
 	}
 
-	private static Session StartConnected()
+	private static Session StartConnected(string trainingMode = null)
 	{
-		StartTraining("Connected");
+		StartNewSession("Connected", trainingMode);
 		RunUntil(() => Training.IsOpen && Manager.Sessions.Count > 0, 60f);
 		return Manager.Sessions[0];
 	}
@@ -154,9 +143,12 @@ public class TrainingSessionTests : StartedPlayerTest
 	}
 
 	[Fact]
-	public void SkillLevelAndBodyPositionAreSetForAllSessions()
+	public void AFieldSessionHidesSoftwareZeroAndSkillLevelAndBodyPositionAreSetForAllSessions()
 	{
-		Session session = StartConnected();
+		Session session = StartConnected("Field");
+
+		Assert.False(Widget<Button>(Training, "startSoftwareZeroAllButtons").gameObject.activeSelf);
+		Assert.False(Widget<Button>(Training, "stopSoftwareZeroAllButtons").gameObject.activeSelf);
 
 		Widget<UIDropdown>(Training, "allSkillLevelsDropdown").SelectItemByUUID("Expert");
 		Widget<UIDropdown>(Training, "allBodyPositionsDropdown").SelectItemByUUID("Prone");

@@ -37,6 +37,7 @@ public class TrainingSessionManager : MonoBehaviourSingleton<TrainingSessionMana
     private List<Session> sessions = new List<Session>();
     private TrainingSessionMode sessionMode;
     private bool inSession;
+    private bool isInFieldMode;
     private bool isNetworkVisible;
 
     public TrainingSessionMode SessionMode
@@ -55,11 +56,12 @@ public class TrainingSessionManager : MonoBehaviourSingleton<TrainingSessionMana
     }
 
     /// <summary>
-    /// The sessions of one start share the training mode chosen on the new session screen.
+    /// The sessions of one start share the training mode chosen on the new session screen; it is
+    /// known from the start, before the sessions are added.
     /// </summary>
     public bool IsInFieldMode
     {
-        get { return sessions.Exists(session => session.IsInFieldMode); }
+        get { return isInFieldMode; }
     }
 
     public bool AreAnySessionsDirty
@@ -78,6 +80,7 @@ public class TrainingSessionManager : MonoBehaviourSingleton<TrainingSessionMana
     {
         sessionMode = mode;
         inSession = true;
+        isInFieldMode = newSessions != null && newSessions.Exists(session => session.IsInFieldMode);
 
         MonoBehaviourSingleton<UIManager>.Instance.OpenScreen(UIManager.UIScreen.TrainingSession);
 
