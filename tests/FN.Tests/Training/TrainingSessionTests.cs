@@ -86,7 +86,10 @@ public class TrainingSessionTests : StartedPlayerTest
 		Assert.InRange(shot.score, 1f, 11f);
 		Assert.Equal(3, shot.GetHitPoint().sampleType);
 		Assert.True(shot.hasFollowThroughSamples);
-		Assert.Contains(shot.points, point => point.sampleType == 4);
+		List<CurvePoint> followThrough = shot.points.Where(point => point.sampleType == 4).ToList();
+		Assert.InRange(followThrough.Count, 60, 66);
+		Assert.All(followThrough, point => Assert.InRange(point.timeStamp, shot.connectedTimeStamp + 0.001f, shot.connectedTimeStamp + 1f));
+		Assert.Equal(shot.points.Count, shot.sampleCount);
 	}
 
 	[Fact]
@@ -172,21 +175,6 @@ public class TrainingSessionTests : StartedPlayerTest
 		Assert.False(Manager.InSession);
 		Assert.Empty(Manager.Sessions);
 		Assert.Empty(session.Shooters);
-	}
-
-	[Fact]
-	public void AShotKeepsOnlyTheSamplesOfTheSecondAfterIt()
-	{
-		Session session = StartStreaming();
-		var shots = new List<Shot>();
-		session.OnShotAdded += shots.Add;
-		RunUntil(() => shots.Count > 0, 20f);
-
-		Shot shot = shots[0];
-		List<CurvePoint> followThrough = shot.points.Where(point => point.sampleType == 4).ToList();
-		Assert.InRange(followThrough.Count, 60, 66);
-		Assert.All(followThrough, point => Assert.InRange(point.timeStamp, shot.connectedTimeStamp + 0.001f, shot.connectedTimeStamp + 1f));
-		Assert.Equal(shot.points.Count, shot.sampleCount);
 	}
 
 	[Fact]
