@@ -26,7 +26,7 @@ public class TrainingSessionTests : StartedPlayerTest
 	}
 
 	[Fact]
-	public void AStandAloneSessionIsUploadedToTheSensorAndTheProgramReturnsToTheMainMenu()
+	public void AStandAloneSessionIsUploadedToTheSensorAndTheProgramReturnsToTheMainMenuAndTheNextStartKeepsTheChoice()
 	{
 		StartNewSession("Stand-Alone");
 
@@ -38,6 +38,12 @@ public class TrainingSessionTests : StartedPlayerTest
 		sent.window.rightButton.onClick.Invoke();
 		RunUntil(() => MainMenu.IsOpen);
 		Assert.False(Manager.InSession);
+
+		// The next start's new session screen opens with the stored choice.
+		Restart();
+		StartWithSensor();
+		Widget<Button>(MainMenu, "newSessionButton").onClick.Invoke();
+		Assert.Equal(Session.ConnectionMode.StandAlone, UI.GetComponentInChildren<NewSessionScreenUI>(true).ConnectionMode);
 	}
 
 	private static Session StartConnected(string trainingMode = null)

@@ -107,8 +107,8 @@ namespace DORDANOR.FN.UI
 
 		/// <summary>
 		/// Falls back to Connected. The dropdown UUID "Stand-Alone" is not the same as the enum
-		/// name StandAlone that SaveSessionSettings writes, so on load SelectItemByUUID receives
-		/// "StandAlone".
+		/// name StandAlone that SaveSessionSettings writes, so LoadSessionSettings selects the
+		/// item by the UUID for that name.
 		/// </summary>
 		public ConnectionMode ConnectionMode
 		{
@@ -372,7 +372,7 @@ namespace DORDANOR.FN.UI
 			if (trainingModeNodes != null)
 			{
 				XmlAttribute connectionModeAttribute = trainingModeNodes[0].Attributes["connectionMode"];
-				if (connectionModeAttribute != null && connectionModeDropdown != null) connectionModeDropdown.SelectItemByUUID(connectionModeAttribute.Value);
+				if (connectionModeAttribute != null && connectionModeDropdown != null) connectionModeDropdown.SelectItemByUUID(connectionModeAttribute.Value == ConnectionMode.StandAlone.ToString() ? "Stand-Alone" : connectionModeAttribute.Value);
 			}
 
 			// Device Mounted Position
