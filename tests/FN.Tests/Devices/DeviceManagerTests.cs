@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using Assets.Source.GameObjects;
 using DORDANOR.Art.UI;
 using DORDANOR.FN.UI;
-using DORDANOR.UI;
 using I2.Loc;
 using UnityEngine;
 using UnityEngine.UI;
@@ -116,13 +115,8 @@ public class DeviceManagerTests : StartedPlayerTest
 	[Fact]
 	public void InAConnectedSessionTheTrainingScreensDeviceStatusGivesTheSessionBackToTheReconnectedSensor()
 	{
-		StartWithSensor();
-		NewSessionScreenUI newSession = UI.GetComponentInChildren<NewSessionScreenUI>(true);
 		TrainingSessionScreenUI training = UI.GetComponentInChildren<TrainingSessionScreenUI>(true);
-		Widget<Button>(MainMenu, "newSessionButton").onClick.Invoke();
-		RunUntil(() => newSession.IsOpen);
-		Widget<UIDropdown>(newSession, "connectionModeDropdown").SelectItemByUUID("Connected");
-		Widget<Button>(newSession, "startTrainingButton").onClick.Invoke();
+		StartNewSession("Connected");
 		RunUntil(() => training.IsOpen && TrainingSessionManager.Instance.Sessions.Count > 0, 60f);
 		Session session = TrainingSessionManager.Instance.Sessions[0];
 		Button start = Widget<Button>(training, "startAllCommunicationButtons");
