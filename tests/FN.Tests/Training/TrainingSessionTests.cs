@@ -164,6 +164,12 @@ public class TrainingSessionTests : StartedPlayerTest
 
 		Assert.Equal(Shooter.SkillLevels.Expert, session.Shooters[0].SkillLevel);
 		Assert.Equal(Shooter.BodyPositions.Prone, session.Shooters[0].BodyPosition);
+
+		UIDropdown viewerBodyPosition = Widget<UIDropdown>(Widget<SessionViewerUI>(Training, "primarySessionViewer"), "bodyPositionDropdown");
+		Assert.True(viewerBodyPosition.gameObject.activeSelf);
+		Assert.Equal("Prone", viewerBodyPosition.SelectedItems.Single().UUID);
+		viewerBodyPosition.SelectItemByUUID("Kneeling");
+		Assert.Equal(Shooter.BodyPositions.Kneeling, session.Shooters[0].BodyPosition);
 	}
 
 	[Fact]
