@@ -115,7 +115,7 @@ namespace Assets.DataType
                 }
                 else if (keyValue.GetType() == typeof(ArrayList))
                 {
-                    // Only int, double, bool, string and wrapper elements are written. Any other
+                    // Only int, double, float, long, bool, string and wrapper elements are written. Any other
                     // element type leaves slot i unset. A null element throws
                     // NullReferenceException, which the ArgumentException handler does not catch.
                     ArrayList keyValueArrayList = (ArrayList)keyValue;
@@ -130,6 +130,14 @@ namespace Assets.DataType
                         else if (value.GetType() == typeof(double))
                         {
                             jsonArray[i].AsDouble = (double)value;
+                        }
+                        else if (value.GetType() == typeof(float))
+                        {
+                            jsonArray[i].AsFloat = (float)value;
+                        }
+                        else if (value.GetType() == typeof(long))
+                        {
+                            jsonArray[i].AsDouble = Convert.ToDouble((long)value);
                         }
                         else if (value.GetType() == typeof(bool))
                         {
@@ -259,10 +267,17 @@ namespace Assets.DataType
             }
             else if (type == typeof(string))
             {
-                // ToString gives the JSON form, with quotes. Removing every quote also strips
-                // quotes inside the text, so a"b reads back as ab.
-                ret = mJSONNode[id].ToString();
-                ret = ((string)ret).Replace("\"", "");
+                // Plain values are read as their raw text. Other nodes use the JSON form with
+                // every quote removed.
+                if (mJSONNode[id] is JSONData)
+                {
+                    ret = mJSONNode[id].Value;
+                }
+                else
+                {
+                    ret = mJSONNode[id].ToString();
+                    ret = ((string)ret).Replace("\"", "");
+                }
             }
             else if (type == typeof(ArrayList))
             {

@@ -16,7 +16,7 @@ public class ShotFileTests : IDisposable
     [Fact]
     public void SavesASessionAndReadsItBackUnchanged()
     {
-        Session session = new Session { Name = "Morning", Path = Path.Combine(folder, "Morning.Ann.shotfile.json") };
+        Session session = new Session { Name = "Morning \"Range\\2\"", Path = Path.Combine(folder, "Morning.Ann.shotfile.json") };
         Shooter shooter = new Shooter { Name = "Ann", Id = "0", SerialNumber = "SN-1", Weapon = "M4",
             SkillLevel = Shooter.SkillLevels.Expert, BodyPosition = Shooter.BodyPositions.Prone };
         shooter.AddTarget(ModelData.RingTarget());
@@ -34,7 +34,7 @@ public class ShotFileTests : IDisposable
         Session read = ShotFile.ReadShotFile(session.Path);
 
         Assert.Equal("Ann", ShotFile.ReadShooterName(session.Path));
-        Assert.Equal(new[] { session.GUID, "Morning" }, new[] { read.GUID, read.Name });
+        Assert.Equal(new[] { session.GUID, "Morning \"Range\\2\"" }, new[] { read.GUID, read.Name });
         Shooter back = read.Shooters[0];
         Assert.Equal(new object[] { "Ann", "0", "SN-1", "M4", Shooter.SkillLevels.Expert, Shooter.BodyPositions.Prone },
             new object[] { back.Name, back.Id, back.SerialNumber, back.Weapon, back.SkillLevel, back.BodyPosition });
