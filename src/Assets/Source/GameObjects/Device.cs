@@ -372,6 +372,7 @@ namespace Assets.Source.GameObjects
             targetsArray.mJSONNode = input.mJSONNode["Targets"];
             // mAllTargets is never cleared here, so each download appends to the targets already
             // held until StopCommunication.
+            int firstNewTarget = mAllTargets.Count;
             for (int i = 0; i < targetsArray.mJSONNode.Count; i++)
             {
                 ZALDATODataTypeJSON temp = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_OBJECT);
@@ -404,9 +405,9 @@ namespace Assets.Source.GameObjects
 
             // The first listed target becomes the current one. An empty list keeps the previous
             // target.
-            if(mAllTargets.Count != 0)
+            if(mAllTargets.Count > firstNewTarget)
             {
-                mTarget = (Target)mAllTargets[0];
+                mTarget = (Target)mAllTargets[firstNewTarget];
             }
 
             ZALDATODataTypeJSON deviceSettings = (ZALDATODataTypeJSON)input.getValueById("DeviceSettings", typeof(ZALDATODataTypeJSON));
