@@ -172,19 +172,22 @@ namespace Assets.Source.GameObjects.Hardware
         public bool sendTargetToDevice(string target, string targetType)
         {
             bool success = false;
-            if (this.mThreadPool.Count == 0)
+            lock (this.mThreadPool)
             {
-                System.Object[] values = {
-                    target,
-                    targetType
-                };
+                if (this.mThreadPool.Count == 0)
+                {
+                    System.Object[] values = {
+                        target,
+                        targetType
+                    };
 
-                Thread sendTargetThread = new Thread(new ParameterizedThreadStart(unused => this.handleSendTarget(values)));
-                sendTargetThread.Start(values);
-                // The entry is added after Start, and handleSendTarget removes it when the upload
-                // ends, on a different thread.
-                this.mThreadPool.Add("SEND_TARGET", sendTargetThread);
-                success = true;
+                    Thread sendTargetThread = new Thread(new ParameterizedThreadStart(unused => this.handleSendTarget(values)));
+                    // The entry is added before Start, and handleSendTarget removes it when the upload
+                    // ends, on a different thread.
+                    this.mThreadPool.Add("SEND_TARGET", sendTargetThread);
+                    sendTargetThread.Start(values);
+                    success = true;
+                }
             }
             return success;
         }
@@ -201,7 +204,10 @@ namespace Assets.Source.GameObjects.Hardware
 
             uploadTargetOnDevice(this.mComPort, target, targetType);
 
-            this.mThreadPool.Remove("SEND_TARGET");
+            lock (this.mThreadPool)
+            {
+                this.mThreadPool.Remove("SEND_TARGET");
+            }
         }
 
         //set up handle for callback functions
