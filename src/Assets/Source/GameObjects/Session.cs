@@ -572,6 +572,7 @@ namespace Assets.Source.GameObjects {
 
             if (this.device != null) {
                 this.device.StopCommunication();
+                this.Device = null;
             }
 
             this.recentCurvePoints.Clear();
@@ -662,13 +663,15 @@ namespace Assets.Source.GameObjects {
 
             returnVal.Name = name;
             // The stored date is a Windows file time, a count of 100-nanosecond ticks in UTC. It
-            // is shown in local short date and time. A value that is not a whole number leaves
-            // Date null.
+            // is shown in local short date and time. A value that is not a whole number is kept
+            // as the already formatted text.
             if (!string.IsNullOrEmpty(date)) {
                 long longDate;
                 if (long.TryParse(date, out longDate)) {
                     System.DateTime tmpDate = System.DateTime.FromFileTimeUtc(longDate).ToLocalTime();
                     returnVal.Date = tmpDate.ToShortDateString() + " " + tmpDate.ToShortTimeString();
+                } else {
+                    returnVal.Date = date;
                 }
             }
             returnVal.IsInFieldMode = isInFieldMode;
