@@ -389,6 +389,7 @@ namespace Assets.Source.GameObjects
             shot.hit = shotJson.mJSONNode["hit"].AsInt;
             shot.sector = shotJson.mJSONNode["sector"].AsInt;
             shot.ringTarget = shotJson.mJSONNode["ringTarget"].AsInt;
+            shot.silhouetteTargetId = shotJson.mJSONNode["silhouetteTargetId"].AsInt;
             shot.startupCounter = shotJson.mJSONNode["startupCounter"].AsInt;
             shot.rotation = shotJson.mJSONNode["rotation"].AsInt;
 
