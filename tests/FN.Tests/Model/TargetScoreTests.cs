@@ -11,6 +11,15 @@ public class TargetScoreTests
         Target silhouette = ModelData.SilhouetteTarget();
         Assert.Equal(1f, silhouette.CalculateScore(new Vector2(0, 100)));
         Assert.Equal(0f, silhouette.CalculateScore(new Vector2(0, -100)));
+        // Variable gaps are listed from ring 9 outwards: 0.8 in from the centre, with a 0.1 in bullet, is 0.6 into ring 9.
+        Target variable = ModelData.RingTarget();
+        variable.RingsGapsUnit = "Variable";
+        variable.DiameterVariableHminus1 = 2f; variable.DiameterVariableHminus2 = 3f; variable.DiameterVariableHminus9 = 10f;
+        Assert.Equal(9.6f, variable.CalculateScore(new Vector2(20.32f, 0)), 3);
+        // Ring gaps in millimetres keep the millimetre bullet: touching ring 9 scores 9.
+        Target metric = ModelData.RingTarget();
+        metric.RingGapUnitType = "mm"; metric.DiameterHighestRing = 25.4f; metric.HitRingGap = 12.7f;
+        Assert.Equal(9f, metric.CalculateScore(new Vector2(27.94f, 0)), 3);
     }
 
     /// <summary>A bullet touching ring 9 (radius 1 in plus 0.1 in of bullet) scores 9.0, past it ring 8; a miss stays below 1.</summary>

@@ -134,8 +134,8 @@ namespace Assets.Source.GameObjects
             float magnitude = point.magnitude;  // we are only taking the actual distance
 
             float bullet = Caliber / 2;
-            // The bullet radius is converted to inches when the caliber is in millimetres.
-            if (CaliberUnit == "mm" || CaliberUnit == "Millimeters")
+            // The bullet radius is converted to inches when the caliber is in millimetres and the ring gaps are in inches.
+            if ((CaliberUnit == "mm" || CaliberUnit == "Millimeters") && (RingGapUnitType == "inch" || RingGapUnitType == "Inches"))
                 bullet = bullet / 25.4f;
 
             if (magnitude <= ringDiameter + bullet)
@@ -196,21 +196,21 @@ namespace Assets.Source.GameObjects
                     DiameterVariableHminus7,
                     DiameterVariableHminus8,
                     DiameterVariableHminus9};
-                for (int i = ringSize.Length - 1; i >= 0; i--)
+                for (int i = 0; i < ringSize.Length; i++)
                 {
                     diameter = ringSize[i];
                     ringDiameter = diameter / 2;
                     if (magnitude <= ringDiameter + bullet)
                     {
-                        score = i;
+                        score = HighestRing - 1 - i;
                         float previousRingDiameter = 0;
-                        if (i == ringSize.Length - 1)
+                        if (i == 0)
                         {
                             previousRingDiameter = (DiameterHighestRing) / 2;
                         }
                         else
                         {
-                            previousRingDiameter = ringSize[i + 1];
+                            previousRingDiameter = ringSize[i - 1] / 2;
                         }
                         float inner = ringDiameter - previousRingDiameter;
                         float outer = (ringDiameter + bullet) - magnitude;
@@ -283,7 +283,7 @@ namespace Assets.Source.GameObjects
                     target.DiameterVariableHminus8,
                     target.DiameterVariableHminus9};
 
-                    for (int i = ringSize.Length - 1; i >= 0; i--)
+                    for (int i = 0; i < ringSize.Length; i++)
                     {
                         diameter = ringSize[i];
 
@@ -294,7 +294,7 @@ namespace Assets.Source.GameObjects
                             {
                                 deltaDiameter = 1 - ((diameter - ringDiameter) / diameter);
                             }
-                            score = i + deltaDiameter;
+                            score = highestRing - 1 - i + deltaDiameter;
                             break;
                         }
                     }
@@ -302,7 +302,7 @@ namespace Assets.Source.GameObjects
             }
             else if (ringDiameter < target.DiameterHighestRing && ringDiameter != 0)
             {
-                score = 10;
+                score = highestRing;
             }
             else if (ringDiameter == target.DiameterHighestRing)
             {
