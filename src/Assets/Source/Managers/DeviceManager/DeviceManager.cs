@@ -1432,7 +1432,7 @@ namespace Assets.Source.Managers.DeviceManager
 
         public IEnumerator ConnectDevices(UIPopupProgress progressDialog)
         {
-            if (ScanningDevices)
+            while (ScanningDevices)
             {
                 yield return null;
             }
@@ -1491,7 +1491,10 @@ namespace Assets.Source.Managers.DeviceManager
                                     // the numeric sort in discoverPortNames must run first.
                                     if ((i % 2) == 0) //even number
                                     {
-                                        pairedComPort = mBluetoothPorts[i + 1];
+                                        if (i + 1 < mBluetoothPorts.Count)
+                                        {
+                                            pairedComPort = mBluetoothPorts[i + 1];
+                                        }
                                     }
                                     else
                                     {
