@@ -40,7 +40,8 @@ namespace DORDANOR.Art.UI
             {
                 // A minus is accepted only at the start and only when negatives fit the minimum
                 // setting.
-                if (charIndex == 0 || inputField.caretPosition == 0 || inputField.selectionFocusPosition == 0)
+                bool minusSelected = Mathf.Min(inputField.selectionAnchorPosition, inputField.selectionFocusPosition) == 0 && inputField.selectionAnchorPosition != inputField.selectionFocusPosition;
+                if ((charIndex == 0 || inputField.caretPosition == 0 || inputField.selectionFocusPosition == 0) && (!input.StartsWith("-") || minusSelected))
                 {
                     if (!useMinimumValue || (useMinimumValue && minimumValue < 0))
                     {
