@@ -127,8 +127,15 @@ namespace DORDANOR.Art.UI
                     popupContentPools.Add(popupContent, contentPool);
             }
 
+            ObjectPool templatePool;
+            if (!popupContentPools.TryGetValue(popupContent, out templatePool))
+            {
+                Debug.LogWarning("UI Popup Manager : Popup Content pool can not be registered.");
+                return null;
+            }
+
             // Load an object of the content from the pool
-            GameObject contentInstance = popupContentPools[popupContent].Activate(true, transform);
+            GameObject contentInstance = templatePool.Activate(true, transform);
             if (contentInstance == null)
             {
                 Debug.LogWarning("UI Popup Manager : Popup Content can not be loaded from pool.");
@@ -148,13 +155,14 @@ namespace DORDANOR.Art.UI
             else
             {                
                 // Load a window from the pool
-                window = popupWindowPool.Activate(false, transform).GetComponent<UIPopupWindow>();
+                GameObject windowInstance = popupWindowPool.Activate(false, transform);
+                window = windowInstance != null ? windowInstance.GetComponent<UIPopupWindow>() : null;
             }
             
             if (window == null)
             {
                 Debug.LogWarning("UI Popup Manager : Popup Window can not be found to load Popup Content.");
-                popupContentPools[popupContent].Deactivate(contentInstance);
+                templatePool.Deactivate(contentInstance);
                 return null;
             }
 
@@ -191,7 +199,8 @@ namespace DORDANOR.Art.UI
 
             // The blocker is moved to the top first and the window after it, so the window is
             // drawn above the blocker.
-            blocker.transform.SetAsLastSibling();
+            if (blocker != null)
+                blocker.transform.SetAsLastSibling();
             popup.window.transform.SetAsLastSibling();
 
             StartCoroutine(EndOfFrameOpen(popup, animation));
@@ -221,7 +230,7 @@ namespace DORDANOR.Art.UI
 
             // The blocker opens only for the first popup; this popup is added to activePopups
             // after the check.
-            if (activePopups.Count == 0)
+            if (activePopups.Count == 0 && blockerPrefab != null)
                 blockerPrefab.Open();
 
             if (animation == UIPopupWindow.Animation.Undefined)
