@@ -11,6 +11,7 @@ namespace UnityEngine
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
+		public static float unscaledTime { get; private set; }
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedUnscaledDeltaTime => 0.02f;
 		/// <summary>Unity caps one frame's delta at a third of a second.</summary>
@@ -24,6 +25,7 @@ namespace UnityEngine
 			lastFrameStart = now;
 			frameCount++;
 			unscaledDeltaTime = delta;
+			unscaledTime += delta;
 			deltaTime = delta * timeScale;
 			time += deltaTime;
 		}
@@ -33,7 +35,7 @@ namespace UnityEngine
 
 		internal static void Restart()
 		{
-			time = deltaTime = unscaledDeltaTime = 0f;
+			time = deltaTime = unscaledDeltaTime = unscaledTime = 0f;
 			frameCount = 0;
 			timeScale = 1f;
 		}

@@ -50,7 +50,8 @@ namespace DORDANOR.Art.UI
                     {
                         CanvasGroup.alpha = value;
                     },
-                    null));
+                    null,
+                    true));
         }
 
         public void Close()
@@ -71,7 +72,8 @@ namespace DORDANOR.Art.UI
                         // Deactivated only after the fade to zero finishes, so a hidden blocker
                         // stops catching clicks.
                         gameObject.SetActive(false);
-                    }));
+                    },
+                    true));
         }
     }
 }

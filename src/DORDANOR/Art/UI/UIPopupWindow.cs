@@ -924,6 +924,8 @@ namespace DORDANOR.Art.UI
       // never points at content that has already gone back to its own pool.
       popupContent = null;
       MonoBehaviourSingleton<UIPopupManager>.Instance.popupWindowPool.Deactivate(gameObject, 0f);
+      if (MonoBehaviourSingleton<UIPopupManager>.Instance.blockerPrefab == null)
+        return;
       if (activePopupsCount == 0)
         MonoBehaviourSingleton<UIPopupManager>.Instance.blockerPrefab.Close();
       else
@@ -931,13 +933,13 @@ namespace DORDANOR.Art.UI
     }
 
     /// <summary>
-    /// Runs a single open or close transition over windowAnimationDuration seconds of scaled
-    /// Time.time, so a time scale of zero stalls it; when closing, OnClose runs only after the last
+    /// Runs a single open or close transition over windowAnimationDuration seconds of unscaled
+    /// time, so it still runs at a time scale of zero; when closing, OnClose runs only after the last
     /// frame.
     /// </summary>
     private IEnumerator Animate(Animation animation, bool show)
     {
-      var startTime = Time.time;
+      var startTime = Time.unscaledTime;
       float elapsedTime = 0;
       bool canvasOverridePixelPerfect = false;
       bool canvasPixelPerfect = false;
@@ -984,7 +986,7 @@ namespace DORDANOR.Art.UI
       // duration of 0.3 and 0.15 s elapsed, t is 0.5 and the scale is 0.85.
       while (elapsedTime < screenTransitionDuration)
       {
-        elapsedTime = Time.time - startTime;
+        elapsedTime = Time.unscaledTime - startTime;
 
         if (show)
           window.anchoredPosition = Vector2.Lerp(closedPosition, openPosition, elapsedTime / screenTransitionDuration);

@@ -201,7 +201,7 @@ namespace DORDANOR.Utilities.Coroutines
         /// final value is exactly endValue. A duration of zero skips the loop and updateAction
         /// never runs.
         /// </summary>
-        public IEnumerator FloatDuration(float duration, float startValue, float endValue, Action startAction, Action<float> updateAction, Action endAction = null)
+        public IEnumerator FloatDuration(float duration, float startValue, float endValue, Action startAction, Action<float> updateAction, Action endAction = null, bool unscaledTime = false)
         {
             float elapsedTime = 0f;
             float lerpValue;
@@ -210,7 +210,7 @@ namespace DORDANOR.Utilities.Coroutines
 
             while (elapsedTime < duration)
             {
-                elapsedTime += Time.deltaTime;
+                elapsedTime += unscaledTime ? Time.unscaledDeltaTime : Time.deltaTime;
                 lerpValue = Mathf.Lerp(startValue, endValue, elapsedTime / duration);
                 updateAction?.Invoke(lerpValue);
 
