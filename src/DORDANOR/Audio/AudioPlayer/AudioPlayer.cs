@@ -111,7 +111,7 @@ namespace DORDANOR.Audio.AudioPlayer
 			AudioClip audioClip = null;
 
 			for (int i = 0; i < audioClips.Count; i++)
-				if (audioClips[i].name == name)
+				if (audioClips[i] != null && audioClips[i].name == name)
 				{ audioClip = audioClips[i]; break; }
 
 			// Falls back to loading from a Resources folder when the name is not in the global
@@ -146,7 +146,7 @@ namespace DORDANOR.Audio.AudioPlayer
 			AudioTrack audioTrack = null;
 
 			for (int i = 0; i < audioTracks.Count; i++)
-				if (audioTracks[i].name == name)
+				if (audioTracks[i] != null && audioTracks[i].name == name)
 				{ audioTrack = audioTracks[i]; break; }
 
 			if (audioTrack == null)
@@ -179,7 +179,7 @@ namespace DORDANOR.Audio.AudioPlayer
 			AudioLayer audioLayer = null;
 
 			for (int i = 0; i < audioLayers.Count; i++)
-				if (audioLayers[i].name == name)
+				if (audioLayers[i] != null && audioLayers[i].name == name)
 				{ audioLayer = audioLayers[i]; break; }
 
 			if (audioLayer == null)
