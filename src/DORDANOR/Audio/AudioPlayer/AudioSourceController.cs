@@ -183,6 +183,21 @@ namespace DORDANOR.Audio.AudioPlayer
       // Reset so a reused pooled emitter starts its next clip from the beginning instead of the
       // last paused sample.
       playbackPosition = 0;
+      CoroutineManager coroutineManager = CoroutineManager.Instance;
+
+      if (coroutineManager != null)
+      {
+        if (activePlaybackControlCoroutine != null)
+        {
+          coroutineManager.StopCoroutine(activePlaybackControlCoroutine);
+        }
+
+        if (activeVolumeControlCoroutine != null)
+        {
+          coroutineManager.StopCoroutine(activeVolumeControlCoroutine);
+        }
+      }
+
       activePlaybackControlCoroutine = null;
       activeVolumeControlCoroutine = null;
 
@@ -193,6 +208,7 @@ namespace DORDANOR.Audio.AudioPlayer
         currentAudioTrack.playingAudioSources.Remove(this);
         currentAudioTrack.pausedAudioSources.Remove(this);
         currentAudioTrack.mutedAudioSources.Remove(this);
+        currentAudioTrack.unMutedAudioSources.Remove(this);
         currentAudioTrack.activeAudioSources.Remove(this);
 
         currentAudioTrack = null;
@@ -203,6 +219,7 @@ namespace DORDANOR.Audio.AudioPlayer
         audioLayer.playingAudioSources.Remove(this);
         audioLayer.pausedAudioSources.Remove(this);
         audioLayer.mutedAudioSources.Remove(this);
+        audioLayer.unMutedAudioSources.Remove(this);
         audioLayer.activeAudioSources.Remove(this);
 
         audioLayer = null;
@@ -216,6 +233,7 @@ namespace DORDANOR.Audio.AudioPlayer
         audioPlayer.playingAudioSources.Remove(this);
         audioPlayer.pausedAudioSources.Remove(this);
         audioPlayer.mutedAudioSources.Remove(this);
+        audioPlayer.unMutedAudioSources.Remove(this);
         audioPlayer.activeAudioSources.Remove(this);
       }
     }
@@ -255,11 +273,13 @@ namespace DORDANOR.Audio.AudioPlayer
       if (audioClip != null)
       {
         AudioSource.clip = audioClip;
+        playbackPosition = 0;
       }
       else if (audioTrack != null)
       {
         currentAudioTrack = audioTrack;
         AudioSource.clip = audioTrack.clip;
+        playbackPosition = 0;
       }
 
       if (AudioSource.clip == null)
@@ -335,6 +355,7 @@ namespace DORDANOR.Audio.AudioPlayer
       // Resumes from the sample captured by ProcessPause. Pause uses Stop rather than
       // AudioSource.Pause, so without this the clip would restart from zero.
       AudioSource.timeSamples = playbackPosition;
+      playbackPosition = 0;
 
       AudioSource.Play();
 
@@ -424,7 +445,10 @@ namespace DORDANOR.Audio.AudioPlayer
       }
 
       // Saved before Stop, which resets the source's position, so ProcessPlay can seek back to it.
-      playbackPosition = AudioSource.timeSamples;
+      if (AudioSource.isPlaying)
+      {
+        playbackPosition = AudioSource.timeSamples;
+      }
 
       AudioSource.Stop();
 
@@ -494,6 +518,8 @@ namespace DORDANOR.Audio.AudioPlayer
     /// </summary>
     private void ProcessStop()
     {
+      playbackPosition = 0;
+
       if (AudioSource != null)
       {
         AudioSource.Stop();
@@ -547,19 +573,19 @@ namespace DORDANOR.Audio.AudioPlayer
       }
 
       CoroutineManager coroutineManager = CoroutineManager.Instance;
+      float previousVolume = localUnclampedVolume;
 
       if (delay > 0.0f && duration > 0.0f)
       {
-        // With a duration, the volume reverts when it ends to localUnclampedVolume as read at that
-        // moment. ProcessVolume has already replaced it with newVolume, so the revert keeps
-        // newVolume.
+        // With a duration, the volume reverts when it ends to the local level held when SetVolume
+        // was called.
         coroutineManager.StartCoroutine(
           ref activeVolumeControlCoroutine,
           coroutineManager.DelayDuration(
             delay,
             duration,
             () => ProcessVolume(newVolume, autoUnMute),
-            () => ProcessVolume(localUnclampedVolume, autoUnMute)));
+            () => ProcessVolume(previousVolume, autoUnMute)));
       }
       else if (delay > 0.0f)
       {
@@ -571,7 +597,7 @@ namespace DORDANOR.Audio.AudioPlayer
           ref activeVolumeControlCoroutine,
           coroutineManager.Duration(duration,
             () => ProcessVolume(newVolume, autoUnMute),
-            () => ProcessVolume(localUnclampedVolume, autoUnMute)));
+            () => ProcessVolume(previousVolume, autoUnMute)));
       }
       else
       {
