@@ -649,10 +649,9 @@ namespace DORDANOR.EventHandlers
                         // step, since both are exposed through public getters.
                         if (i < hover.HoverDurations.Count)
                         {
-                            // The fixed unscaled step is added once per LateUpdate, so the stored
-                            // duration counts frames times the fixed step rather than real elapsed
-                            // time. For example, 60 frames with a 0.02 step report 1.2 seconds.
-                            hover.HoverDurations[i] += Time.fixedUnscaledDeltaTime;
+                            // The unscaled frame time is added once per LateUpdate, so the stored
+                            // duration follows real elapsed time.
+                            hover.HoverDurations[i] += Time.unscaledDeltaTime;
                         
                             hover.OnHover.Invoke(eventData, hover.HoverDurations[i]);
                         }
@@ -680,14 +679,14 @@ namespace DORDANOR.EventHandlers
                             {
                                 isHolding = true;
                             
-                                hold.HoldDurations[i] += Time.fixedUnscaledDeltaTime;
+                                hold.HoldDurations[i] += Time.unscaledDeltaTime;
                                 float duration = hold.HoldDurations[i];
 
                                 /// If our Click script is disabled when we're over it for a certain amount of time
                                 if (click.DisableOnHold)
                                 {
-                                    // With DisableOnHoldTime at 1 and the 0.02 step, the click is
-                                    // disabled after 50 held frames.
+                                    // With DisableOnHoldTime at 1, the click is disabled after one
+                                    // second of holding.
                                     if (duration >= click.DisableOnHoldTime)
                                         if (!clickDisabled)
                                             clickDisabled = true;
@@ -703,9 +702,9 @@ namespace DORDANOR.EventHandlers
                     if (isHolding)
                     {
                         // When a hold ends, the hold-based click block is lifted, unless
-                        // DisableOnDrag is set and no drag is running. The condition reduces to:
-                        // not DisableOnDrag, or isDragging.
-                        if (!click.DisableOnDrag || click.DisableOnDrag && isDragging)
+                        // DisableOnDrag is set and a drag is running. The condition reduces to:
+                        // not DisableOnDrag, or not isDragging.
+                        if (!click.DisableOnDrag || !isDragging)
                             clickDisabled = false;
                         
                         isHolding = false;
@@ -750,6 +749,9 @@ namespace DORDANOR.EventHandlers
             if (isHovering)
                 if (exit.CallOnDisable)
                     OnPointerExit(null);
+
+            hover.HoverPointerEventData.Clear();
+            hover.HoverDurations.Clear();
 
             if (isDragging)
                 if (drag.CallDragEndOnDisable)
@@ -1210,6 +1212,8 @@ namespace DORDANOR.EventHandlers
         {
             if (isSelected)
                 return;
+            
+            OnPointerFocus(eventData);
             
             isSelected = true;
             
