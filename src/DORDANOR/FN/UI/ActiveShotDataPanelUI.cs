@@ -496,9 +496,10 @@ namespace DORDANOR.FN.UI {
             removeShotPopup.window.onClose.AddListener(() => {
                 this.removeShotPopup = null;
             });
+            Assets.Source.GameObjects.Shot shotToRemove = shot;
             removeShotPopup.window.onRightButtonClick.AddListener(() => {
-                // The shot field is read when the button is clicked, not when the popup opened.
-                sessionViewer.CurrentSession.RemoveShot(shot);
+                // The shot is captured when the popup opened, not read when the button is clicked.
+                sessionViewer.CurrentSession.RemoveShot(shotToRemove);
             });
 
             // Open popup
