@@ -621,7 +621,7 @@ namespace DORDANOR.FN.UI
                 kp.Value.DeviceInfo.HitSoundBuzzer = PlaySound;
                 kp.Value.DeviceInfo.LockArrows = false;
                 kp.Value.DeviceInfo.RegisterAllTriggers = true;
-                kp.Value.DeviceInfo.SleepWakeUp = true;
+                kp.Value.DeviceInfo.SleepWakeUp = AutoSleepAwake;
                 kp.Value.DeviceInfo.TXPowerReduction = false;
                 kp.Value.DeviceInfo.TargetReceiverHitIndicationBeam = HitIndicationBeam;
                 kp.Value.DeviceInfo.GraphicDisplay = DisplayHitMiss;
@@ -637,7 +637,7 @@ namespace DORDANOR.FN.UI
                 kp.Value.DeviceSession.CockingDelay = double.Parse(CockingDelay);
                 kp.Value.DeviceSession.HIBEnabled = HitIndicationBeam ? 1 : 0;
                 kp.Value.DeviceSession.ShotRejectionAngle = int.Parse(ShotRejectionAngle);
-                kp.Value.DeviceSession.SleepEnable = 1;
+                kp.Value.DeviceSession.SleepEnable = AutoSleepAwake ? 1 : 0;
                 kp.Value.DeviceSession.SleepTimeout = int.Parse(SleepTimeout);
                 kp.Value.DeviceSession.SoundEnabled = PlaySound ? 1 : 0;
                 float triggerSensitivity = TriggerSensitivity;
