@@ -64,7 +64,7 @@ namespace DORDANOR.FN.UI
 				if (dataView == null) { continue; }
 
 				// Setup panel ties
-				dataView.panel.DataViewer = this;
+				if (dataView.panel != null) { dataView.panel.DataViewer = this; }
 
 				// Setup toggles
 				for (var j = 0; j < dataView.toggles.Length; j++)
