@@ -153,7 +153,8 @@ namespace DORDANOR.FN.UI
 
 		private void UpdateData()
 		{
-			// Assumes a device is set; a disconnected device counts as off target.
+			// With no device the readout is left as it is; a disconnected device counts as off target.
+			if (device == null) { return; }
 			var isOnTarget = device.IsOnTarget && device.ConnectionStatus != Device.Connection.NoConnection;
 			var tiltDeg = device.TiltDeg;
 			var rotDeg = device.RotDeg;
