@@ -257,7 +257,8 @@ public class PreviousSessionScreenTests : StartedPlayerTest
 		PopupSaveSession popup = OpenPopup<PopupSaveSession>();
 		FolderBrowser browser = popup.GetComponent<FolderBrowser>();
 
-		popup.GetComponentsInChildren<Button>().Single(button => button.name == "newFolderButton" && button.transform.parent == popup.transform).onClick.Invoke();
+		Button newFolder = popup.GetComponentsInChildren<Button>().Single(button => button.name == "newFolderButton" && button.transform.parent == popup.transform);
+		newFolder.onClick.Invoke();
 		UIPopupPrompt prompt = OpenPopup<UIPopupPrompt>();
 		Assert.False(prompt.window.rightButton.interactable);
 		prompt.inputField.text = "Club";
@@ -267,12 +268,24 @@ public class PreviousSessionScreenTests : StartedPlayerTest
 		FolderBrowserEntry club = browser.FolderEntries.Single();
 		Assert.Equal(SessionsFolder + "/Club", club.Path);
 
+		// A second folder lists both afresh, with the tick on the first one cleared.
+		Widget<Toggle>(club, "selectionToggle").isOn = true;
+		RunUntil(() => !UIPopupManager.Instance.activePopups.Contains(prompt));
+		newFolder.onClick.Invoke();
+		prompt = OpenPopup<UIPopupPrompt>();
+		prompt.inputField.text = "Range";
+		prompt.window.rightButton.onClick.Invoke();
+		Assert.Equal(new[] { "Club", "Range" }, browser.FolderEntries.Select(entry => entry.Path.Substring(SessionsFolder.Length + 1)).OrderBy(name => name));
+		Assert.Empty(browser.SelectedFolderEntries);
+		club = browser.FolderEntries.Single(entry => entry.Path.EndsWith("Club"));
+
 		Widget<Button>(club, "removeFolderButton").onClick.Invoke();
 		UIPopupAlert alert = OpenPopup<UIPopupAlert>();
 		alert.window.rightButton.onClick.Invoke();
 
 		Assert.False(Directory.Exists(SessionsFolder + "\\Club"));
-		Assert.Empty(browser.FolderEntries);
+		Assert.EndsWith("Range", browser.FolderEntries.Single().Path);
+		Directory.Delete(SessionsFolder + "\\Range");
 	}
 
 	[Fact]

@@ -342,6 +342,8 @@ namespace DORDANOR.FN.UI
           }
         }
 
+        this.folderEntries.Clear();
+        this.selectedFolderEntries.Clear();
         this.PopulateDirectory(this.SessionsPath, (Transform) this.folderEntryContainer);
       }
       else

@@ -102,8 +102,9 @@ namespace DORDANOR.FN.UI {
 			// SetSelection listener every time; without this a reused row would fire once for
 			// every earlier use.
 			if(selectionToggle != null) {
-				selectionToggle.isOn = false;
+				// The group is left first, or it keeps its last row on and SetSelection(false) never runs.
 				selectionToggle.group = null;
+				selectionToggle.isOn = false;
 				selectionToggle.onValueChanged.RemoveAllListeners();
 			}
 
