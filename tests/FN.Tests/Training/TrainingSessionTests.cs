@@ -28,7 +28,20 @@ public class TrainingSessionTests : StartedPlayerTest
 	[Fact]
 	public void AStandAloneSessionIsUploadedToTheSensorAndTheProgramReturnsToTheMainMenuAndTheNextStartKeepsTheChoice()
 	{
-		StartNewSession("Stand-Alone");
+		// A cleared distance fails the upload with an alert; after it the next start goes through.
+		StartWithSensor();
+		Widget<Button>(MainMenu, "newSessionButton").onClick.Invoke();
+		NewSessionScreenUI newSession = UI.GetComponentInChildren<NewSessionScreenUI>(true);
+		RunUntil(() => newSession.IsOpen);
+		Widget<UIDropdown>(newSession, "connectionModeDropdown").SelectItemByUUID("Stand-Alone");
+		Widget<InputField>(newSession, "simulatedTargetDistanceInput").text = "";
+		Widget<Button>(newSession, "startTrainingButton").onClick.Invoke();
+		UIPopupAlert failed = Alert(60f);
+		Assert.Equal(ScriptLocalization.ScriptAccess.UPLOAD_FAILED, failed.message);
+		failed.window.rightButton.onClick.Invoke();
+		RunUntil(() => UIPopupManager.Instance.activePopups.Count == 0 && !Assets.Source.Managers.DeviceManager.DeviceManager.IteratingDevices);
+		Widget<InputField>(newSession, "simulatedTargetDistanceInput").text = "100";
+		Widget<Button>(newSession, "startTrainingButton").onClick.Invoke();
 
 		UIPopupAlert sent = Alert(60f);
 		Assert.Equal(ScriptLocalization.ScriptAccess.SETTINGS_SENT_TO_DEVICE, sent.message);

@@ -264,9 +264,8 @@ namespace DORDANOR.FN.UI
 			// distance is applied after that and wins.
 			PopulateTargets();
 			// On the first run no XML exists, so the current widget values are written out to make
-			// one before loading. SaveSessionSettings reads GetSelectedTarget()[0], so it needs
-			// PopulateTargets to have switched an entry on; with no targets at all that index
-			// throws.
+			// one before loading. SaveSessionSettings stores the UUID of the entry that
+			// PopulateTargets switched on, or an empty UUID when no entry is on.
 			if (!File.Exists(SessionSettings)) SaveSessionSettings();
 			LoadSessionSettings();
 			// Network visibility and session name are reset on every open, even though they come
@@ -341,7 +340,8 @@ namespace DORDANOR.FN.UI
 
 			XmlNode targetNode = doc.CreateElement("Target");
 			XmlAttribute targetAttribute = doc.CreateAttribute("uuid");
-			targetAttribute.Value = GetSelectedTarget()[0].UUID;
+			List<Target> selectedTargets = GetSelectedTarget();
+			targetAttribute.Value = selectedTargets.Count > 0 ? selectedTargets[0].UUID : string.Empty;
 			targetNode.Attributes.Append(targetAttribute);
 			rootNode.AppendChild(targetNode);
 
@@ -786,7 +786,6 @@ namespace DORDANOR.FN.UI
 			deviceUploadFailurePopup.window.onClose.AddListener(() => { deviceUploadFailurePopup = null; });
 
 			// Open
-			if (startSessionPopup != null) MonoBehaviourSingleton<UIPopupManager>.Instance.Open(startSessionPopup, false);
 			MonoBehaviourSingleton<UIPopupManager>.Instance.Open(deviceUploadFailurePopup, false);
 		}
 
@@ -854,11 +853,14 @@ namespace DORDANOR.FN.UI
 			startSessionPopup.taskDescription = ScriptLocalization.ScriptAccess.UPLOADING;
 			yield return Yielders.Seconds(1.0f);
 
+			List<Session> sessions;
+			try
+			{
 			//Save Session Settings, to make sure the last settings are saved to file
 			SaveSessionSettings();
 
 			List<Target> targets = GetSelectedTarget();
-			List<Session> sessions = new List<Session>();
+			sessions = new List<Session>();
 			// IteratingDevices is true while Devices is enumerated here and is cleared again by
 			// HandleDeviceError. Changing the dictionary during this foreach would throw.
 			Managers.DeviceManager.DeviceManager.IteratingDevices = true;
@@ -924,6 +926,14 @@ namespace DORDANOR.FN.UI
 				sessions.Add(session);
 			}
 			Managers.DeviceManager.DeviceManager.IteratingDevices = false;
+			}
+			catch (System.Exception exception)
+			{
+				Debug.Log(exception.Message);
+				HandleDeviceError();
+				OpenDeviceUploadFailurePopup();
+				yield break;
+			}
 
 			// Start sending, but wait for the process to be done.
 			Coroutine currentCoroutine;
