@@ -249,6 +249,8 @@ namespace DORDANOR.FN.UI {
 				// "Selected shots" can only be chosen when the viewer already has a selection.
 				shotDetailsDropdown.Items[2].IsInteractable = sessionViewer != null && sessionViewer.SelectedShots.Count > 0;
 			}
+
+			Validate();
 		}
 
 		private void Validate() {
