@@ -126,7 +126,7 @@ namespace DORDANOR.FN.UI
 				if (fixedRingGaps)
 					ringDiameter = target.DiameterHighestRing + (target.HighestRing - 1 - i) * ringGap;
 				else
-					ringDiameter = diameters [i];
+					ringDiameter = diameters [target.HighestRing - 2 - i];
 				ringDiameter /= unit;
 
 				ring.SetDiameter (ringDiameter);
@@ -155,7 +155,8 @@ namespace DORDANOR.FN.UI
 				highestRing.gameObject.SetActive (false);
 
 			for (int i = 0; i < rings.Count; i++)
-				rings [i].gameObject.SetActive (false);
+				if (rings [i] != null)
+					rings [i].gameObject.SetActive (false);
 		}
 	}
 }
