@@ -153,11 +153,14 @@ namespace DORDANOR.FN.UI
             // throws.
             shooter = session.Shooters[0];
 
-            // The unit is only ever switched to inches here and is not switched back within this
-            // component.
+            // The unit follows the current setting each time a session is initialized.
             if (MonoBehaviourSingleton<UIManager>.Instance.ApplicationSettingsScreen.ShotSummaryUnitOfMeasure == "in")
             {
                 unitOfMeasure = "in";
+            }
+            else
+            {
+                unitOfMeasure = "mm";
             }
 
             target = shooter.Targets[0];
@@ -166,13 +169,13 @@ namespace DORDANOR.FN.UI
             {
                 scoreCount.Clear();
                 // Score 0 is always present so misses get their own row; for a ring target with
-                // MinimumRing 0 the loop below adds 0 again and Add throws.
+                // MinimumRing 0 the loop below sets 0 again without adding a second key.
                 scoreCount.Add(0, 0);
                 if (target.Type == TargetTypes.RING_TARGET)
                 {
                     for (int i = target.MinimumRing; i <= target.HighestRing; i++)
                     {
-                        scoreCount.Add(i, 0);
+                        scoreCount[i] = 0;
                     }
                 }
                 else
