@@ -160,7 +160,7 @@ namespace DORDANOR.FN.UI
 
             // Picks the icon for how this shot links to the one before; unknown events use the
             // play icon.
-            switch (shot.timelineEvent)
+            switch (shot != null ? shot.timelineEvent : TimelineEvent.Play)
             {
                 case TimelineEvent.Play:
                     if (connectionImage != null && playConnectionSprite != null)
