@@ -245,7 +245,7 @@ namespace DORDANOR.FN.UI
 			}
 
 			// Space toggles on key release, so a held key does not flip playback repeatedly.
-			if (UnityEngine.Input.GetKeyUp(KeyCode.Space))
+			if (UnityEngine.Input.GetKeyUp(KeyCode.Space) && activeShot != null)
 			{
 				PlayShot(!isPlayingShot);
 			}
