@@ -237,6 +237,12 @@ public class SavedSessionViewerTests : ViewerTest
 
 		Assert.Equal(new[] { "0.4in", "-0.8in", "1.6in" }, HitColumn());
 		Assert.Equal("2.4in", Widget<Text>(Part<SessionShotOverviewUI>(), "groupDIAText").text);
+
+		TrainingSessionManager.Instance.ExitTraining();
+		Widget<UIDropdown>(Settings, "shotSummaryUnitOfMeasureDropdown").SelectItemByUUID("mm");
+		OpenSaved();
+		Assert.Equal(new[] { "10.0mm", "-20.0mm", "40.0mm" }, HitColumn());
+		Assert.Equal("60.0mm", Widget<Text>(Part<SessionShotOverviewUI>(), "groupDIAText").text);
 	}
 
 	/// <summary>The x column of the shot data table, shown from the all-shots tab's details.</summary>

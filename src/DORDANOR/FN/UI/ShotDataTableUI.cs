@@ -355,12 +355,17 @@ namespace DORDANOR.FN.UI
             base.OnSessionInitialized(session);
 
             // The unit is read only when the session is initialized. The fields start as
-            // millimetres with 25.4 (millimetres per inch), and they are only ever changed to
-            // inches, with a multiplier of 1.
+            // millimetres with 25.4 (millimetres per inch), and are set to inches with a
+            // multiplier of 1 or back to millimetres to match the setting.
             if (UIManager.Instance.ApplicationSettingsScreen.ShotSummaryUnitOfMeasure == "in")
             {
                 metricMultiplier = 1f;
                 unitOfMeasure = "in";
+            }
+            else
+            {
+                metricMultiplier = 25.4f;
+                unitOfMeasure = "mm";
             }
         }
 
