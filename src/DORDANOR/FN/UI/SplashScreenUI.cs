@@ -118,6 +118,8 @@ namespace DORDANOR.FN.UI
 
             SetWindow(window, GWL_STYLE, WS_OVERLAPPED | WS_CAPTION | WS_SYSMENU | WS_THICKFRAME
                       | WS_MINIMIZEBOX | WS_MAXIMIZEBOX | WS_VISIBLE);
+            // -2 is HWND_NOTOPMOST; flags 0x0003 (SWP_NOSIZE | SWP_NOMOVE) keep the size and position.
+            SetWindowPos(window, -2, 0, 0, 0, 0, 0x0003);
             // 3 is SW_MAXIMIZE; the style must already include the caption and thick frame, or the
             // maximised window stays borderless.
             ShowWindow(window, 3);  // SW_MAXIMIZE
