@@ -476,7 +476,8 @@ namespace DORDANOR.FN.UI
                 if (aimPointOffscreenContainer != null)
                 {
                     aimPointOffscreenContainer.gameObject.SetActive(!isHidden);
-                    aimPointOffscreenContainer.rotation = Quaternion.LookRotation(Vector3.forward, new Vector3(x, y) - aimPointOffscreenContainer.position);
+                    Vector3 offscreenTarget = (aimPoint != null && aimPoint.parent != null) ? aimPoint.parent.TransformPoint(new Vector3(x, y, 0)) : new Vector3(x, y);
+                    aimPointOffscreenContainer.rotation = Quaternion.LookRotation(Vector3.forward, offscreenTarget - aimPointOffscreenContainer.position);
                 }
             }
             else if (aimPoint != null)
@@ -702,11 +703,15 @@ namespace DORDANOR.FN.UI
             Vector2 hitPosition = Vector2.zero;
             hitPosition.x = shot.GetHitPoint().X / 25.4f;
             hitPosition.y = shot.GetHitPoint().Y / 25.4f;
+            int hitCountBefore = previousHits.Count;
             DrawPreviousHit(shot, hitPosition);
 
-            // The sum is added even when DrawPreviousHit skipped the shot, such as a duplicate or
-            // an empty points list, while the count only includes drawn hits.
-            sessionHitsPositionTotal = new Vector2(sessionHitsPositionTotal.x + hitPosition.x, sessionHitsPositionTotal.y + hitPosition.y);
+            // The sum is added only when DrawPreviousHit drew the shot, so it matches the count of
+            // drawn hits.
+            if (previousHits.Count > hitCountBefore)
+            {
+                sessionHitsPositionTotal = new Vector2(sessionHitsPositionTotal.x + hitPosition.x, sessionHitsPositionTotal.y + hitPosition.y);
+            }
             // A centre is shown only for two or more hits, since one hit would be its own centre.
             if (previousHits.Count > 1)
             {
@@ -745,6 +750,10 @@ namespace DORDANOR.FN.UI
                 // The session hits position total is only updated when we add/remove Shots
                 Vector2 cogPosition = new Vector2(sessionHitsPositionTotal.x / previousHits.Count, sessionHitsPositionTotal.y / previousHits.Count);
                 ShowGroupCOG(cogPosition);
+            }
+            else
+            {
+                HideGroupCOG();
             }
 
             if (resetZoomOnCompletion)
