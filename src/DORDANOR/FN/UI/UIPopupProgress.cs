@@ -177,7 +177,10 @@ namespace DORDANOR.FN.UI
             base.OnOpen();
 
             // Hides the message object again on open in case its text was changed directly.
-            messageText.gameObject.SetActive(!string.IsNullOrEmpty(message));
+            if (messageText != null)
+            {
+                messageText.gameObject.SetActive(!string.IsNullOrEmpty(message));
+            }
             
             // A popup opened without a type falls back to the indefinite bar.
             if (progressType == ProgressType.Undefined)

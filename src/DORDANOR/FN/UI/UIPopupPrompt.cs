@@ -137,7 +137,10 @@ namespace DORDANOR.FN.UI
       base.OnOpen();
       // The message row is hidden again on open so a popup reused from a pool shows no empty
       // message area.
-      this.messageText.gameObject.SetActive(!string.IsNullOrEmpty(this.message));
+      if (this.messageText != null)
+      {
+        this.messageText.gameObject.SetActive(!string.IsNullOrEmpty(this.message));
+      }
       // Runs the empty-input check once on open, since no value-changed event fires until the user
       // types.
       this.OnValueChanged();
