@@ -25,17 +25,29 @@ namespace DORDANOR.Networking.Messages
             return packages;
         }
 
-        // chunkSize in characters (e.g. 30000)
+        // chunkSize in UTF-8 bytes (e.g. 30000)
         static List<string> DivideString(string str, int chunkSize) {
             List<string> chunks = new List<string>();
             int len = str.Length;
-            for (int i = 0; i < len; i += chunkSize)
+            int start = 0;
+            int bytes = 0;
+            for (int i = 0; i < len; )
             {
-                if (i + chunkSize > len)
+                char c = str[i];
+                int n = char.IsSurrogatePair(str, i) ? 2 : 1;
+                int b = n == 2 ? 4 : (c < 0x80 ? 1 : (c < 0x800 ? 2 : 3));
+                if (bytes + b > chunkSize && i > start)
                 {
-                    chunkSize = len - i;
+                    chunks.Add(str.Substring(start, i - start));
+                    start = i;
+                    bytes = 0;
                 }
-                chunks.Add(str.Substring(i, chunkSize));
+                bytes += b;
+                i += n;
+            }
+            if (start < len)
+            {
+                chunks.Add(str.Substring(start, len - start));
             }
             return chunks;
         }
