@@ -83,7 +83,11 @@ namespace DORDANOR.UI
             }
 
             // Add the Rect Transform
-            blockerRectTransform = blockerGameObject.AddComponent<RectTransform>();
+            blockerRectTransform = blockerGameObject.GetComponent<RectTransform>();
+            if (blockerRectTransform == null)
+            {
+                blockerRectTransform = blockerGameObject.AddComponent<RectTransform>();
+            }
             blockerRectTransform.SetParent(parentRectTransform, false);
             blockerRectTransform.anchorMin = Vector2.zero;
             blockerRectTransform.anchorMax = Vector2.one;
