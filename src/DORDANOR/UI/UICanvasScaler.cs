@@ -137,6 +137,10 @@ namespace DORDANOR.UI
         {
             UpdateCanvas(1, 100);
         }
+        private void OnEnable()
+        {
+            Refresh();
+        }
         private void Update()
         {
             // Handle changes
@@ -169,10 +173,12 @@ namespace DORDANOR.UI
             }
 
             // Process according to the mode
+            refreshCallEvents = callEvents;
+            refreshForceCanvasUpdate = forceCanvasUpdate;
             switch (scaleMode)
             {
                 case Mode.GlobalScale:
-                    UpdateCanvas(globalscale, referencePixelsPerUnit);
+                    UpdateCanvas(globalscale, referencePixelsPerUnit, callEvents, forceCanvasUpdate);
                     break;
                 case Mode.ScaleWithScreen:
                     ScaleWithScreen();
@@ -207,7 +213,7 @@ namespace DORDANOR.UI
                     targetUnitsPerInch = 1.0f;
                     break;
                 case Unit.Points:
-                    targetUnitsPerInch = 96f;
+                    targetUnitsPerInch = 72f;
                     break;
                 case Unit.Picas:
                     targetUnitsPerInch = 6f;
@@ -215,7 +221,7 @@ namespace DORDANOR.UI
             }
 
             // Perform the update
-            UpdateCanvas(targetDPI / targetUnitsPerInch, referencePixelsPerUnit * targetUnitsPerInch / defaultSpriteDPI);
+            UpdateCanvas(targetDPI / targetUnitsPerInch, referencePixelsPerUnit * targetUnitsPerInch / defaultSpriteDPI, refreshCallEvents, refreshForceCanvasUpdate);
         }
         private void ScaleWithScreen()
         {
@@ -261,7 +267,7 @@ namespace DORDANOR.UI
             dpiScale = Mathf.Pow(targetDPI / targetScreenDPI, screenDPIInfluence);
 
             // Perform the update
-            UpdateCanvas(screenSizeScale * dpiScale, referencePixelsPerUnit);
+            UpdateCanvas(screenSizeScale * dpiScale, referencePixelsPerUnit, refreshCallEvents, refreshForceCanvasUpdate);
         }
         private void UpdateCanvas(float scale, float referencePixelsPerUnit, bool callEvents = true, bool forceCanvasUpdate = false)
         {
@@ -358,6 +364,9 @@ namespace DORDANOR.UI
 
         private float scale = -1;
         private float dpiScale = -1;
+
+        private bool refreshCallEvents = true;
+        private bool refreshForceCanvasUpdate;
 
         /// <summary>
         /// Starts at 100 so that the default reference value does not count as a change on the
