@@ -142,7 +142,9 @@ namespace DORDANOR.UI
 			// Initialization was rejected, so the panel is forced closed without raising events.
 			if (isInitialized == false)
 			{
+				isInitializing = true;
 				Closed(false, false, null, null);
+				isInitializing = false;
 			}
 			else
 			{
