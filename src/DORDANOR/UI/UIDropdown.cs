@@ -400,6 +400,10 @@ namespace DORDANOR.UI
             atIndex = Mathf.Clamp(atIndex, 0, items.Count);
 
             items.Insert(atIndex, dropdownItem);
+            for (int i = 0; i < selectedIndexes.Count; i++)
+            {
+                if (selectedIndexes[i] >= atIndex) selectedIndexes[i]++;
+            }
             // Must be set before SelectItem, because UIDropdownItem.Select does nothing while its
             // Dropdown is null.
             dropdownItem.Dropdown = this;
@@ -480,10 +484,16 @@ namespace DORDANOR.UI
             dropdownItem.Dropdown = null;
             items.Remove(dropdownItem);
 
+            for (int i = 0; i < selectedIndexes.Count; i++)
+            {
+                if (selectedIndexes[i] > itemIndex) selectedIndexes[i]--;
+            }
+
             if (dropdownItem.IsSelected)
             {
+                int selectedPosition = selectedItems.IndexOf(dropdownItem);
                 selectedItems.Remove(dropdownItem);
-                selectedIndexes.Remove(itemIndex);
+                if (selectedPosition >= 0) selectedIndexes.RemoveAt(selectedPosition);
 
                 dropdownItem.Unselect(callEvents, true);
 
@@ -515,11 +525,18 @@ namespace DORDANOR.UI
         /// </summary>
         public void RemoveAllItems(bool callEvents = true)
         {
+            bool hadSelection = selectedItems.Count > 0;
             // Iterates backwards so each removal does not shift items that have not been visited
             // yet.
             for (int i = items.Count - 1; i >= 0; --i)
             {
                 RemoveItem(items[i], false);
+            }
+
+            if (callEvents && hadSelection)
+            {
+                onSelectedIndexesChanged.Invoke(selectedIndexes);
+                onSelectedItemsChanged.Invoke(selectedItems);
             }
         }
 
@@ -795,6 +812,7 @@ namespace DORDANOR.UI
             if (!dropdownEntrySelector.IsInitialized)
             {
                 isInitialized = false;
+                isInitializing = false;
                 return;
             }
 
@@ -837,7 +855,7 @@ namespace DORDANOR.UI
                         selectedItems.Add(dropdownItem);
                         selectedIndexes.Add(items.IndexOf(dropdownItem));
 
-                        dropdownItem.Select(true, true);
+                        dropdownItem.Select(callEvents, true);
 
                         if (callEvents)
                         {
