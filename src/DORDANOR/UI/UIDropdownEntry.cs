@@ -25,6 +25,7 @@ namespace DORDANOR.UI
 
         private RectTransform rectTransform = null;
         private Toggle toggle;
+        private UnityAction<bool> toggleValueChangedListener = null;
         private UIDropdownItem dropdownItem = null;
 
         private ObjectPool objectPool = null;
@@ -151,7 +152,7 @@ namespace DORDANOR.UI
         {
             // The toggle only requests a change. The dropdown decides the outcome and may set the
             // toggle back, for example when forced selection refuses to unselect.
-            Toggle.onValueChanged.AddListener((toggle) =>
+            toggleValueChangedListener = (toggle) =>
             {
                 if (dropdownItem != null)
                 {
@@ -171,7 +172,8 @@ namespace DORDANOR.UI
                             dropdownItem.Select();
                     }
                 }
-            });
+            };
+            Toggle.onValueChanged.AddListener(toggleValueChangedListener);
         }
 
         private void OnDestroy()
@@ -218,6 +220,7 @@ namespace DORDANOR.UI
             objectPool = null;
 
             toggle.onValueChanged.RemoveAllListeners();
+            toggle.onValueChanged.AddListener(toggleValueChangedListener);
 
             Navigation navigation = Toggle.navigation;
             navigation.mode = Navigation.Mode.None;
