@@ -251,9 +251,8 @@ namespace DORDANOR.UI
             }
             else
             {
-                // An unverified request goes to the dropdown with events on by default, whatever
-                // callEvents was passed here.
-                dropdown.SelectItem(this);
+                // An unverified request goes to the dropdown together with the callEvents passed here.
+                dropdown.SelectItem(this, callEvents);
             }
         }
 
@@ -282,7 +281,7 @@ namespace DORDANOR.UI
             }
             else
             {
-                dropdown.UnselectItem(this);
+                dropdown.UnselectItem(this, callEvents);
             }
         }
 
