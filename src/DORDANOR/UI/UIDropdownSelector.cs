@@ -397,13 +397,20 @@ namespace DORDANOR.UI
             if (!this.dropdowns.Contains(dropdown))
                 return;
 
-            // Entries are cleared only when the removed dropdown is the one currently open.
+            // Entries are cleared when the removed dropdown is the one currently open, and rebuilt
+            // for the last remaining dropdown once the selector is no longer shared.
             this.dropdowns.Remove(dropdown);
 
             // Clear the entries.
             if (this.openDropdown != null)
                 if (dropdown == this.openDropdown)
                     this.ClearEntries();
+
+            if (this.dropdowns.Count == 1 && this.dropdowns[0] != this.openDropdown)
+            {
+                this.ClearEntries();
+                this.BuildEntries(this.dropdowns[0], this.dropdowns[0].CallEventsOnEntryBuild);
+            }
         }
 
         /// <summary>
