@@ -355,6 +355,12 @@ namespace DORDANOR.UI
                 CanvasGroup.alpha = 0f;
                 animationProgress = 0f;
 
+                if (animationCoroutine != null)
+                {
+                    CoroutineManager.Instance.StopCoroutine(animationCoroutine);
+                    animationCoroutine = null;
+                }
+
                 UINotificationManager.Instance.NotificationObjectPool.Deactivate(gameObject);
 
                 onClosedAction?.Invoke();
