@@ -286,21 +286,25 @@ namespace DORDANOR.UI
 					}
 					else
 					{
-						// With no delay timer to cancel it, any earlier timer or fade is stopped
-						// here. Otherwise a timer left over from a previous Show could hide this
-						// tooltip, or a stale fade could overwrite the alpha.
-						CoroutineManager.Instance.StopCoroutine(ref activeCoroutine);
-						CoroutineManager.Instance.StopCoroutine(ref fadeCoroutine);
+						// Starting the delay timer replaces any earlier timer. Any fade still
+						// running is stopped once the delay ends, so a stale fade cannot
+						// overwrite the alpha.
+						CoroutineManager.Instance.StartCoroutine(ref activeCoroutine,
+							CoroutineManager.Instance.Delay(activationDelay,
+							delegate
+							{
+								CoroutineManager.Instance.StopCoroutine(ref fadeCoroutine);
 
-						if (UITooltipManager.Instance.DisableClickOnTouchActivation)
-							this.pointerEventData.eligibleForClick = false;
+								if (UITooltipManager.Instance.DisableClickOnTouchActivation)
+									this.pointerEventData.eligibleForClick = false;
 
-						gameObject.SetActive(true);
+								gameObject.SetActive(true);
 
-						if (!shouldMove)
-							Position();
+								if (!shouldMove)
+									Position();
 
-						CanvasGroup.alpha = 1f;
+								CanvasGroup.alpha = 1f;
+							}));
 					}
 				}
 
@@ -568,7 +572,7 @@ namespace DORDANOR.UI
 					isOffRight = false;
 					isOffBottom = false;
 
-					isOffLeft = RectTransform.anchoredPosition.x < 0;
+					isOffLeft = RectTransform.anchoredPosition.x - RectTransform.rect.width < 0;
 					isOffTop = RectTransform.anchoredPosition.y + RectTransform.rect.height > canvasHeight;
 
 					if (isOffLeft)
@@ -593,7 +597,7 @@ namespace DORDANOR.UI
 				case UITooltipManager.TooltipLocation.MiddleLeft:
 					isOffRight = false;
 
-					isOffLeft = RectTransform.anchoredPosition.x < 0;
+					isOffLeft = RectTransform.anchoredPosition.x - RectTransform.rect.width < 0;
 					// For a middle-left pivot, half the box's height lies above the anchor point
 					// and half below, so each half is tested against its own edge.
 					isOffTop = RectTransform.anchoredPosition.y + RectTransform.rect.height / 2f > canvasHeight;
@@ -609,13 +613,13 @@ namespace DORDANOR.UI
 					}
 					if (isOffTop)
 					{
-						Position(UITooltipManager.TooltipLocation.UpperRight, mousePosition, new Vector2(offset.x, 0f));
+						Position(UITooltipManager.TooltipLocation.LowerLeft, mousePosition, new Vector2(offset.x, 0f));
 						return;
 					}
 
 					if (isOffBottom)
 					{
-						Position(UITooltipManager.TooltipLocation.LowerRight, mousePosition, new Vector2(offset.x, 0f));
+						Position(UITooltipManager.TooltipLocation.UpperLeft, mousePosition, new Vector2(offset.x, 0f));
 						return;
 					}
 
@@ -624,8 +628,8 @@ namespace DORDANOR.UI
 					isOffRight = false;
 					isOffTop = false;
 
-					isOffLeft = RectTransform.anchoredPosition.x + RectTransform.rect.width > canvasWidth;
-					isOffBottom = RectTransform.anchoredPosition.y < 0f;
+					isOffLeft = RectTransform.anchoredPosition.x - RectTransform.rect.width < 0f;
+					isOffBottom = RectTransform.anchoredPosition.y - RectTransform.rect.height < 0f;
 
 					if (isOffLeft)
 					{
@@ -699,7 +703,7 @@ namespace DORDANOR.UI
 					isOffTop = false;
 
 					isOffRight = RectTransform.anchoredPosition.x + RectTransform.rect.width > canvasWidth;
-					isOffBottom = RectTransform.anchoredPosition.y < 0f;
+					isOffBottom = RectTransform.anchoredPosition.y - RectTransform.rect.height < 0f;
 
 					if (isOffRight)
 					{
