@@ -94,9 +94,17 @@ namespace DORDANOR.Utilities.ObjectPooling
                 return;
             }
 
-            // The preset cache is not cleared here, so a pool obtained through
-            // GetObjectPoolFromPreset stays reachable from that cache after it is removed from
-            // ObjectPools.
+            // The preset cache entry is cleared here too, so a later GetObjectPoolFromPreset
+            // builds and registers a fresh pool instead of returning this one.
+            foreach (KeyValuePair<ObjectPoolPreset, ObjectPool> entry in ObjectPoolPresetObjectPool)
+            {
+                if (entry.Value == objectPool)
+                {
+                    ObjectPoolPresetObjectPool.Remove(entry.Key);
+                    break;
+                }
+            }
+
             objectPool.DestroyInactiveInstances();
 
             if (destroyActiveInstances == true)
