@@ -89,7 +89,7 @@ namespace DORDANOR.FN.UI
 		protected override void OnTrainingFrameUpdated(TrainingFrame trainingFrame)
 		{
 			base.OnTrainingFrameUpdated(trainingFrame);
-			if (adh == null || adh.Type == Session.SessionType.NoSession) { return; }
+			if (currentSession == null || currentSession.Type == Session.SessionType.NoSession) { return; }
 			// Frames are skipped while hidden, so the readout can stay stale until the next frame
 			// that arrives while it is active.
 			if (!gameObject.activeInHierarchy) { return; }
@@ -99,14 +99,14 @@ namespace DORDANOR.FN.UI
 		protected override void OnDeviceCommunicationModeChange(bool isCommunicating)
 		{
 			base.OnDeviceCommunicationModeChange(isCommunicating);
-			if (adh == null || adh.Type == Session.SessionType.NoSession) { return; }
+			if (currentSession == null || currentSession.Type == Session.SessionType.NoSession) { return; }
 			UpdateData();
 		}
 
 		protected override void OnDeviceStatusChanged(Device device, Device.Connection connection)
 		{
 			base.OnDeviceStatusChanged(device, connection);
-			if (adh == null || adh.Type == Session.SessionType.NoSession) { return; }
+			if (currentSession == null || currentSession.Type == Session.SessionType.NoSession) { return; }
 			// Follows the device given by the status event, which can replace the one taken from
 			// the session.
 			this.device = device;

@@ -18,7 +18,7 @@ namespace DORDANOR.FN.UI
         #region Members
 
         protected SessionViewerUI sessionViewer;
-        protected Session adh;
+        protected Session currentSession;
 
         bool isListening;
 
@@ -118,7 +118,7 @@ namespace DORDANOR.FN.UI
 
         protected virtual void OnSessionInitialized(Session session)
         {
-            adh = session;
+            currentSession = session;
         }
 
         protected virtual void OnSessionRestarted()

@@ -178,7 +178,7 @@ namespace DORDANOR.FN.UI
             base.OnSessionRestarted();
 
             // Add the field mode checks, because this component still gets invoked in field mode
-            if (adh == null || adh.IsInFieldMode)
+            if (currentSession == null || currentSession.IsInFieldMode)
             {
                 return;
             }
@@ -192,7 +192,7 @@ namespace DORDANOR.FN.UI
         {
             base.OnShotSelected(shot);
 
-            if (adh == null || adh.IsInFieldMode)
+            if (currentSession == null || currentSession.IsInFieldMode)
             {
                 return;
             }
@@ -212,7 +212,7 @@ namespace DORDANOR.FN.UI
         {
             base.OnShotUnselected(shot);
 
-            if (adh == null || adh.IsInFieldMode)
+            if (currentSession == null || currentSession.IsInFieldMode)
             {
                 return;
             }
@@ -232,7 +232,7 @@ namespace DORDANOR.FN.UI
         {
             base.OnShotPlaybackChanged(shotPlaybackPosiion, isShotPlaying);
 
-            if (adh == null || adh.IsInFieldMode)
+            if (currentSession == null || currentSession.IsInFieldMode)
             {
                 return;
             }
