@@ -279,11 +279,11 @@ namespace Assets.Source.GameObjects
         /// </summary>
         public uint GetTimeStamp()
         {
-            uint stampStamp = (timeHH << 16) | (timeH << 8) | timeL;
-            if (stampStamp == 0)
-                stampStamp = timeStamp;
+            uint stamp = (timeHH << 16) | (timeH << 8) | timeL;
+            if (stamp == 0)
+                stamp = timeStamp;
 
-            return stampStamp;
+            return stamp;
         }
 
         /// <summary>
@@ -483,17 +483,17 @@ namespace Assets.Source.GameObjects
             if (shot == null)
                 return string.Empty;
 
-            uint stampStamp = (shot.timeHH << 16) | (shot.timeH << 8) | shot.timeL;
+            uint stamp = (shot.timeHH << 16) | (shot.timeH << 8) | shot.timeL;
 
-            if (stampStamp == 0)
-                stampStamp = shot.timeStamp;
+            if (stamp == 0)
+                stamp = shot.timeStamp;
             //calculate the time to this shot
             string time = "";
             // The divisors treat 66 stamp ticks as one second: 66*60 = 3960 per minute, 3960*60 =
             // 237600 per hour. Example: 250000 gives 1:00:52.
-            int hh = (int)(stampStamp / 237600);
-            int mm = (int)(stampStamp / (3960) % 60);
-            int ss = (int)(stampStamp / 66) % 60;
+            int hh = (int)(stamp / 237600);
+            int mm = (int)(stamp / (3960) % 60);
+            int ss = (int)(stamp / 66) % 60;
 
             if (hh == 0)
             {
