@@ -207,8 +207,8 @@ namespace DORDANOR.FN.UI
 
             // Each sort toggle maps on to descending and off to ascending. Every change rebuilds
             // the child order of that container.
-            localSessionsFileNameSort.onValueChanged.AddListener(delegate (bool sortDTA) {
-                if (sortDTA)
+            localSessionsFileNameSort.onValueChanged.AddListener(delegate (bool descending) {
+                if (descending)
                 {
                     SortChildrenByFileNameD(localSessionsContainer);
                 }
@@ -217,8 +217,8 @@ namespace DORDANOR.FN.UI
                     SortChildrenByFileNameA(localSessionsContainer);
                 }
             });
-            localSessionsShooterNameSort.onValueChanged.AddListener(delegate (bool sortDTA) {
-                if (sortDTA)
+            localSessionsShooterNameSort.onValueChanged.AddListener(delegate (bool descending) {
+                if (descending)
                 {
                     SortChildrenByShooterNameD(localSessionsContainer);
                 }
@@ -227,8 +227,8 @@ namespace DORDANOR.FN.UI
                     SortChildrenByShooterNameA(localSessionsContainer);
                 }
             });
-            localSessionsDateSort.onValueChanged.AddListener(delegate (bool sortDTA) {
-                if (sortDTA)
+            localSessionsDateSort.onValueChanged.AddListener(delegate (bool descending) {
+                if (descending)
                 {
                     SortChildrenByDateD(localSessionsContainer);
                 }
@@ -238,8 +238,8 @@ namespace DORDANOR.FN.UI
                 }
             });
 
-            selectedSessionsFileNameSort.onValueChanged.AddListener(delegate (bool sortDTA) {
-                if (sortDTA)
+            selectedSessionsFileNameSort.onValueChanged.AddListener(delegate (bool descending) {
+                if (descending)
                 {
                     SortChildrenByFileNameD(selectedSessionsContainer);
                 }
@@ -248,8 +248,8 @@ namespace DORDANOR.FN.UI
                     SortChildrenByFileNameA(selectedSessionsContainer);
                 }
             });
-            selectedSessionsShooterNameSort.onValueChanged.AddListener(delegate (bool sortDTA) {
-                if (sortDTA)
+            selectedSessionsShooterNameSort.onValueChanged.AddListener(delegate (bool descending) {
+                if (descending)
                 {
                     SortChildrenByShooterNameD(selectedSessionsContainer);
                 }
@@ -258,8 +258,8 @@ namespace DORDANOR.FN.UI
                     SortChildrenByShooterNameA(selectedSessionsContainer);
                 }
             });
-            selectedSessionsDateSort.onValueChanged.AddListener(delegate (bool sortDTA) {
-                if (sortDTA)
+            selectedSessionsDateSort.onValueChanged.AddListener(delegate (bool descending) {
+                if (descending)
                 {
                     SortChildrenByDateD(selectedSessionsContainer);
                 }
