@@ -398,16 +398,16 @@ namespace Assets.Source.GameObjects {
                         // sample with zero failures. The second pass copies samples only up to
                         // that position. Only trailing failed samples are dropped; failed ones
                         // before the last good sample are kept. Example: window failures 0,0,2,0,3
-                        // give lastRejectRangeIndex 4, so the first four samples are copied,
+                        // give lastCleanSampleIndex 4, so the first four samples are copied,
                         // including the one with 2 failures. If no sample in the window is clean,
                         // the index stays 0 and nothing is copied.
-                        int lastRejectRangeIndex = 0;
+                        int lastCleanSampleIndex = 0;
                         foreach (var item in FollowThroughCurvePoints) {
                             if ((item.TimeStamp > shot.connectedTimeStamp) && (item.TimeStamp <= (shot.connectedTimeStamp + 1f))) {
                                 i++;
 
                                 if (item.CRVPoint != null && item.CRVPoint.failures == 0) {
-                                    lastRejectRangeIndex = i;
+                                    lastCleanSampleIndex = i;
                                 }// end if
                             }// end if
                         }// end foreach
@@ -416,7 +416,7 @@ namespace Assets.Source.GameObjects {
                             if ((item.TimeStamp > shot.connectedTimeStamp) && (item.TimeStamp <= (shot.connectedTimeStamp + 1f))) {
                                 i++;
 
-                                if (i <= lastRejectRangeIndex) {
+                                if (i <= lastCleanSampleIndex) {
                                     // The wrapper is built around the same CRVPoint reference, so
                                     // setting sampleType here also changes the point still held in
                                     // FollowThroughCurvePoints.
