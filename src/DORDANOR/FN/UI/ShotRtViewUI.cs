@@ -159,7 +159,7 @@ namespace DORDANOR.FN.UI
 
         void DrawShot()
         {
-            float points = shot.points.Count;
+            float pointCount = shot.points.Count;
 
             // The trace starts where the X-Y-t view starts it, so the hit sits 1 s from the right
             // edge of the 4 s window.
@@ -167,13 +167,13 @@ namespace DORDANOR.FN.UI
             rShotTraceContainer.anchorMin = new Vector2(adjustedX, rShotTraceContainer.anchorMin.y);
             rShotTraceContainer.anchorMax = new Vector2(adjustedX, rShotTraceContainer.anchorMax.y);
 
-            float step = (shot.GetShotDuration(includeFollowThrough: true) / 4.0f) * graphContainer.rect.width / points;
+            float step = (shot.GetShotDuration(includeFollowThrough: true) / 4.0f) * graphContainer.rect.width / pointCount;
 
             // From the centre (one above the highest ring) out to the ring below the lowest.
             float highestScore = target.HighestRing + 1;
             float sectionHeight = graphContainer.rect.height / (target.HighestRing - target.MinimumRing + 2);
 
-            for (int i = 0; i < points; i++)
+            for (int i = 0; i < pointCount; i++)
             {
                 CurvePoint sample = shot.points[i];
                 if (sample.failures == 0)
@@ -183,7 +183,7 @@ namespace DORDANOR.FN.UI
                     Vector3 rSample = Vector3.zero;
                     rSample.x = i * step;
                     rSample.y = (highestScore - score) * sectionHeight;
-                    rShotTrace.AddPoint(new ShotTraceUI.ShotTraceSample(rSample, rShotTraceColor, (i / points)));
+                    rShotTrace.AddPoint(new ShotTraceUI.ShotTraceSample(rSample, rShotTraceColor, (i / pointCount)));
                 }
             }
         }

@@ -367,7 +367,7 @@ namespace DORDANOR.FN.UI
             xAimPoints.Clear();
             yAimPoints.Clear();
 
-            float points = shot.points.Count;
+            float pointCount = shot.points.Count;
 
             // position the starting edge
             float adjustedX = 1.0f - (((shot.GetShotDuration(includeFollowThrough: false) + 1) / 4.0f));
@@ -400,7 +400,7 @@ namespace DORDANOR.FN.UI
             // widths. DrawAimPanel uses this as a leftward shift.
             float triggerOffset = (hitIndex - endIndex) * step + (sectionWidth * 2);
 
-            for(int i = 0; i < points; i++)
+            for(int i = 0; i < pointCount; i++)
             {
                 CurvePoint sample = shot.points[i];
                 // Samples with failures are skipped entirely, which leaves gaps in the trace while
@@ -427,7 +427,7 @@ namespace DORDANOR.FN.UI
                     }
                     // The last argument is the sample's fraction along the shot, from 0 up to
                     // (count-1)/count.
-                    xShotTrace.AddPoint(new ShotTraceUI.ShotTraceSample(xSample, xShotTraceColor, (i / points)));
+                    xShotTrace.AddPoint(new ShotTraceUI.ShotTraceSample(xSample, xShotTraceColor, (i / pointCount)));
 
                     Vector3 ySample = Vector3.zero;
                     ySample.x = i * step;
@@ -437,7 +437,7 @@ namespace DORDANOR.FN.UI
                     {
                         ySample.y *= -1.0f;
                     }
-                    yShotTrace.AddPoint(new ShotTraceUI.ShotTraceSample(ySample, yShotTraceColor, (i / points)));
+                    yShotTrace.AddPoint(new ShotTraceUI.ShotTraceSample(ySample, yShotTraceColor, (i / pointCount)));
 
                     if (i > startIndex && i < endIndex)
                     {
