@@ -9,15 +9,15 @@ namespace DORDANOR.Networking.Messages
         {
             List<SessionInitMessage> packages = new List<SessionInitMessage>();
 
-            List<string> sessionJSONSize = DivideString(session.toJSON().toString(), 30000);
+            List<string> sessionJSONChunks = DivideString(session.toJSON().toString(), 30000);
 
-            for( int i = 0; i < sessionJSONSize.Count; i++) {
+            for( int i = 0; i < sessionJSONChunks.Count; i++) {
                 SessionInitMessage package = new SessionInitMessage();
                 package.sessionUUID = session.GUID;
                 package.receiver = receiver;
-                package.packageCount = sessionJSONSize.Count;
+                package.packageCount = sessionJSONChunks.Count;
                 package.packageIndex = i;
-                package.json = sessionJSONSize[i];
+                package.json = sessionJSONChunks[i];
 
                 packages.Add(package);
             }
