@@ -548,11 +548,11 @@ namespace DORDANOR.FN.UI
 
 				ZALDATODataTypeJSON jsonRootNode = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
 				jsonRootNode.Parse(targetFileText);
-				for (int elementCount = 0; elementCount < jsonRootNode.mJSONNode.Count; elementCount++)
+				for (int elementIndex = 0; elementIndex < jsonRootNode.mJSONNode.Count; elementIndex++)
 				{
 					//add new element
 					ZALDATODataTypeJSON targetNode = new ZALDATODataTypeJSON();
-					targetNode.mJSONNode = jsonRootNode.mJSONNode[elementCount];
+					targetNode.mJSONNode = jsonRootNode.mJSONNode[elementIndex];
 
 					//a lot of the following properties aren't supported by unity to String, so we set them manual
 					Target target = JsonUtility.FromJson<Target>(targetNode.toString());
