@@ -586,18 +586,18 @@ namespace DORDANOR.FN.UI
 					//If we are dealing with silhouette targets
 					if (target.Type == Target.TargetTypes.SILHOUETTE_TARGET) 
                     {
-                        ZALDATODataTypeJSON targetTypesNode = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
+                        ZALDATODataTypeJSON silhouetteRowsNode = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
 
-						targetTypesNode.mJSONNode = targetNode.mJSONNode["SilhouetteTarget"].AsArray;
+						silhouetteRowsNode.mJSONNode = targetNode.mJSONNode["SilhouetteTarget"].AsArray;
 
 						// The grid is fixed at 64x64; a JSON row or column past 64 throws
 						// IndexOutOfRange.
 						target.SilhouetteTarget = new int[64, 64];
 
-                        for (int height = 0; height < targetTypesNode.mJSONNode.Count; height++) 
+                        for (int height = 0; height < silhouetteRowsNode.mJSONNode.Count; height++) 
                         {
 							ZALDATODataTypeJSON workingLengthPixelNode = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
-							workingLengthPixelNode.mJSONNode = targetTypesNode.mJSONNode[height].AsArray;
+							workingLengthPixelNode.mJSONNode = silhouetteRowsNode.mJSONNode[height].AsArray;
 
                             for (int length = 0; length < workingLengthPixelNode.mJSONNode.Count; length++) 
                             {
