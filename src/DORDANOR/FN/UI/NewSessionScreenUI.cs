@@ -594,14 +594,14 @@ namespace DORDANOR.FN.UI
 						// IndexOutOfRange.
 						target.SilhouetteTarget = new int[64, 64];
 
-                        for (int height = 0; height < silhouetteRowsNode.mJSONNode.Count; height++) 
+                        for (int row = 0; row < silhouetteRowsNode.mJSONNode.Count; row++) 
                         {
-							ZALDATODataTypeJSON workingLengthPixelNode = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
-							workingLengthPixelNode.mJSONNode = silhouetteRowsNode.mJSONNode[height].AsArray;
+							ZALDATODataTypeJSON rowNode = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
+							rowNode.mJSONNode = silhouetteRowsNode.mJSONNode[row].AsArray;
 
-                            for (int length = 0; length < workingLengthPixelNode.mJSONNode.Count; length++) 
+                            for (int column = 0; column < rowNode.mJSONNode.Count; column++) 
                             {
-								target.SilhouetteTarget[height, length] = workingLengthPixelNode.mJSONNode[length].AsInt;
+								target.SilhouetteTarget[row, column] = rowNode.mJSONNode[column].AsInt;
 							}
 						}
 					}
