@@ -210,22 +210,22 @@ namespace DORDANOR.FN.UI
 
                         // The parts of each pooled entry are moved into three shared columns, so
                         // scores, bars and counts each line up in their own layout.
-                        if (scoreCountEntry.ScoreContainerTransform != null
+                        if (scoreCountEntry.ScoreTransform != null
                             && shotDistributionScoreContainer != null)
                         {
-                            scoreCountEntry.ScoreContainerTransform.SetParent(shotDistributionScoreContainer);
+                            scoreCountEntry.ScoreTransform.SetParent(shotDistributionScoreContainer);
                         }
 
-                        if (scoreCountEntry.CountContainerRectTransform != null
+                        if (scoreCountEntry.CountRectTransform != null
                             && shotDistributionCountContainer != null)
                         {
-                            scoreCountEntry.CountContainerRectTransform.SetParent(shotDistributionCountContainer);
+                            scoreCountEntry.CountRectTransform.SetParent(shotDistributionCountContainer);
                         }
 
-                        if (scoreCountEntry.BarContainterRectTransform != null
+                        if (scoreCountEntry.BarRectTransform != null
                             && shotDistributionBarContainer != null)
                         {
-                            scoreCountEntry.BarContainterRectTransform.SetParent(shotDistributionBarContainer);
+                            scoreCountEntry.BarRectTransform.SetParent(shotDistributionBarContainer);
                         }
 
                         scoreDistributionEntries.Add(item.Key, scoreCountEntry);

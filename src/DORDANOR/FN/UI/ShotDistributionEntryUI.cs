@@ -14,9 +14,9 @@ namespace DORDANOR.FN.UI
         [SerializeField] private Text countText;
         [SerializeField] private Image barImage;
 
-        public Transform ScoreContainerTransform => scoreText != null ? scoreText.transform : null;
-        public RectTransform CountContainerRectTransform => countText != null ? countText.GetComponent<RectTransform>() : null;
-        public RectTransform BarContainterRectTransform => barImage != null ? barImage.GetComponent<RectTransform>() : null;
+        public Transform ScoreTransform => scoreText != null ? scoreText.transform : null;
+        public RectTransform CountRectTransform => countText != null ? countText.GetComponent<RectTransform>() : null;
+        public RectTransform BarRectTransform => barImage != null ? barImage.GetComponent<RectTransform>() : null;
 
         public void OnActivateFromPool()
         {
@@ -27,12 +27,12 @@ namespace DORDANOR.FN.UI
         /// </summary>
         public void OnDeactivateFromPool()
         {
-            if (ScoreContainerTransform != null)
-                ScoreContainerTransform.SetParent(transform);
-            if (CountContainerRectTransform != null)
-                CountContainerRectTransform.SetParent(transform);
-            if (BarContainterRectTransform != null)
-                BarContainterRectTransform.SetParent(transform);
+            if (ScoreTransform != null)
+                ScoreTransform.SetParent(transform);
+            if (CountRectTransform != null)
+                CountRectTransform.SetParent(transform);
+            if (BarRectTransform != null)
+                BarRectTransform.SetParent(transform);
         }
 
         /// <summary>
