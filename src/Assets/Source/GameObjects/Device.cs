@@ -348,15 +348,15 @@ namespace Assets.Source.GameObjects
 
             for (int i = 0; i < trainingFramesArray.mJSONNode.Count; i++)
             {
-                ZALDATODataTypeJSON temp = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
-                temp.mJSONNode = trainingFramesArray.mJSONNode[i];
+                ZALDATODataTypeJSON frameJson = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
+                frameJson.mJSONNode = trainingFramesArray.mJSONNode[i];
 
-                var tfTemp = JsonUtility.FromJson<TrainingFrame>(temp.toString());
+                var frame = JsonUtility.FromJson<TrainingFrame>(frameJson.toString());
                 // Frames with shot number -1 are stored but do not change the session's field-mode
                 // flag. The last real shot sets it.
-                if(tfTemp.ShotNumber != -1)
+                if(frame.ShotNumber != -1)
                 {
-                    if(tfTemp.FunctionMode == (int)DeviceData.FunctionMode.F_FIELD_MODE)
+                    if(frame.FunctionMode == (int)DeviceData.FunctionMode.F_FIELD_MODE)
                     {
                         mDeviceSession.IsInFieldMode = true;
                     } else
@@ -365,7 +365,7 @@ namespace Assets.Source.GameObjects
                     }
                 }
 
-                mTrainingFrames.Add(tfTemp);
+                mTrainingFrames.Add(frame);
             }
 
             ZALDATODataTypeJSON targetsArray = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
@@ -375,32 +375,32 @@ namespace Assets.Source.GameObjects
             int firstNewTarget = mAllTargets.Count;
             for (int i = 0; i < targetsArray.mJSONNode.Count; i++)
             {
-                ZALDATODataTypeJSON temp = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_OBJECT);
-                temp.mJSONNode = targetsArray.mJSONNode[i];
+                ZALDATODataTypeJSON targetJson = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_OBJECT);
+                targetJson.mJSONNode = targetsArray.mJSONNode[i];
 
-                Debug.Log(temp.toString());
+                Debug.Log(targetJson.toString());
 
-                var targetTemp = JsonUtility.FromJson<Target>(temp.toString());
-                if (targetTemp.TargetType == "SILHOUETTE")
+                var target = JsonUtility.FromJson<Target>(targetJson.toString());
+                if (target.TargetType == "SILHOUETTE")
                 {
-                    targetTemp.Type = Target.TargetTypes.SILHOUETTE_TARGET;
+                    target.Type = Target.TargetTypes.SILHOUETTE_TARGET;
                     // Fixed 64x64 grid. Rows or columns beyond 64 in the data would overflow the
                     // array.
-                    targetTemp.SilhouetteTarget = new int[64, 64];
-                    ZALDATODataTypeJSON tempArray = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
-                    tempArray.mJSONNode = temp.mJSONNode["SilhouetteTarget"];
-                    for (int y = 0; y < tempArray.mJSONNode.Count; y++)
+                    target.SilhouetteTarget = new int[64, 64];
+                    ZALDATODataTypeJSON silhouetteRows = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
+                    silhouetteRows.mJSONNode = targetJson.mJSONNode["SilhouetteTarget"];
+                    for (int y = 0; y < silhouetteRows.mJSONNode.Count; y++)
                     {
-                        ZALDATODataTypeJSON tempY = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
-                        tempY.mJSONNode = tempArray.mJSONNode[y];
+                        ZALDATODataTypeJSON rowJson = new ZALDATODataTypeJSON(ZALDATODataTypeJSON.JSONType.JSON_ARRAY);
+                        rowJson.mJSONNode = silhouetteRows.mJSONNode[y];
 
-                        for (int x = 0; x < tempY.mJSONNode.Count; x++)
+                        for (int x = 0; x < rowJson.mJSONNode.Count; x++)
                         {
-                            targetTemp.SilhouetteTarget[y, x] = tempY.mJSONNode[x].AsInt;
+                            target.SilhouetteTarget[y, x] = rowJson.mJSONNode[x].AsInt;
                         }
                     }
                 }
-                mAllTargets.Add(targetTemp);
+                mAllTargets.Add(target);
             }
 
             // The first listed target becomes the current one. An empty list keeps the previous
