@@ -532,13 +532,13 @@ namespace Assets.Source.Data
                         if (gapElement != null)
                         {
                             int row = int.Parse(gapElement.GetAttribute("Row"));
-                            string int_bits = gapElement.GetAttribute("Columns");
+                            string columns = gapElement.GetAttribute("Columns");
 
-                            for (int k = 0; k < int_bits.Length; k++)
+                            for (int k = 0; k < columns.Length; k++)
                             {
                                 // Each character must be a single digit: Columns "0110" sets the
                                 // first four cells of the row to 0, 1, 1, 0.
-                                target.SilhouetteTarget[row, k] = int.Parse(int_bits[k].ToString());
+                                target.SilhouetteTarget[row, k] = int.Parse(columns[k].ToString());
                             }
                         }
                     }
