@@ -48,9 +48,9 @@ namespace DORDANOR.FN.UI
 
         private SessionViewerUI sessionViewer;
 
-        private RectTransform shotDetailsContainer2;
-        private ShotDataTableUI shotDetailsShotTable2;
-        private TargetUI shotDetailsTarget2;
+        private RectTransform bottomShotDetailsContainer;
+        private ShotDataTableUI bottomShotDetailsShotTable;
+        private TargetUI bottomShotDetailsTarget;
 
         private IEnumerator printCoroutine;
 
@@ -66,14 +66,14 @@ namespace DORDANOR.FN.UI
             {
                 // Copy of the shot slot anchored to the bottom half, so each shot details page
                 // holds two shots.
-                shotDetailsContainer2 = Instantiate(shotDetailsContainer, shotDetailsContainer.parent).GetComponent<RectTransform>();
-                shotDetailsContainer2.anchorMin = Vector2.zero;
-                shotDetailsContainer2.anchorMax = new Vector2(1, 0.5f);
+                bottomShotDetailsContainer = Instantiate(shotDetailsContainer, shotDetailsContainer.parent).GetComponent<RectTransform>();
+                bottomShotDetailsContainer.anchorMin = Vector2.zero;
+                bottomShotDetailsContainer.anchorMax = new Vector2(1, 0.5f);
 
                 // Assumes child 0 is the shot table and child 1 the target in the copied
                 // container.
-                shotDetailsShotTable2 = shotDetailsContainer2.GetChild(0).GetComponent<ShotDataTableUI>();
-                shotDetailsTarget2 = shotDetailsContainer2.GetChild(1).GetComponent<TargetUI>();
+                bottomShotDetailsShotTable = bottomShotDetailsContainer.GetChild(0).GetComponent<ShotDataTableUI>();
+                bottomShotDetailsTarget = bottomShotDetailsContainer.GetChild(1).GetComponent<TargetUI>();
             }
 
             Close();
@@ -105,17 +105,17 @@ namespace DORDANOR.FN.UI
             {
                 shotDetailsShotTable.Reset();
             }
-            if (shotDetailsShotTable2 != null)
+            if (bottomShotDetailsShotTable != null)
             {
-                shotDetailsShotTable2.Reset();
+                bottomShotDetailsShotTable.Reset();
             }
             if (shotDetailsTarget != null)
             {
                 shotDetailsTarget.Reset();
             }
-            if (shotDetailsTarget2 != null)
+            if (bottomShotDetailsTarget != null)
             {
-                shotDetailsTarget2.Reset();
+                bottomShotDetailsTarget.Reset();
             }
 
             sessionViewer = null;
@@ -264,18 +264,18 @@ namespace DORDANOR.FN.UI
                             shotDetailsContainer.gameObject.SetActive(false);
                         }
                     }
-                    if (shotDetailsContainer2 != null)
+                    if (bottomShotDetailsContainer != null)
                     {
                         if (pageNumber * 2 + 1 < printShots.Count)
                         {
                             var shot = printShots[pageNumber * 2 + 1];
-                            yield return StartCoroutine(shotDetailsShotTable2.Print(sessionViewer, null, null, shot));
-                            yield return StartCoroutine(shotDetailsTarget2.Print(sessionViewer, shot));
-                            shotDetailsContainer2.gameObject.SetActive(true);
+                            yield return StartCoroutine(bottomShotDetailsShotTable.Print(sessionViewer, null, null, shot));
+                            yield return StartCoroutine(bottomShotDetailsTarget.Print(sessionViewer, shot));
+                            bottomShotDetailsContainer.gameObject.SetActive(true);
                         }
                         else
                         {
-                            shotDetailsContainer2.gameObject.SetActive(false);
+                            bottomShotDetailsContainer.gameObject.SetActive(false);
                         }
                     }
 
