@@ -40,7 +40,7 @@ namespace DORDANOR.FN.UI
         /// Keys are every score the target can give plus 0 for a miss, kept in ascending order so
         /// the distribution rows come out lowest score first.
         /// </summary>
-        private SortedDictionary<int, int> scoreCount = new SortedDictionary<int, int>();
+        private SortedDictionary<int, int> shotCountByScore = new SortedDictionary<int, int>();
         private Dictionary<int, ShotDistributionEntryUI> scoreDistributionEntries = new Dictionary<int, ShotDistributionEntryUI>();
         private ObjectPool distributionEntryPool = null;
         private ObjectPool DistributionEntryPool
@@ -121,7 +121,7 @@ namespace DORDANOR.FN.UI
             shooter = null;
             target = null;
 
-            scoreCount.Clear();
+            shotCountByScore.Clear();
             scoreDistributionEntries.Clear();
         }
 
@@ -167,26 +167,26 @@ namespace DORDANOR.FN.UI
 
             if (target != null)
             {
-                scoreCount.Clear();
+                shotCountByScore.Clear();
                 // Score 0 is always present so misses get their own row; for a ring target with
                 // MinimumRing 0 the loop below sets 0 again without adding a second key.
-                scoreCount.Add(0, 0);
+                shotCountByScore.Add(0, 0);
                 if (target.Type == TargetTypes.RING_TARGET)
                 {
                     for (int i = target.MinimumRing; i <= target.HighestRing; i++)
                     {
-                        scoreCount[i] = 0;
+                        shotCountByScore[i] = 0;
                     }
                 }
                 else
                 {
                     // Non-ring targets only count hit or miss, so a single key 1 stands for every
                     // hit.
-                    scoreCount.Add(1, 0);
+                    shotCountByScore.Add(1, 0);
                 }
                 if (shotDistributionEntryContainer != null && DistributionEntryPool != null)
                 {
-                    foreach (var item in scoreCount)
+                    foreach (var item in shotCountByScore)
                     {
                         GameObject gameObject = DistributionEntryPool.Activate
                         (
@@ -243,9 +243,9 @@ namespace DORDANOR.FN.UI
 
             // The keys are copied first because assigning through the indexer while enumerating
             // the dictionary itself throws.
-            foreach (int key in new List<int>(scoreCount.Keys))
+            foreach (int key in new List<int>(shotCountByScore.Keys))
             {
-                scoreCount[key] = 0;
+                shotCountByScore[key] = 0;
             }
 
             UpdateData(null);
@@ -258,9 +258,9 @@ namespace DORDANOR.FN.UI
             //Update scorecount.
             int score = Mathf.FloorToInt(shot.score);
 
-            if (scoreCount.ContainsKey(score))
+            if (shotCountByScore.ContainsKey(score))
             {
-                scoreCount[score] += 1;
+                shotCountByScore[score] += 1;
             }
 
             UpdateData(shot);
@@ -274,9 +274,9 @@ namespace DORDANOR.FN.UI
             int score = Mathf.FloorToInt(shot.score);
             // Mirrors the increment in OnShotAdded so the counts stay balanced when a shot is
             // removed.
-            if (scoreCount.ContainsKey(score))
+            if (shotCountByScore.ContainsKey(score))
             {
-                scoreCount[score] -= 1;
+                shotCountByScore[score] -= 1;
             }
 
             UpdateData(shot);
@@ -338,7 +338,7 @@ namespace DORDANOR.FN.UI
                 totalScoreText.text = shotCount == 0 || shooter == null || target == null || target.Type == TargetTypes.SILHOUETTE_TARGET ? "--" : shooter.GetTotalScore().ToString();
             }
 
-            foreach (var item in scoreCount)
+            foreach (var item in shotCountByScore)
             {
                 if (scoreDistributionEntries.TryGetValue(item.Key, out ShotDistributionEntryUI entry))
                 {
