@@ -56,7 +56,7 @@ namespace UnityEngine.Networking
 		void Track()
 		{
 			clients.Add(this);
-			NetworkTransport.Pump();
+			NetworkTransport.EnsurePump();
 		}
 
 		internal static void UpdateClients()

@@ -61,7 +61,7 @@ namespace UnityEngine.Networking
 				return false;
 			}
 			lastConnectionId = 0;
-			NetworkTransport.Pump();
+			NetworkTransport.EnsurePump();
 			return true;
 		}
 

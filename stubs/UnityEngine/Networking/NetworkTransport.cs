@@ -21,7 +21,7 @@ namespace UnityEngine.Networking
 		}
 
 		// Every link delivers from the frame loop: a hidden behaviour calls Update once a frame.
-		internal static void Pump()
+		internal static void EnsurePump()
 		{
 			if (pump == null)
 			{
