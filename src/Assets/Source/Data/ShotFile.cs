@@ -1,5 +1,6 @@
 using Assets.DataType;
 using Assets.Source.GameObjects;
+using DORDANOR.Utilities.Headers;
 using System;
 using System.Collections.Generic;
 
@@ -248,7 +249,7 @@ namespace Assets.Source.Data
                 shooter.AddShot(shot, false);
                 // FunctionMode 2 means field mode. Each shot frame overwrites the flag, so the
                 // last one decides for the whole session.
-                if (frame.FunctionMode == 2)
+                if (frame.FunctionMode == (int)DeviceData.FunctionMode.F_FIELD_MODE)
                     session.IsInFieldMode = true;
                 else
                     session.IsInFieldMode = false;

@@ -442,9 +442,9 @@ namespace Assets.Source.GameObjects {
                 if ((this.device != null) && (this.device.ConnectionStatus != Device.Connection.NoConnection)) {
                     this.device.PauseCommunication();
                 }
-                // timelineEvent 1 marks that communication stopped; SetSoftwareZeroMode uses 2
-                // when zeroing ends.
-                this.timelineEvent = 1;
+                // TimelineEvent.Pause marks that communication stopped; SetSoftwareZeroMode uses
+                // SoftwareZero when zeroing ends.
+                this.timelineEvent = Assets.Source.GameObjects.TimelineEvent.Pause;
                 if (this.OnDeviceCommunicationModeChanged != null) {
                     this.OnDeviceCommunicationModeChanged(false);
                 }
@@ -485,7 +485,7 @@ namespace Assets.Source.GameObjects {
                 }
             } else if ((shooter.IsInSoftwareZero == true) && (isInSoftwareZero == false)) {
                 shooter.IsInSoftwareZero = false;
-                this.timelineEvent = 2;
+                this.timelineEvent = Assets.Source.GameObjects.TimelineEvent.SoftwareZero;
                 if (this.OnSoftwareZeroModeChanged != null) {
                     this.OnSoftwareZeroModeChanged(false);
                 }
@@ -822,7 +822,7 @@ namespace Assets.Source.GameObjects {
 
             if ((connection == Device.Connection.NoConnection) && (this.deviceCommunicationMode == true)) {
                 this.SetSoftwareZeroMode(false);
-                this.timelineEvent = 1;
+                this.timelineEvent = Assets.Source.GameObjects.TimelineEvent.Pause;
                 if (this.OnDeviceCommunicationModeChanged != null) {
                     this.OnDeviceCommunicationModeChanged(false);
                 }

@@ -397,7 +397,7 @@ namespace Assets.Source.GameObjects
             // event 0, no follow-through.
             shot.bodyPosition = shotJson.mJSONNode["bodyPosition"] == null ? -1 : shotJson.mJSONNode["bodyPosition"].AsInt;
 
-            shot.timelineEvent = shotJson.mJSONNode["timelineEvent"] == null ? 0 : shotJson.mJSONNode["timelineEvent"].AsInt;
+            shot.timelineEvent = shotJson.mJSONNode["timelineEvent"] == null ? TimelineEvent.Play : shotJson.mJSONNode["timelineEvent"].AsInt;
             shot.hasFollowThroughSamples = shotJson.mJSONNode["hasFollowThroughSamples"] == null ? false : shotJson.mJSONNode["hasFollowThroughSamples"].AsBool;
             //Experts
             shot.gradeExpertTrigger = (string)shotJson.mJSONNode["gradeExpertTrigger"];

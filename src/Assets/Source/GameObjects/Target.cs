@@ -344,7 +344,6 @@ namespace Assets.Source.GameObjects
                 if (SilhouetteTarget != null)
                 {
                     Color backColor = new Color(1, 1, 1, 0);
-                    Color whiteColor = new Color(1, 1, 1, 1);
 
                     // The texture is 64x64, so RotateMatrix needs a square grid that fits in it.
                     Texture2D silouette = new Texture2D(64, 64, TextureFormat.Alpha8, false);
@@ -356,7 +355,7 @@ namespace Assets.Source.GameObjects
                             int colorValue = SilhouetteTarget[x, y];
 
                             //set pixel to alpha colour
-                            silouette.SetPixel(x, y, (colorValue == 0) ? backColor : whiteColor);
+                            silouette.SetPixel(x, y, (colorValue == 0) ? backColor : Color.white);
                         }
                     }
 

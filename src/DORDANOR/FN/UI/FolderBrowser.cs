@@ -257,7 +257,7 @@ namespace DORDANOR.FN.UI
         {
           // If the pool yields no object or no entry component, listing stops at that point and
           // the rest are skipped.
-          GameObject gameObject = this.FolderEntryPool.Activate(true, parentContainer, new Vector3(), new Vector3());
+          GameObject gameObject = this.FolderEntryPool.Activate(true, parentContainer, Vector3.zero, Vector3.zero);
 
           if ((UnityEngine.Object) gameObject == (UnityEngine.Object) null)
           {
@@ -286,7 +286,7 @@ namespace DORDANOR.FN.UI
         {
           if (file.EndsWith(".shotfile.xml") || file.EndsWith(".shotfile.json"))
           {
-            GameObject gameObject = this.FolderEntryPool.Activate(true, parentContainer, new Vector3(), new Vector3());
+            GameObject gameObject = this.FolderEntryPool.Activate(true, parentContainer, Vector3.zero, Vector3.zero);
 
             if ((UnityEngine.Object) gameObject == (UnityEngine.Object) null)
             {

@@ -302,7 +302,7 @@ namespace DORDANOR.FN.UI {
 				}
 
 				if(arrow != null) {
-					arrow.localRotation = Quaternion.Euler(new Vector3(0, 0, 0));
+					arrow.localRotation = Quaternion.identity;
 				}
 			}
 		}

@@ -343,7 +343,7 @@ public class TrainingSessionManager : MonoBehaviourSingleton<TrainingSessionMana
         // The first shot after a pause or the end of software zero carries that event to the
         // timeline; later shots are plain again.
         shot.timelineEvent = session.TimelineEvent;
-        session.TimelineEvent = 0;
+        session.TimelineEvent = TimelineEvent.Play;
 
         shooter.AddShot(shot, shooter.IsInSoftwareZero);
         session.pendingShots.Add(shot);
