@@ -741,7 +741,7 @@ namespace Assets.Source.Data
 
                 // Packs the three parts into one value: TimeHH 1, TimeH 2 and TimeL 3 give 65536 +
                 // 512 + 3 = 66051.
-                uint time = (uint)((uint)shot.timeHH << 16) | ((uint)shot.timeH << 8) | ((uint)shot.timeL);
+                uint time = (shot.timeHH << 16) | (shot.timeH << 8) | shot.timeL;
 
                 // A nonzero packed time takes precedence over the plain Time element. When all
                 // three parts are 0, the Time value stays.

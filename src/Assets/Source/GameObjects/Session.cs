@@ -792,20 +792,20 @@ namespace Assets.Source.GameObjects {
                     var gradeInfo = GradingManager.GradeShot(shot, Shooter.SkillLevels.Expert);
                     // Stores the enum name, not its number. A grade value with no matching
                     // GradeEntryUI.Grade member gives null.
-                    shot.gradeExpertTrigger = System.Enum.GetName(typeof(GradeEntryUI.Grade), (int)gradeInfo.TriggerGrade);
-                    shot.gradeExpertAim = System.Enum.GetName(typeof(GradeEntryUI.Grade), (int)gradeInfo.AimGrade);
-                    shot.gradeExpertHold = System.Enum.GetName(typeof(GradeEntryUI.Grade), (int)gradeInfo.HoldGrade);
+                    shot.gradeExpertTrigger = System.Enum.GetName(typeof(GradeEntryUI.Grade), gradeInfo.TriggerGrade);
+                    shot.gradeExpertAim = System.Enum.GetName(typeof(GradeEntryUI.Grade), gradeInfo.AimGrade);
+                    shot.gradeExpertHold = System.Enum.GetName(typeof(GradeEntryUI.Grade), gradeInfo.HoldGrade);
 
 
                     gradeInfo = GradingManager.GradeShot(shot, Shooter.SkillLevels.Marksman);
-                    shot.gradeMarksmanTrigger = System.Enum.GetName(typeof(GradeEntryUI.Grade), (int)gradeInfo.TriggerGrade);
-                    shot.gradeMarksmanAim = System.Enum.GetName(typeof(GradeEntryUI.Grade), (int)gradeInfo.AimGrade);
-                    shot.gradeMarksmanHold = System.Enum.GetName(typeof(GradeEntryUI.Grade), (int)gradeInfo.HoldGrade);
+                    shot.gradeMarksmanTrigger = System.Enum.GetName(typeof(GradeEntryUI.Grade), gradeInfo.TriggerGrade);
+                    shot.gradeMarksmanAim = System.Enum.GetName(typeof(GradeEntryUI.Grade), gradeInfo.AimGrade);
+                    shot.gradeMarksmanHold = System.Enum.GetName(typeof(GradeEntryUI.Grade), gradeInfo.HoldGrade);
 
                     gradeInfo = GradingManager.GradeShot(shot, Shooter.SkillLevels.Unqualified);
-                    shot.gradeNoviceTrigger = System.Enum.GetName(typeof(GradeEntryUI.Grade), (int)gradeInfo.TriggerGrade);
-                    shot.gradeNoviceAim = System.Enum.GetName(typeof(GradeEntryUI.Grade), (int)gradeInfo.AimGrade);
-                    shot.gradeNoviceHold = System.Enum.GetName(typeof(GradeEntryUI.Grade), (int)gradeInfo.HoldGrade);
+                    shot.gradeNoviceTrigger = System.Enum.GetName(typeof(GradeEntryUI.Grade), gradeInfo.TriggerGrade);
+                    shot.gradeNoviceAim = System.Enum.GetName(typeof(GradeEntryUI.Grade), gradeInfo.AimGrade);
+                    shot.gradeNoviceHold = System.Enum.GetName(typeof(GradeEntryUI.Grade), gradeInfo.HoldGrade);
 
                 }
             }

@@ -389,13 +389,13 @@ namespace Assets.Source.GameObjects
         /// </summary>
         private Vector2 GetSilhouettePoint(Vector2 point)
         {
-            float x = (float)(TargetWidth / 25.4f / 2) + (float)(point.x / 25.4f);
+            float x = (TargetWidth / 25.4f / 2) + (point.x / 25.4f);
             x = x * (SilhouetteTarget.GetLength(0) / (TargetWidth / 25.4f));
 
-            float y = (float)(TargetHeight / 25.4f / 2) + (float)(point.y / 25.4f);
+            float y = (TargetHeight / 25.4f / 2) + (point.y / 25.4f);
             y = y * (SilhouetteTarget.GetLength(1) / (TargetHeight / 25.4f));
 
-            point.x = Mathf.FloorToInt(x); ;
+            point.x = Mathf.FloorToInt(x);
             point.y = Mathf.FloorToInt(y);
 
             return point;

@@ -36,12 +36,12 @@ namespace DORDANOR.FN.UI
     {
       // Re-running Initialize on a language change refreshes the localized status text; the
       // handler is removed in OnDestroy so a destroyed row is not called.
-      LocalizationManager.OnLocalizeEvent += new LocalizationManager.OnLocalizeCallback(this.UpdateLocalization);
+      LocalizationManager.OnLocalizeEvent += this.UpdateLocalization;
     }
 
     private void OnDestroy()
     {
-      LocalizationManager.OnLocalizeEvent -= new LocalizationManager.OnLocalizeCallback(this.UpdateLocalization);
+      LocalizationManager.OnLocalizeEvent -= this.UpdateLocalization;
     }
 
     /// <summary>
@@ -52,7 +52,7 @@ namespace DORDANOR.FN.UI
     {
       this.device = device;
 
-      if ((UnityEngine.Object) this.deviceIDText != (UnityEngine.Object) null)
+      if (this.deviceIDText != null)
       {
         this.deviceIDText.text = device == null ? string.Empty : device.DeviceInfo.SerialNumber;
       }
@@ -63,21 +63,21 @@ namespace DORDANOR.FN.UI
         case Device.Connection.NoConnection:
         default:
 
-          if ((UnityEngine.Object) this.deviceStatusText != (UnityEngine.Object) null)
+          if (this.deviceStatusText != null)
           {
             this.deviceStatusText.text = ScriptLocalization.ScriptAccess.DISCONNECTED;
           }
 
-          if ((UnityEngine.Object) this.deviceStatusIcon != (UnityEngine.Object) null)
+          if (this.deviceStatusIcon != null)
           {
-            if ((UnityEngine.Object) this.noConnectionSprite != (UnityEngine.Object) null)
+            if (this.noConnectionSprite != null)
             {
               this.deviceStatusIcon.sprite = this.noConnectionSprite;
             }
 
             // The icon is hidden when no sprite is assigned for this state, rather than keeping
             // the previous state's sprite visible.
-            this.deviceStatusIcon.gameObject.SetActive((UnityEngine.Object) this.noConnectionSprite != (UnityEngine.Object) null);
+            this.deviceStatusIcon.gameObject.SetActive(this.noConnectionSprite != null);
             break;
           }
 
@@ -85,43 +85,43 @@ namespace DORDANOR.FN.UI
 
         case Device.Connection.USB:
           
-          if ((UnityEngine.Object) this.deviceStatusText != (UnityEngine.Object) null)
+          if (this.deviceStatusText != null)
           {
             this.deviceStatusText.text = ScriptLocalization.ScriptAccess.USB;
           }
 
-          if (!((UnityEngine.Object) this.deviceStatusIcon != (UnityEngine.Object) null))
+          if (this.deviceStatusIcon == null)
           {
             break;
           }
 
-          if ((UnityEngine.Object) this.usbSprite != (UnityEngine.Object) null)
+          if (this.usbSprite != null)
           {
             this.deviceStatusIcon.sprite = this.usbSprite;
           }
 
           // Same rule as above: no USB sprite means no icon.
-          this.deviceStatusIcon.gameObject.SetActive((UnityEngine.Object) this.usbSprite != (UnityEngine.Object) null);
+          this.deviceStatusIcon.gameObject.SetActive(this.usbSprite != null);
 
           break;
 
         case Device.Connection.Bluetooth:
-          if ((UnityEngine.Object) this.deviceStatusText != (UnityEngine.Object) null)
+          if (this.deviceStatusText != null)
           {
             this.deviceStatusText.text = ScriptLocalization.ScriptAccess.BLUETOOTH;
           }
 
-          if (!((UnityEngine.Object) this.deviceStatusIcon != (UnityEngine.Object) null))
+          if (this.deviceStatusIcon == null)
           {
             break;
           }
 
-          if ((UnityEngine.Object) this.bluetoothSprite != (UnityEngine.Object) null)
+          if (this.bluetoothSprite != null)
           {
             this.deviceStatusIcon.sprite = this.bluetoothSprite;
           }
 
-          this.deviceStatusIcon.gameObject.SetActive((UnityEngine.Object) this.bluetoothSprite != (UnityEngine.Object) null);
+          this.deviceStatusIcon.gameObject.SetActive(this.bluetoothSprite != null);
 
           break;
       }

@@ -22,7 +22,7 @@ namespace DORDANOR.FN.UI
     {
       get
       {
-        if ((UnityEngine.Object) this.button == (UnityEngine.Object) null)
+        if (this.button == null)
         {
           this.button = this.GetComponent<Button>();
         }
@@ -36,21 +36,21 @@ namespace DORDANOR.FN.UI
       DeviceManager instance = MonoBehaviourSingleton<DeviceManager>.Instance;
       // Subscribed once in Awake, and the count is set immediately so it is correct before the
       // first status event.
-      instance.OnDeviceStatusChanged += new Action(this.OnDeviceStatusChanged);
+      instance.OnDeviceStatusChanged += this.OnDeviceStatusChanged;
       Button button = this.Button;
-      button.onClick.AddListener((UnityEngine.Events.UnityAction) (() => MonoBehaviourSingleton<UIManager>.Instance.OpenDeviceStatusPopup(false)));
+      button.onClick.AddListener(() => MonoBehaviourSingleton<UIManager>.Instance.OpenDeviceStatusPopup(false));
       this.OnDeviceStatusChanged();
     }
 
     private void OnDestroy()
     {
       // The manager may already be destroyed during shutdown, so unsubscribing is skipped then.
-      if (!((UnityEngine.Object) MonoBehaviourSingleton<DeviceManager>.Instance != (UnityEngine.Object) null))
+      if (MonoBehaviourSingleton<DeviceManager>.Instance == null)
       {
         return;
       }
 
-      MonoBehaviourSingleton<DeviceManager>.Instance.OnDeviceStatusChanged -= new Action(this.OnDeviceStatusChanged);
+      MonoBehaviourSingleton<DeviceManager>.Instance.OnDeviceStatusChanged -= this.OnDeviceStatusChanged;
     }
 
     private void OnDeviceStatusChanged()
@@ -58,7 +58,7 @@ namespace DORDANOR.FN.UI
       // The count includes every listed device whatever its connection state.
       int count = MonoBehaviourSingleton<DeviceManager>.Instance.Devices.Count;
 
-      if (!((UnityEngine.Object) this.deviceCountText != (UnityEngine.Object) null))
+      if (this.deviceCountText == null)
       {
         return;
       }

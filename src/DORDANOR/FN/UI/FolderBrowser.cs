@@ -106,7 +106,7 @@ namespace DORDANOR.FN.UI
       {
         // The pool is only created when a container is assigned; without one this stays null and
         // callers skip pooled work.
-        if (this.folderEntryPool == null && this.folderEntryContainer != (UnityEngine.Object) null)
+        if (this.folderEntryPool == null && this.folderEntryContainer != null)
         {
           this.folderEntryPool = ScriptableObjectSingleton<ObjectPoolManager>.Instance.GetObjectPoolFromPreset(this.folderEntry);
         }
@@ -126,26 +126,26 @@ namespace DORDANOR.FN.UI
 
     private void Awake()
     {
-      LocalizationManager.OnLocalizeEvent += new LocalizationManager.OnLocalizeCallback(this.UpdateLocalization);
+      LocalizationManager.OnLocalizeEvent += this.UpdateLocalization;
 
       // Children placed under the container at edit time are removed, so only pooled entries
       // appear at runtime.
-      if (this.folderEntryPool == null && this.folderEntryContainer != (UnityEngine.Object) null)
+      if (this.folderEntryPool == null && this.folderEntryContainer != null)
       {
         for (int index = 0; index < this.folderEntryContainer.childCount; ++index)
         {
-          UnityEngine.Object.Destroy((UnityEngine.Object) this.folderEntryContainer.GetChild(index).gameObject);
+          UnityEngine.Object.Destroy(this.folderEntryContainer.GetChild(index).gameObject);
         }
       }
 
-      if (this.folderOptionsContainer != (UnityEngine.Object) null)
+      if (this.folderOptionsContainer != null)
       {
         this.folderOptionsContainer.SetActive(this.allowFolderEditing);
       }
 
-      if (this.newFolderButton != (UnityEngine.Object) null)
+      if (this.newFolderButton != null)
       {
-        this.newFolderButton.onClick.AddListener((UnityEngine.Events.UnityAction) (() => this.OpenNewFolderPopup((FolderBrowserEntry) null)));
+        this.newFolderButton.onClick.AddListener(() => this.OpenNewFolderPopup(null));
       }
 
       // The sessions folder is created on first run so the LocalSessionFolders listing and
@@ -160,7 +160,7 @@ namespace DORDANOR.FN.UI
 
     private void OnDestroy()
     {
-      LocalizationManager.OnLocalizeEvent -= new LocalizationManager.OnLocalizeCallback(this.UpdateLocalization);
+      LocalizationManager.OnLocalizeEvent -= this.UpdateLocalization;
     }
 
     public void Clear()
@@ -189,12 +189,12 @@ namespace DORDANOR.FN.UI
         case FolderBrowser.BrowserMode.LocalSessionFolders:
           string parentDirectory = this.SessionsPath;
           RectTransform folderEntryContainer = this.folderEntryContainer;
-          this.PopulateDirectory(parentDirectory, (Transform) folderEntryContainer);
+          this.PopulateDirectory(parentDirectory, folderEntryContainer);
           break;
 
         case FolderBrowser.BrowserMode.SystemSessionFiles:
           // A null directory makes PopulateDirectory list the logical drives.
-          this.PopulateDirectory((string) null, (Transform) this.folderEntryContainer);
+          this.PopulateDirectory(null, this.folderEntryContainer);
           break;
       }
     }
@@ -207,7 +207,7 @@ namespace DORDANOR.FN.UI
       {
         FolderBrowserEntry folderEntry = this.selectedFolderEntries[index];
 
-        if (!((UnityEngine.Object) folderEntry == (UnityEngine.Object) null))
+        if (folderEntry != null)
         {
           folderEntry.SetSelection(false);
         }
@@ -229,7 +229,7 @@ namespace DORDANOR.FN.UI
 
         // Only entries currently listed by this browser can be selected; null and unknown entries
         // are ignored.
-        if (!((UnityEngine.Object) folderEntry == (UnityEngine.Object) null) && this.folderEntries.Contains(folderEntry))
+        if (folderEntry != null && this.folderEntries.Contains(folderEntry))
         {
           folderEntry.SetSelection(true);
         }
@@ -242,7 +242,7 @@ namespace DORDANOR.FN.UI
     /// </summary>
     public void PopulateDirectory(string parentDirectory, Transform parentContainer, int hierarchyLevel = -1)
     {
-      if (parentContainer == (UnityEngine.Object) null)
+      if (parentContainer == null)
       {
         return;
       }
@@ -259,14 +259,14 @@ namespace DORDANOR.FN.UI
           // the rest are skipped.
           GameObject gameObject = this.FolderEntryPool.Activate(true, parentContainer, Vector3.zero, Vector3.zero);
 
-          if ((UnityEngine.Object) gameObject == (UnityEngine.Object) null)
+          if (gameObject == null)
           {
             return;
           }
 
           FolderBrowserEntry component = gameObject.GetComponent<FolderBrowserEntry>();
 
-          if ((UnityEngine.Object) component == (UnityEngine.Object) null)
+          if (component == null)
           {
             return;
           }
@@ -288,14 +288,14 @@ namespace DORDANOR.FN.UI
           {
             GameObject gameObject = this.FolderEntryPool.Activate(true, parentContainer, Vector3.zero, Vector3.zero);
 
-            if ((UnityEngine.Object) gameObject == (UnityEngine.Object) null)
+            if (gameObject == null)
             {
               return;
             }
 
             FolderBrowserEntry component = gameObject.GetComponent<FolderBrowserEntry>();
 
-            if ((UnityEngine.Object) component == (UnityEngine.Object) null)
+            if (component == null)
             {
               return;
             }
@@ -316,7 +316,7 @@ namespace DORDANOR.FN.UI
     public void AddFolder(FolderBrowserEntry folderBrowserEntry, string newFolderName)
     {
       int num = 1;
-      string path = (folderBrowserEntry == (UnityEngine.Object) null ? this.SessionsPath : folderBrowserEntry.Path) + "\\" + newFolderName;
+      string path = (folderBrowserEntry == null ? this.SessionsPath : folderBrowserEntry.Path) + "\\" + newFolderName;
       string str1 = path;
 
       while (Directory.Exists(path))
@@ -332,7 +332,7 @@ namespace DORDANOR.FN.UI
 
       // At root the visible entries are rebuilt; inside an entry only one already expanded is
       // reloaded.
-      if (folderBrowserEntry == (UnityEngine.Object) null)
+      if (folderBrowserEntry == null)
       {
         if (this.FolderEntryPool != null)
         {
@@ -344,7 +344,7 @@ namespace DORDANOR.FN.UI
 
         this.folderEntries.Clear();
         this.selectedFolderEntries.Clear();
-        this.PopulateDirectory(this.SessionsPath, (Transform) this.folderEntryContainer);
+        this.PopulateDirectory(this.SessionsPath, this.folderEntryContainer);
       }
       else
       {
@@ -359,7 +359,7 @@ namespace DORDANOR.FN.UI
 
     public void RemoveFolder(FolderBrowserEntry folderEntry)
     {
-      if ((UnityEngine.Object) folderEntry == (UnityEngine.Object) null)
+      if (folderEntry == null)
       {
         return;
       }
@@ -378,15 +378,15 @@ namespace DORDANOR.FN.UI
     public void OpenNewFolderPopup(FolderBrowserEntry folderBrowserEntry)
     {
       // Only one new-folder prompt is kept open; a previous one is closed first.
-      if (this.newFolderPopup != (UnityEngine.Object) null)
+      if (this.newFolderPopup != null)
       {
-        MonoBehaviourSingleton<UIPopupManager>.Instance.Close((UIPopupContent) this.newFolderPopup);
+        MonoBehaviourSingleton<UIPopupManager>.Instance.Close(this.newFolderPopup);
       }
 
       UIPopupContent content = MonoBehaviourSingleton<UIPopupManager>.Instance.Request("Prompt");
-      this.newFolderPopup = !((UnityEngine.Object) content is UIPopupPrompt) ? (UIPopupPrompt) null : (UIPopupPrompt) content;
+      this.newFolderPopup = content as UIPopupPrompt;
 
-      if ((UnityEngine.Object) this.newFolderPopup == (UnityEngine.Object) null)
+      if (this.newFolderPopup == null)
       {
         return;
       }
@@ -397,30 +397,30 @@ namespace DORDANOR.FN.UI
       this.newFolderPopup.label = ScriptLocalization.ScriptAccess.FOLDER_NAME.ToUpper();
       this.newFolderPopup.placeholder = ScriptLocalization.ScriptAccess.ENTER_FOLDER_NAME;
       // The entry is captured when the popup opens, and the name is read when Create is clicked.
-      this.newFolderPopup.window.onRightButtonClick.AddListener((UnityEngine.Events.UnityAction) (() => this.AddFolder(folderBrowserEntry, this.newFolderPopup.inputField.text)));
+      this.newFolderPopup.window.onRightButtonClick.AddListener(() => this.AddFolder(folderBrowserEntry, this.newFolderPopup.inputField.text));
       // Clearing the reference on close lets UpdateLocalization and the next open know no prompt
       // is showing.
-      this.newFolderPopup.window.onClose.AddListener((UnityEngine.Events.UnityAction) (() => this.newFolderPopup = (UIPopupPrompt) null));
-      MonoBehaviourSingleton<UIPopupManager>.Instance.Open((UIPopupContent) this.newFolderPopup);
+      this.newFolderPopup.window.onClose.AddListener(() => this.newFolderPopup = null);
+      MonoBehaviourSingleton<UIPopupManager>.Instance.Open(this.newFolderPopup);
     }
 
     public void OpenRemoveFolderPopup(FolderBrowserEntry folderBrowserEntry)
     {
-      if ((UnityEngine.Object) folderBrowserEntry == (UnityEngine.Object) null)
+      if (folderBrowserEntry == null)
       {
         return;
       }
 
       // Only one delete confirmation is kept open; a previous one is closed first.
-      if (this.removeFolderPopup != (UnityEngine.Object) null)
+      if (this.removeFolderPopup != null)
       {
-        MonoBehaviourSingleton<UIPopupManager>.Instance.Close((UIPopupContent) this.removeFolderPopup);
+        MonoBehaviourSingleton<UIPopupManager>.Instance.Close(this.removeFolderPopup);
       }
 
       UIPopupContent content = MonoBehaviourSingleton<UIPopupManager>.Instance.Request("Alert");
-      this.removeFolderPopup = !((UnityEngine.Object) content is UIPopupAlert) ? (UIPopupAlert) null : (UIPopupAlert) content;
+      this.removeFolderPopup = content as UIPopupAlert;
 
-      if ((UnityEngine.Object) this.removeFolderPopup == (UnityEngine.Object) null)
+      if (this.removeFolderPopup == null)
       {
         return;
       }
@@ -429,9 +429,9 @@ namespace DORDANOR.FN.UI
       this.removeFolderPopup.window.headerLabel = ScriptLocalization.ScriptAccess.REMOVE_FOLDER;
       this.removeFolderPopup.window.leftButtonLabel = ScriptLocalization.ScriptAccess.NO;
       this.removeFolderPopup.window.rightButtonLabel = ScriptLocalization.ScriptAccess.YES;
-      this.removeFolderPopup.window.onRightButtonClick.AddListener((UnityEngine.Events.UnityAction) (() => this.RemoveFolder(folderBrowserEntry)));
-      this.removeFolderPopup.window.onClose.AddListener((UnityEngine.Events.UnityAction) (() => this.removeFolderPopup = (UIPopupAlert) null));
-      MonoBehaviourSingleton<UIPopupManager>.Instance.Open((UIPopupContent) this.removeFolderPopup);
+      this.removeFolderPopup.window.onRightButtonClick.AddListener(() => this.RemoveFolder(folderBrowserEntry));
+      this.removeFolderPopup.window.onClose.AddListener(() => this.removeFolderPopup = null);
+      MonoBehaviourSingleton<UIPopupManager>.Instance.Open(this.removeFolderPopup);
     }
 
     /// <summary>
@@ -440,7 +440,7 @@ namespace DORDANOR.FN.UI
     /// </summary>
     private void UpdateLocalization()
     {
-      if ((UnityEngine.Object) this.newFolderPopup != (UnityEngine.Object) null)
+      if (this.newFolderPopup != null)
       {
         this.newFolderPopup.window.headerLabel = ScriptLocalization.ScriptAccess.NEW_FOLDER;
         this.newFolderPopup.window.leftButtonLabel = ScriptLocalization.ScriptAccess.CANCEL;
@@ -449,7 +449,7 @@ namespace DORDANOR.FN.UI
         this.newFolderPopup.placeholder = ScriptLocalization.ScriptAccess.ENTER_FOLDER_NAME;
       }
 
-      if (!((UnityEngine.Object) this.removeFolderPopup != (UnityEngine.Object) null))
+      if (this.removeFolderPopup == null)
       {
         return;
       }

@@ -55,8 +55,8 @@ namespace DORDANOR.FN.UI
             float dpiR = ((Screen.dpi == 0) ? 96f : Screen.dpi) / 96f;
             // Centres the splash-sized window again on quit, so the saved window placement is the
             // small centred one rather than the maximised one.
-            SetWindowPos(window, -1, (int)(Screen.currentResolution.width / 2 - ((float)width * dpiR / 2f)),
-                         (int)(Screen.currentResolution.height / 2 - ((float)height * dpiR / 2f)), (int)((float)width * dpiR), (int)((float)height * dpiR), 0);
+            SetWindowPos(window, -1, (int)(Screen.currentResolution.width / 2 - (width * dpiR / 2f)),
+                         (int)(Screen.currentResolution.height / 2 - (height * dpiR / 2f)), (int)(width * dpiR), (int)(height * dpiR), 0);
         }
 
         protected override void OnInitialized()
@@ -69,7 +69,7 @@ namespace DORDANOR.FN.UI
             window = GetActiveWindow();
             // Strips the caption and frame so the splash shows borderless; must run before
             // resizing so the client area equals width by height.
-            SetWindow(window, GWL_STYLE, (UInt32)(WS_POPUP | WS_VISIBLE));
+            SetWindow(window, GWL_STYLE, WS_POPUP | WS_VISIBLE);
 
             Screen.fullScreen = false;
             Screen.SetResolution(width, height, FullScreenMode.Windowed);
@@ -80,8 +80,8 @@ namespace DORDANOR.FN.UI
             MonoBehaviourSingleton<UIManager>.Instance.CanvasScaler.TargetScreenResolution = new Vector2(width, height);
             // Insert-after -1 places the window topmost. On a 1920x1080 display at scale 1, x =
             // 960 - 270 = 690 and y = 540 - 200 = 340.
-            SetWindowPos(window, -1, (int)(Screen.currentResolution.width / 2 - ((float)width * dpiR / 2f)),
-                         (int)(Screen.currentResolution.height / 2 - ((float)height * dpiR / 2f)), (int)((float)width * dpiR), (int)((float)height * dpiR), 0);
+            SetWindowPos(window, -1, (int)(Screen.currentResolution.width / 2 - (width * dpiR / 2f)),
+                         (int)(Screen.currentResolution.height / 2 - (height * dpiR / 2f)), (int)(width * dpiR), (int)(height * dpiR), 0);
 
             MonoBehaviourSingleton<CoroutineManager>.Instance.StartCoroutine(DisplaySplashScreen());
         }

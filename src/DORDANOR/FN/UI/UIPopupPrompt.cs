@@ -31,8 +31,8 @@ namespace DORDANOR.FN.UI
       {
         if (messageText == null)
         {
-          Debug.LogWarning((object) "Prompt Popup : No message Text defined.");
-          return (string) null;
+          Debug.LogWarning("Prompt Popup : No message Text defined.");
+          return null;
         }
 
         return messageText.text;
@@ -41,7 +41,7 @@ namespace DORDANOR.FN.UI
       {
         if (messageText == null)
         {
-          Debug.LogWarning((object) "Prompt Popup : No message Text defined.");
+          Debug.LogWarning("Prompt Popup : No message Text defined.");
         }
         else
         {
@@ -58,8 +58,8 @@ namespace DORDANOR.FN.UI
       {
         if (labelText == null)
         {
-          Debug.LogWarning((object) "Prompt Popup : No label Text defined.");
-          return (string) null;
+          Debug.LogWarning("Prompt Popup : No label Text defined.");
+          return null;
         }
 
         return labelText.text;
@@ -68,7 +68,7 @@ namespace DORDANOR.FN.UI
       {
         if (labelText == null)
         {
-          Debug.LogWarning((object) "Prompt Popup : No label Text defined.");
+          Debug.LogWarning("Prompt Popup : No label Text defined.");
         }
         else
         {
@@ -117,7 +117,7 @@ namespace DORDANOR.FN.UI
     /// </summary>
     private void Awake()
     {
-      this.inputField.onValueChanged.AddListener((UnityEngine.Events.UnityAction<string>) (value => this.OnValueChanged()));
+      this.inputField.onValueChanged.AddListener(value => this.OnValueChanged());
     }
 
     private void OnValueChanged()

@@ -41,11 +41,11 @@ namespace DORDANOR.Networking.Core
             {
                 if (i == 1)
                 {
-                    NetworkServer.SendToClient(viewerConnections[i].connectionId, FNMsgType.TO_VIEWER_CLIENT_ASSIGN_MIGRATION_PRIORITY, new IntegerMessage((int)1));
+                    NetworkServer.SendToClient(viewerConnections[i].connectionId, FNMsgType.TO_VIEWER_CLIENT_ASSIGN_MIGRATION_PRIORITY, new IntegerMessage(1));
                 }
                 else
                 {
-                    NetworkServer.SendToClient(viewerConnections[i].connectionId, FNMsgType.TO_VIEWER_CLIENT_ASSIGN_MIGRATION_PRIORITY, new IntegerMessage((int)0));
+                    NetworkServer.SendToClient(viewerConnections[i].connectionId, FNMsgType.TO_VIEWER_CLIENT_ASSIGN_MIGRATION_PRIORITY, new IntegerMessage(0));
                 }
             }
 
@@ -322,11 +322,11 @@ namespace DORDANOR.Networking.Core
                 {
                     if (i == 1)
                     {
-                        NetworkServer.SendToClient(viewerConnections[i].connectionId, FNMsgType.TO_VIEWER_CLIENT_ASSIGN_MIGRATION_PRIORITY, new IntegerMessage((int)1));
+                        NetworkServer.SendToClient(viewerConnections[i].connectionId, FNMsgType.TO_VIEWER_CLIENT_ASSIGN_MIGRATION_PRIORITY, new IntegerMessage(1));
                     }
                     else
                     {
-                        NetworkServer.SendToClient(viewerConnections[i].connectionId, FNMsgType.TO_VIEWER_CLIENT_ASSIGN_MIGRATION_PRIORITY, new IntegerMessage((int)0));
+                        NetworkServer.SendToClient(viewerConnections[i].connectionId, FNMsgType.TO_VIEWER_CLIENT_ASSIGN_MIGRATION_PRIORITY, new IntegerMessage(0));
                     }
                 }
             }
