@@ -585,7 +585,7 @@ namespace Assets.Source.Data
             List<Shooter> shooters = new List<Shooter>();
             for (int i = 0; i < shooterNL.Count; i++)
             {
-                XmlElement shooterElement = (XmlElement)sesstionInfoElement.GetElementsByTagName("Shooter").Item(i);
+                XmlElement shooterElement = (XmlElement)shooterNL.Item(i);
                 string name = shooterElement.GetAttribute("Name");
                 string serialNumber = shooterElement.GetAttribute("SerialNumber");
                 string targetName = shooterElement.GetAttribute("TargetName");

@@ -116,8 +116,7 @@ namespace Assets.Source.GameObjects
 
         public Comment AddComment(string author, string date, string message, Color color)
         {
-            Comment com = new Comment(author, date, message, color);
-            return AddComment(com);
+            return AddComment(new Comment(author, date, message, color));
         }
 
         public Comment AddComment(Comment comment)

@@ -33,12 +33,10 @@ namespace DORDANOR.FN.UI
 
     private void Awake()
     {
-      DeviceManager instance = MonoBehaviourSingleton<DeviceManager>.Instance;
       // Subscribed once in Awake, and the count is set immediately so it is correct before the
       // first status event.
-      instance.OnDeviceStatusChanged += this.OnDeviceStatusChanged;
-      Button button = this.Button;
-      button.onClick.AddListener(() => MonoBehaviourSingleton<UIManager>.Instance.OpenDeviceStatusPopup(false));
+      MonoBehaviourSingleton<DeviceManager>.Instance.OnDeviceStatusChanged += this.OnDeviceStatusChanged;
+      this.Button.onClick.AddListener(() => MonoBehaviourSingleton<UIManager>.Instance.OpenDeviceStatusPopup(false));
       this.OnDeviceStatusChanged();
     }
 

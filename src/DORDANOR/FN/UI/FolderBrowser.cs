@@ -187,9 +187,7 @@ namespace DORDANOR.FN.UI
       switch (this.mode)
       {
         case FolderBrowser.BrowserMode.LocalSessionFolders:
-          string parentDirectory = this.SessionsPath;
-          RectTransform folderEntryContainer = this.folderEntryContainer;
-          this.PopulateDirectory(parentDirectory, folderEntryContainer);
+          this.PopulateDirectory(this.SessionsPath, this.folderEntryContainer);
           break;
 
         case FolderBrowser.BrowserMode.SystemSessionFiles:
@@ -247,13 +245,13 @@ namespace DORDANOR.FN.UI
         return;
       }
 
-      // num is 1 when listing drives and 0 when listing a real directory.
-      int num = string.IsNullOrEmpty(parentDirectory) ? 1 : 0;
-      string[] strArray = num == 0 ? Directory.GetDirectories(parentDirectory) : Directory.GetLogicalDrives();
+      // With no directory given, the logical drives are listed instead.
+      bool listDrives = string.IsNullOrEmpty(parentDirectory);
+      string[] directories = !listDrives ? Directory.GetDirectories(parentDirectory) : Directory.GetLogicalDrives();
 
-      foreach (string str in strArray)
+      foreach (string directory in directories)
       {
-        if (Directory.Exists(str))
+        if (Directory.Exists(directory))
         {
           // If the pool yields no object or no entry component, listing stops at that point and
           // the rest are skipped.
@@ -273,14 +271,14 @@ namespace DORDANOR.FN.UI
 
           // Drives keep their full root path as the name, since Path.GetFileName of a drive root
           // has no file name part.
-          component.Initialize(this, (bool) (num != 0) ? str : Path.GetFileName(str), str, hierarchyLevel + 1, true);
+          component.Initialize(this, listDrives ? directory : Path.GetFileName(directory), directory, hierarchyLevel + 1, true);
           this.folderEntries.Add(component);
         }
       }
 
       // Shot files are only listed inside a directory in SystemSessionFiles mode, never at the
       // drive level.
-      if (num == 0 && this.mode == FolderBrowser.BrowserMode.SystemSessionFiles)
+      if (!listDrives && this.mode == FolderBrowser.BrowserMode.SystemSessionFiles)
       {
         foreach (string file in Directory.GetFiles(parentDirectory))
         {
@@ -317,15 +315,11 @@ namespace DORDANOR.FN.UI
     {
       int num = 1;
       string path = (folderBrowserEntry == null ? this.SessionsPath : folderBrowserEntry.Path) + "\\" + newFolderName;
-      string str1 = path;
+      string basePath = path;
 
       while (Directory.Exists(path))
       {
-        string str2 = str1;
-        int index = num;
-        ++num;
-        string str3 = index.ToString();
-        path = str2 + " (" + str3 + ")";
+        path = basePath + " (" + num++ + ")";
       }
 
       Directory.CreateDirectory(path);

@@ -558,14 +558,10 @@ namespace DORDANOR.FN.UI
 					Target target = JsonUtility.FromJson<Target>(targetNode.toString());
 
 					//create our booleans
-					bool modeMarksmanship = (bool)targetNode.getValueById("MarksmanshipMode", typeof(bool));
-					target.MarksmanshipMode = modeMarksmanship;
-					bool modeField = (bool)targetNode.getValueById("FieldMode", typeof(bool));
-					target.FieldMode = modeField;
-					bool modeConnected = (bool)targetNode.getValueById("ConnectedMode", typeof(bool));
-					target.ConnectedMode = modeConnected;
-					bool modeStandAlone = (bool)targetNode.getValueById("StandAloneMode", typeof(bool));
-					target.StandAloneMode = modeStandAlone;
+					target.MarksmanshipMode = (bool)targetNode.getValueById("MarksmanshipMode", typeof(bool));
+					target.FieldMode = (bool)targetNode.getValueById("FieldMode", typeof(bool));
+					target.ConnectedMode = (bool)targetNode.getValueById("ConnectedMode", typeof(bool));
+					target.StandAloneMode = (bool)targetNode.getValueById("StandAloneMode", typeof(bool));
 
 					//update our Target type int, string to int mapping is a bit weird
 					string targetType = (string)targetNode.getValueById("TargetType", typeof(string));
