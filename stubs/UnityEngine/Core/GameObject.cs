@@ -24,6 +24,9 @@ namespace UnityEngine
 		}
 
 		public Transform transform => (Transform)components[0];
+		// Stands in for the members of Unity's core objects that the UI scripts call.
+		/// <summary>A GameObject is its own gameObject.</summary>
+		public GameObject gameObject => this;
 		public bool activeSelf => active;
 		public bool activeInHierarchy => active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 		/// <summary>Active in a scene: its behaviours get Awake, OnEnable, Update and coroutines.</summary>

@@ -1,5 +1,6 @@
 // Stands in for UnityEngine.Mathf.
 using System;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -33,5 +34,12 @@ namespace UnityEngine
 		public static float Round(float f) => (float)Math.Round(f);
 		public static int FloorToInt(float f) => (int)Math.Floor(f);
 		public static int CeilToInt(float f) => (int)Math.Ceiling(f);
+
+		// Stands in for the UnityEngine.Mathf members the data model calls (Shooter, ShotFile).
+		public static float Min(float a, float b) => a < b ? a : b;
+		public static int RoundToInt(float f) => (int)Math.Round(f);
+		public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
+
+		public static float Max(params float[] values) => values.Length == 0 ? 0f : values.Max();
 	}
 }

@@ -158,6 +158,12 @@ namespace UnityEngine.UI
 			}
 			set { m_Material = value; }
 		}
+
+		// Stands in for Graphic.SetVerticesDirty, which the shot traces call: nothing is drawn, so no mesh is built.
+		/// <summary>Meshes are not built, as nothing is drawn.</summary>
+		public virtual void SetVerticesDirty()
+		{
+		}
 	}
 
 	public abstract class MaskableGraphic : Graphic

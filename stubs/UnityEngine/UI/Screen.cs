@@ -78,5 +78,11 @@ namespace UnityEngine
 
 	public partial class Camera : Behaviour
 	{
+		public RenderTexture targetTexture { get; set; }
+
+		/// <summary>Renders the camera's view into its target texture; the renderer is not rebuilt, so the target stays blank.</summary>
+		public void Render()
+		{
+		}
 	}
 }
