@@ -124,7 +124,7 @@ namespace UnityEngine
 			loaded.Clear();
 		}
 
-		// Stands in for what the session viewer needs of the engine core: the prefab instances a scene holds (a component field whose prefab is a resource, references between the objects of a prefab), Mathf.Max of several values, Vector3.Normalize.
+		// Stands in for the prefab instances a scene holds, as the session viewer needs them: a component field whose prefab is a resource, and references between the objects of a prefab.
 		private static readonly HashSet<string> instancing = new HashSet<string>();
 
 		/// <summary>
