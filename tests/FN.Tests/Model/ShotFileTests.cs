@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using Assets.Source.Data;
 using Assets.Source.GameObjects;
@@ -63,14 +64,18 @@ public class ShotFileTests : IDisposable
   </Shooter>
 </ShotFile>");
 
+        // XML numbers keep their point whatever the reader's locale.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         Session session = ShotFile.ReadShotFile(path);
+        CultureInfo.CurrentCulture = culture;
 
         Assert.Equal(new[] { "Range day", "2019-05-04" }, new[] { session.Name, session.Date });
         Shooter shooter = Assert.Single(session.Shooters);
         Assert.Equal("Bob", shooter.Name);
         Assert.Equal(10.99f, shooter.Targets[0].CalculateScore(Vector2.zero), 3);
         Shot shot = Assert.Single(shooter.Shots);
-        Assert.Equal(new[] { 9.5, 1, 258, 3 }, new[] { shot.score, shot.hit, shot.timeStamp, shot.aimingTime });
+        Assert.Equal(new[] { 9.5, 1, 258, 3, 1.5 }, new[] { shot.score, shot.hit, shot.timeStamp, shot.aimingTime, shot.points[0].X });
         Assert.Equal(new[] { 1, 3 }, new[] { shot.points[0].failures, shot.GetHitPoint().sampleType });
     }
 

@@ -308,6 +308,7 @@ public class PreviousSessionScreenTests : StartedPlayerTest
 		Shooter downloaded = ShotFile.ReadShotFile(row.path).Shooters[0];
 		Assert.NotEmpty(downloaded.Shots);
 		Assert.Equal("Ring", downloaded.Targets[0].TargetName);
+		Assert.All(downloaded.Shots, shot => Assert.Equal(downloaded.Targets[0].RingTargetNumber, shot.ringTarget));
 	}
 
 	[Fact]

@@ -3,7 +3,7 @@ using Assets.Source.GameObjects;
 using DORDANOR.Utilities.Headers;
 using System;
 using System.Collections.Generic;
-
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using UnityEngine;
@@ -240,7 +240,6 @@ namespace Assets.Source.Data
                 }
 
                 shot.targetId = "0";
-                shot.ringTarget = 0;
                 shot.silhouetteTargetId = 1;
 
 
@@ -340,9 +339,9 @@ namespace Assets.Source.Data
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    // float.Parse uses the current culture, so the decimal separator it accepts
-                    // follows the device locale.
-                    target.Caliber = float.Parse(gapElement.InnerText);
+                    // XML numbers are read with the invariant culture, so the decimal point does
+                    // not follow the device locale.
+                    target.Caliber = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                     target.CaliberUnit = gapElement.GetAttribute("Unit");
                 }
 
@@ -389,7 +388,7 @@ namespace Assets.Source.Data
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.HIBMinScore = float.Parse(gapElement.InnerText);
+                    target.HIBMinScore = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("PrismPlaceX");
@@ -410,112 +409,112 @@ namespace Assets.Source.Data
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterInnerWhite = float.Parse(gapElement.InnerText);
+                    target.DiameterInnerWhite = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterBlackArea");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterBlackArea = float.Parse(gapElement.InnerText);
+                    target.DiameterBlackArea = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterX");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterX = float.Parse(gapElement.InnerText);
+                    target.DiameterX = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterHighestRing");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterHighestRing = float.Parse(gapElement.InnerText);
+                    target.DiameterHighestRing = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("HitRingGap");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.HitRingGap = float.Parse(gapElement.InnerText);
+                    target.HitRingGap = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterVariableHminus1");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterVariableHminus1 = float.Parse(gapElement.InnerText);
+                    target.DiameterVariableHminus1 = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterVariableHminus2");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterVariableHminus2 = float.Parse(gapElement.InnerText);
+                    target.DiameterVariableHminus2 = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterVariableHminus3");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterVariableHminus3 = float.Parse(gapElement.InnerText);
+                    target.DiameterVariableHminus3 = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterVariableHminus4");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterVariableHminus4 = float.Parse(gapElement.InnerText);
+                    target.DiameterVariableHminus4 = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterVariableHminus5");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterVariableHminus5 = float.Parse(gapElement.InnerText);
+                    target.DiameterVariableHminus5 = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterVariableHminus6");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterVariableHminus6 = float.Parse(gapElement.InnerText);
+                    target.DiameterVariableHminus6 = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterVariableHminus7");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterVariableHminus7 = float.Parse(gapElement.InnerText);
+                    target.DiameterVariableHminus7 = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterVariableHminus8");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterVariableHminus8 = float.Parse(gapElement.InnerText);
+                    target.DiameterVariableHminus8 = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterVariableHminus9");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterVariableHminus9 = float.Parse(gapElement.InnerText);
+                    target.DiameterVariableHminus9 = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterVariableHminus10");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterVariableHminus10 = float.Parse(gapElement.InnerText);
+                    target.DiameterVariableHminus10 = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
                 gapNL = targetElement.GetElementsByTagName("DiameterVariableHminus11");
                 gapElement = (XmlElement)gapNL.Item(0);
                 if (gapElement != null)
                 {
-                    target.DiameterVariableHminus11 = float.Parse(gapElement.InnerText);
+                    target.DiameterVariableHminus11 = float.Parse(gapElement.InnerText, CultureInfo.InvariantCulture);
                 }
 
 
@@ -701,7 +700,7 @@ namespace Assets.Source.Data
                 XmlElement shotInfo = (XmlElement)shotInfoNL.Item(i);
 
                 XmlElement element = (XmlElement)shotInfo.GetElementsByTagName("Score").Item(0);
-                shot.score = float.Parse(element.InnerText);
+                shot.score = float.Parse(element.InnerText, CultureInfo.InvariantCulture);
                 // The hit flag comes from the Score element's X attribute, which must be an
                 // integer.
                 shot.hit = int.Parse(element.GetAttribute("X"));
@@ -784,8 +783,8 @@ namespace Assets.Source.Data
                 XmlElement pointElement = (XmlElement)pointNL.Item(i);
 
                 Vector2 vector2 = new Vector2();
-                vector2.x = float.Parse(pointElement.GetAttribute("X"));
-                vector2.y = float.Parse(pointElement.GetAttribute("Y"));
+                vector2.x = float.Parse(pointElement.GetAttribute("X"), CultureInfo.InvariantCulture);
+                vector2.y = float.Parse(pointElement.GetAttribute("Y"), CultureInfo.InvariantCulture);
 
                 // Failures, sampleType and timeStamp are optional and default to 0; X and Y are
                 // required.
@@ -807,7 +806,7 @@ namespace Assets.Source.Data
                 string timeStampString = pointElement.GetAttribute("timeStamp");
                 if (!string.IsNullOrEmpty(timeStampString))
                 {
-                    timeStamp = float.Parse(timeStampString);
+                    timeStamp = float.Parse(timeStampString, CultureInfo.InvariantCulture);
                 }
 
                 CurvePoint curvePoint = new CurvePoint(vector2);
