@@ -220,9 +220,17 @@ public class TrainingSessionTests : StartedPlayerTest
 	}
 
 	[Fact]
-	public void AViewersCommentEchoedBackIsHeldOnceAndRemovedByItsId()
+	public void AfterAWatchedSessionViewersAreCountedAndAViewersCommentEchoedBackIsHeldOnceAndRemovedByItsId()
 	{
+		// The training screen first opens to watch a networked session, then for the connected one.
+		StartWithSensor();
+		Widget<Button>(MainMenu, "networkedSessionButton").onClick.Invoke();
+		RunUntil(() => Training.IsOpen);
+		Click("exitSessionButtons");
+		Alert().window.rightButton.onClick.Invoke();
 		Session session = StartStreaming();
+		DORDANOR.Networking.Core.FNNetworkManager.Instance.ViewerChange(2);
+		Assert.Equal("2", Widget<Text>(Training, "connectionCountText").text);
 		RunUntil(() => session.Shooters[0].Shots.Count > 0 && session.pendingShots.Count == 0, 20f);
 		Shot shot = session.Shooters[0].Shots[0];
 		Comment comment = new Comment("Viewer", "0", "Steady", Comment.DefaultColor);

@@ -126,12 +126,9 @@ namespace DORDANOR.FN.UI
 
         private void Start()
         {
-            // Viewer-count updates are subscribed only in Connected mode. OnDestroy checks the
-            // same condition so that it removes exactly what was added here.
-            if(MonoBehaviourSingleton<TrainingSessionManager>.Instance.SessionMode == TrainingSessionManager.TrainingSessionMode.Connected)
-            {
-                FNNetworkManager.Instance.OnViewerCountChange += OnNetworkViewerCountChanged;
-            }
+            // Start runs once, whatever mode first opens the screen, so viewer-count updates are
+            // subscribed for every later session too.
+            FNNetworkManager.Instance.OnViewerCountChange += OnNetworkViewerCountChanged;
 
             FNNetworkManager.Instance.HandleClientConnect += OnNetworkConnectionEstablished;
             FNNetworkManager.Instance.HandleStopClient += OnNetworkConnectionLost;
@@ -150,13 +147,7 @@ namespace DORDANOR.FN.UI
 
             if (FNNetworkManager.Instance != null)
             {
-                // The mode is checked again, and the manager may already be destroyed during
-                // teardown, so both singletons are tested for null before anything is removed.
-                if (MonoBehaviourSingleton<TrainingSessionManager>.Instance != null && MonoBehaviourSingleton<TrainingSessionManager>.Instance.SessionMode == TrainingSessionManager.TrainingSessionMode.Connected)
-                {
-                    FNNetworkManager.Instance.OnViewerCountChange -= OnNetworkViewerCountChanged;
-                }
-
+                FNNetworkManager.Instance.OnViewerCountChange -= OnNetworkViewerCountChanged;
                 FNNetworkManager.Instance.HandleClientConnect -= OnNetworkConnectionEstablished;
                 FNNetworkManager.Instance.HandleStopClient -= OnNetworkConnectionLost;
             }
