@@ -62,7 +62,7 @@ namespace DORDANOR.FN.UI
 
 		public void SetWidth (float width)
 		{
-			// The shader width is clamped to 0..1, so a value such as ringWidth 3 arrives as 1.
+			// The width is a fraction of the ring's diameter, clamped to 0..1.
 			Material.SetFloat ("_Width", Mathf.Clamp01(width));
 		}
 

@@ -93,7 +93,7 @@ namespace DORDANOR.FN.UI
 			if (xRing != null)
 			{
 				xRing.SetDiameter (target.DiameterX / unit);
-				xRing.SetWidth (ringWidth);
+				xRing.SetWidth (ringWidth / (target.DiameterX / unit));
 				xRing.SetColor (xRingColor);
 				xRing.gameObject.SetActive (true);
 			}
@@ -102,7 +102,7 @@ namespace DORDANOR.FN.UI
 			{
 				float diameterHighestRing = target.DiameterHighestRing / unit;
 				highestRing.SetDiameter (diameterHighestRing);
-				highestRing.SetWidth (ringWidth);
+				highestRing.SetWidth (ringWidth / diameterHighestRing);
 				// Rings whose diameter falls inside the black band take the ring colour for the
 				// black area so they stay visible.
 				if (innerBlackRing != null && diameterHighestRing <= blackAreaDiameter && diameterHighestRing >= innerWhiteAreaDiameter)
@@ -130,7 +130,7 @@ namespace DORDANOR.FN.UI
 				ringDiameter /= unit;
 
 				ring.SetDiameter (ringDiameter);
-				ring.SetWidth (ringWidth);
+				ring.SetWidth (ringWidth / ringDiameter);
 				if (innerBlackRing != null && ringDiameter <= blackAreaDiameter && ringDiameter >= innerWhiteAreaDiameter)
 					ring.SetColor (blackAreaRingColor);
 				else
