@@ -446,9 +446,23 @@ namespace Assets.DataType
         public Type GetTypeOfKey(string id)
         {
             Type ret =null;
-            // SimpleJSON's Value is a string, so this method can only ever return typeof(string),
-            // or fail if the key is absent.
+            // SimpleJSON keeps every value as text, so the kind is guessed as getValueById's
+            // ArrayList path guesses its elements: an array or object by its node, else int,
+            // double and bool before string.
             object key = mJSONNode[id].Value;
+            int tempInt;
+            double tempDouble;
+            bool tempBool;
+            if (mJSONNode[id].GetType() == typeof(JSONArray))
+                key = new ArrayList();
+            else if (mJSONNode[id].GetType() == typeof(JSONClass))
+                key = new ZALDATODataTypeJSON();
+            else if (int.TryParse((string)key, out tempInt))
+                key = tempInt;
+            else if (double.TryParse((string)key, out tempDouble))
+                key = tempDouble;
+            else if (bool.TryParse((string)key, out tempBool))
+                key = tempBool;
 
             if (key.GetType() == typeof(int))
             {
