@@ -345,8 +345,8 @@ namespace DORDANOR.FN.UI
 
         /// <summary>
         /// Takes an entry from the pool under parent and wires its click by mode: Add selects,
-        /// Remove unselects, and Deselect clears every listener. Pooled objects keep their old
-        /// listeners, so Deselect is the only mode that starts without any.
+        /// Remove unselects, and Deselect clears every listener. The pool's deactivation clears a
+        /// returned entry's listeners, so each entry starts with none.
         /// </summary>
         PreviousSessionEntry AddPreviousSession(PreviousSessionEntry.Mode previousSessionMode, string dir, string filePath, string fileName, string shooterName, string date, Transform parent)
         {
